@@ -1,0 +1,11 @@
+namespace SollaVan.Business
+{
+	/// <summary>
+	/// Value type; ItemText is null in a default instance.
+	/// </summary>
+	public struct AnswerItemsType
+	{
+		public int IdItem;
+		public string ItemText;
+	}
+}

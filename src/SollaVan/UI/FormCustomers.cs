@@ -1,0 +1,280 @@
+using System;
+using System.Windows.Forms;
+using System.Data.SqlServerCe;
+using DataGridCustomColumns;
+using DM_Business = SollaVan.Business;
+
+namespace SollaVan.UI
+{
+    public partial class FormCustomers : Form
+    {
+        private string SqlLikeString = string.Empty;
+        DataGridCustomTextBoxColumn dgtbName = new DataGridCustomTextBoxColumn();
+        DataGridCustomTextBoxColumn dgtbSaldo = new DataGridCustomTextBoxColumn();
+        bool ReadOnly;
+        DataGridTableStyle dgtsCustomer = new DataGridTableStyle();
+        DM_Business.Customer currCust;
+        SqlCeResultSet rsCustomers;
+        static string Sort;
+        private bool quickSearchMoved;
+        private System.Drawing.Rectangle BoundsRect;
+
+        /// <summary>
+        /// Воизбежание срабатывания события при программном изменении текста в поиске
+        /// </summary>
+        private bool DontStartSearch;
+
+        public FormCustomers()
+        {
+            InitializeComponent();
+
+            Sort = "Name";
+            BoundsRect = this.sipCustomers.Bounds;
+            
+            dgtbName.Owner = gridCust;
+            dgtbName.HeaderText = DM_Business.Translator.GetString("CustomerName");
+            dgtbName.MappingName = "Name";
+            dgtbName.ReadOnly = true;
+            dgtsCustomer.GridColumnStyles.Add(dgtbName);
+
+            dgtbSaldo.Owner = gridCust;
+            dgtbSaldo.HeaderText = DM_Business.Translator.GetString("Saldo");
+            dgtbSaldo.MappingName = "CurrentSaldo";
+            dgtbSaldo.Alignment = HorizontalAlignment.Right;
+            dgtbSaldo.Format = "0.00";
+            dgtbSaldo.ReadOnly = true;
+            dgtsCustomer.GridColumnStyles.Add(dgtbSaldo);
+
+            gridCust.TableStyles.Add(dgtsCustomer);
+            
+            // The balance column takes about a quarter of the grid; the name gets the rest minus
+            // 34 pixels. Example: width 240 gives 57 and 149.
+            dgtbSaldo.Width = (int)(gridCust.Width * 0.24);
+            dgtbName.Width = gridCust.Width - dgtbSaldo.Width - 34;
+
+        }
+
+        public void Customers_Load(bool readOnly)
+        {
+            Application.DoEvents();
+            System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
+            Application.DoEvents();
+
+            // The flag keeps restoring the saved text from starting another search.
+            DontStartSearch = true;
+            this.tbQuickSearch.Text = SqlLikeString; // Поле может быть пустым
+            DontStartSearch = false;
+
+            // The result set is reused across calls unless it is flagged stale or has never been
+            // built; the search text is restored above so the filter matches it.
+            if (DM_Business.NeedRefresh.Customers || rsCustomers == null)
+            {
+                RebuildResultSet(false);
+                DM_Business.NeedRefresh.Customers = false;
+            }
+
+            // A fresh customer object is filled by the row-change handler; Tag hands this same
+            // instance to the caller.
+            currCust = new DM_Business.Customer();
+            this.customerBindingSource.DataSource = rsCustomers.ResultSetView;
+            ReadOnly = readOnly;
+            if (ReadOnly)
+            {
+                this.miSelect.Enabled = false;
+                this.miClose.Text = "Закрыть";
+            }
+            else
+            {
+                this.miSelect.Enabled = true;
+                this.miClose.Text = "Отмена";
+            }//if (ReadOnly)
+        }
+
+        private void miClose_Click(object sender, System.EventArgs e)
+        {
+            // A null Tag tells the caller that no customer was chosen.
+            this.Tag = null;
+            this.Close();
+        }
+
+        private void GetCustomerAndShowInfo()
+        {
+            // With no current row the details label is cleared and no customer is loaded.
+            if (gridCust.CurrentRowIndex == -1)
+            {
+                labelCustDetails.Text = string.Empty;
+                return;
+            }
+
+            this.gridCust.Select(gridCust.CurrentRowIndex);
+
+            SqlCeUpdatableRecord rec =
+                ((RowView)customerBindingSource.Current).UpdatableRecord;
+
+            var custId = rec.GetInt32(rec.GetOrdinal("Id"));
+            currCust.Get(custId);
+            // A phone value that is only a comma is treated as empty, so no separator is shown.
+            string phone = currCust.Phone.Trim() == "," ? string.Empty : currCust.Phone;
+            if (phone != string.Empty)
+            {
+                phone = " / " + phone;
+            }
+            labelCustDetails.Text = currCust.Address + phone;
+        }
+
+        private void gridCust_DoubleClick(object sender, System.EventArgs e)
+        {
+            // In read-only mode a double tap only browses; nothing is returned.
+            if (!ReadOnly)
+            {
+                this.Tag = currCust;
+                this.DialogResult = DialogResult.OK;
+                this.Close();
+            }//if ReadOnly
+        }
+
+        private void miSelect_Click(object sender, System.EventArgs e)
+        {
+            this.Tag = currCust;
+            this.DialogResult = DialogResult.OK;
+            this.Close();
+        }
+
+        private void FormCustomers_Activated(object sender, EventArgs e)
+        {
+            Application.DoEvents();
+            Cursor.Current = Cursors.Default;
+            // The result is reset on each activation so a reused form does not carry over the last
+            // OK.
+            DialogResult = DialogResult.None;
+            Application.DoEvents();
+        }
+        private void miSortName_Click(object sender, EventArgs e)
+        {
+            miSortName.Checked = true;
+            miSortSaldo.Checked = false;
+            Sort = "Name";
+            RebuildResultSet(true);
+        }
+
+        private void miSortSaldo_Click(object sender, EventArgs e)
+        {
+            miSortName.Checked = false;
+            miSortSaldo.Checked = true;
+            // Balance sort is descending, so the largest balances come first.
+            Sort = "CurrentSaldo DESC";
+            RebuildResultSet(true);
+        }
+
+        private void customerBindingSource_CurrentChanged(object sender, EventArgs e)
+        {
+            GetCustomerAndShowInfo();
+        }
+
+        private void btnClearQuickSearch_Click(object sender, EventArgs e)
+        {
+            this.tbQuickSearch.Text = string.Empty;
+            this.tbQuickSearch.Focus();
+        }
+
+        private void tbQuickSearch_TextChanged(object sender, EventArgs e)
+        {
+            if (DontStartSearch)
+            {
+                return;
+            }
+
+            // A lone asterisk is ignored so typing the start of a wildcard pattern does not
+            // trigger a query; the previous filter stays active.
+            if (this.tbQuickSearch.Text == "*")
+            {
+                return;
+            }
+
+            // Single quotes are doubled before the text is used as a LIKE pattern, and * becomes
+            // the SQL % wildcard. Example: O'Br* becomes O''Br%.
+            string str = this.tbQuickSearch.Text.Replace("'", "''");
+            str = str.Replace("*", "%");
+
+            if (str != string.Empty)
+            {
+                SqlLikeString = str;
+            }
+            else
+            {
+                SqlLikeString = string.Empty;
+            }
+
+            RebuildResultSet(true);
+        }
+
+        private void tbQuickSearch_GotFocus(object sender, EventArgs e)
+        {
+            this.sipCustomers.Enabled = true;
+        }
+
+        private void tbQuickSearch_KeyPress(object sender, KeyPressEventArgs e)
+        {
+            if (e.KeyChar == '\r')
+            {
+                this.sipCustomers.Enabled = false;
+            }
+        }
+
+        private void tbQuickSearch_LostFocus(object sender, EventArgs e)
+        {
+            // The keyboard stays up when focus moves to the clear button, because that button puts
+            // focus back into the search box.
+            if (!btnClearQuickSearch.Focused)
+            {
+                this.sipCustomers.Enabled = false;
+            }
+        }
+
+        private void sipCustomers_EnabledChanged(object sender, EventArgs e)
+        {
+            if (this.sipCustomers.Enabled)
+            {
+                quickSearchMoved = true;
+                this.gridCust.Dock = DockStyle.Top;
+                // Shrinks the grid by the input panel height minus the info panel height, so the
+                // grid bottom lands where the raised search panel begins. Example: panel 80, info
+                // panel 30 gives a grid 50 pixels shorter.
+                this.gridCust.Height -= BoundsRect.Height - this.panelInfoCustomer.Height;
+                this.panelSearch.Dock = DockStyle.None;
+                // Lifts the search panel by the full input panel height so the text box stays
+                // visible above the on-screen keyboard; the grid is docked Top first so Fill does
+                // not reclaim the space.
+                this.panelSearch.Top -= BoundsRect.Height;
+            }
+            else
+            {
+                // Docking is restored only if the layout was actually moved, so hiding the
+                // keyboard without it ever showing leaves the layout untouched.
+                if (quickSearchMoved)
+                {
+                    quickSearchMoved = false;
+                    this.panelSearch.Dock = DockStyle.Bottom;
+                    this.gridCust.Dock = DockStyle.Fill;
+                }
+            }
+        }
+
+        private void RebuildResultSet(bool doBinding)
+        {
+            // Binding is suspended while the result set is replaced so the grid does not read from
+            // the old set mid-swap.
+            this.customerBindingSource.SuspendBinding();
+            rsCustomers = DM_Business.Services.GetCustomerResultSet(Sort, SqlLikeString);
+            // When doBinding is false the caller assigns the data source itself, as the load
+            // method does right after.
+            if (doBinding)
+            {
+                this.customerBindingSource.DataSource = rsCustomers.ResultSetView;
+            }
+            this.customerBindingSource.ResumeBinding();
+        }
+
+        
+    }
+}
