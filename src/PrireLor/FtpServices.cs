@@ -903,7 +903,7 @@ namespace PrireLor
             bool bSuccess;
 
             bSuccess = Ftp.InternetQueryOption(hInternetOpen,
-                                               Ftp.INTERNET_OPTION_CONNECT_TIMEOUT,
+                                               (uint)Ftp.InternetOptions.INTERNET_OPTION_CONNECT_TIMEOUT,
                                                buffer,
                                                ref len);
             if (bSuccess)
@@ -913,7 +913,7 @@ namespace PrireLor
             }
 
             bSuccess = Ftp.InternetQueryOption(hInternetOpen,
-                                               Ftp.INTERNET_OPTION_RECEIVE_TIMEOUT,
+                                               (uint)Ftp.InternetOptions.INTERNET_OPTION_RECEIVE_TIMEOUT,
                                                buffer,
                                                ref len);
             if (bSuccess)
@@ -922,7 +922,7 @@ namespace PrireLor
             }
 
             bSuccess = Ftp.InternetQueryOption(hInternetOpen,
-                                               Ftp.INTERNET_OPTION_SEND_TIMEOUT,
+                                               (uint)Ftp.InternetOptions.INTERNET_OPTION_SEND_TIMEOUT,
                                                buffer,
                                                ref len);
             if (bSuccess)

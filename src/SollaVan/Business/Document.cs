@@ -1,7 +1,6 @@
 using System;
 using SollaVan.Data;
 using System.Data.SqlServerCe;
-using SollaVan.Common;
 
 namespace SollaVan.Business {
 	/// <summary>

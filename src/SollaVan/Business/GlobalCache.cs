@@ -377,8 +377,8 @@ namespace SollaVan.Business {
 				if (!Directory.Exists(_logPath)) {
 					Directory.CreateDirectory(_logPath);
 				}
-				// Ends with a backslash so that file names can be added straight on.
-				_logPath += "\\";
+				// Ends with a path separator so that file names can be added straight on.
+				_logPath += Path.DirectorySeparatorChar;
 			}
 		}
 

@@ -135,7 +135,7 @@ namespace SollaVan.Business
 
         // When CustomerPoint reports the customer as unsynced, the customer id it settled on is
         // stored back into the route row.
-        if (_routePoint.CustomerDontSyncAddress)
+        if (_routePoint.CustomerDontCorrespondWithAddress)
         {
           using (SqlCeCommand command2 = new SqlCeCommand("UPDATE RoutePoint SET IdCustomer = " + _routePoint.IdCustomer.ToString() + " WHERE Id = " + _id.ToString()))
           {

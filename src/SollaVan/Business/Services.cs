@@ -207,11 +207,11 @@ namespace SollaVan.Business
             {
                 return false;
             }
-            byte[] val1 = SollaVan.GlobalCache.I.DeviceId;
+            byte[] val1 = GlobalCache.I.DeviceId;
 
             RSAParameters param = new RSAParameters();
-            param.Modulus = SollaVan.GlobalCache.I.PublicKeyModulus;
-            param.Exponent = SollaVan.GlobalCache.I.PublicKeyExponent;
+            param.Modulus = GlobalCache.I.PublicKeyModulus;
+            param.Exponent = GlobalCache.I.PublicKeyExponent;
             
             RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
             rsa.ImportParameters(param);
@@ -417,32 +417,32 @@ namespace SollaVan.Business
         /// </summary>
         public static void LoadDeviceData()
         {
-            string appPath = Assembly.GetExecutingAssembly().GetName().CodeBase;
-            SollaVan.GlobalCache.I.AppPath = Path.GetDirectoryName(appPath) + "\\";
+            string appPath = new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath;
+            GlobalCache.I.AppPath = Path.GetDirectoryName(appPath) + Path.DirectorySeparatorChar;
             //Полный путь до конфигурационного файла
-            SollaVan.GlobalCache.I.ConfigFile = appPath + ".config";
+            GlobalCache.I.ConfigFile = appPath + ".config";
 
-            GlobalCacheFTP.Instance.ConfigFileFTP = SollaVan.GlobalCache.I.AppPath + "config.xml";
-            GlobalCacheFTP.Instance.TempPath = SollaVan.GlobalCache.I.AppPath + "Temp\\";
+            GlobalCacheFTP.Instance.ConfigFileFTP = GlobalCache.I.AppPath + "config.xml";
+            GlobalCacheFTP.Instance.TempPath = GlobalCache.I.AppPath + "Temp" + Path.DirectorySeparatorChar;
             System.IO.Directory.CreateDirectory(GlobalCacheFTP.Instance.TempPath);
 
             //Полный путь до файла пользовательских настроек
-            SollaVan.GlobalCache.I.ConfigFileUser = appPath + ".user.config";
+            GlobalCache.I.ConfigFileUser = appPath + ".user.config";
 
             //Версия программы
-            SollaVan.GlobalCache.I.AppVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            GlobalCache.I.AppVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
             //Версия операционной системы
-            SollaVan.GlobalCache.I.OperatingSystemVersion = Environment.OSVersion.Version.ToString();
+            GlobalCache.I.OperatingSystemVersion = Environment.OSVersion.Version.ToString();
             //Уникальный номер устойства
-            byte[] DeviceId = getDeviceID("SollaVan", SollaVan.GlobalCache.I.PlatformVersionMajor);
-            SollaVan.GlobalCache.I.DeviceId = DeviceId;
+            byte[] DeviceId = getDeviceID("SollaVan", GlobalCache.I.PlatformVersionMajor);
+            GlobalCache.I.DeviceId = DeviceId;
             string strDeviceID = string.Empty;
             foreach (byte tmpData in DeviceId)
             {
                 strDeviceID = string.Format("{0}{1:X2} ", strDeviceID, tmpData);
             }
-            SollaVan.GlobalCache.I.DeviceIdString = strDeviceID;
+            GlobalCache.I.DeviceIdString = strDeviceID;
         }
 
         /// <summary>
@@ -450,18 +450,18 @@ namespace SollaVan.Business
         /// </summary>
         public static void LoadSettings()
         {
-            SollaVan.GlobalCache.I.CompressionLevel = Int16.Parse(Data.FileAccess.GetAppSetting("CompressionLevel", "ThrowExceptionIfNotFound"));
-            SollaVan.GlobalCache.I.SqlEvDatabase = Data.FileAccess.GetAppSetting("SQLEVDatabase", "ThrowExceptionIfNotFound");
-            SollaVan.GlobalCache.I.SqlEvPassword = Data.FileAccess.GetAppSetting("SQLEVPassword", "");
-            SollaVan.GlobalCache.I.NoBase = Convert.ToInt32(Data.FileAccess.GetAppSetting("NoBase", "ThrowExceptionIfNotFound"));
-            SollaVan.GlobalCache.I.OffsetOrder = Convert.ToInt32(Data.FileAccess.GetAppSetting("OffsetOrder", "ThrowExceptionIfNotFound"));
-            SollaVan.GlobalCache.I.OffsetPayment = Convert.ToInt32(Data.FileAccess.GetAppSetting("OffsetPayment", "ThrowExceptionIfNotFound"));
+            GlobalCache.I.CompressionLevel = Int16.Parse(Data.FileAccess.GetAppSetting("CompressionLevel", "ThrowExceptionIfNotFound"));
+            GlobalCache.I.SqlEvDatabase = Data.FileAccess.GetAppSetting("SQLEVDatabase", "ThrowExceptionIfNotFound");
+            GlobalCache.I.SqlEvPassword = Data.FileAccess.GetAppSetting("SQLEVPassword", "");
+            GlobalCache.I.NoBase = Convert.ToInt32(Data.FileAccess.GetAppSetting("NoBase", "ThrowExceptionIfNotFound"));
+            GlobalCache.I.OffsetOrder = Convert.ToInt32(Data.FileAccess.GetAppSetting("OffsetOrder", "ThrowExceptionIfNotFound"));
+            GlobalCache.I.OffsetPayment = Convert.ToInt32(Data.FileAccess.GetAppSetting("OffsetPayment", "ThrowExceptionIfNotFound"));
             if (GlobalCache.I.NoBase < 0)
             {
                 GlobalCache.I.NoBase = 0;
             }
-            SollaVan.GlobalCache.I.FirstOrder = Convert.ToInt32(Data.FileAccess.GetAppSetting("FirstOrder", "0"));
-            SollaVan.GlobalCache.I.FirstPayment = Convert.ToInt32(Data.FileAccess.GetAppSetting("FirstPayment", "0"));
+            GlobalCache.I.FirstOrder = Convert.ToInt32(Data.FileAccess.GetAppSetting("FirstOrder", "0"));
+            GlobalCache.I.FirstPayment = Convert.ToInt32(Data.FileAccess.GetAppSetting("FirstPayment", "0"));
             if (GlobalCache.I.FirstOrder < 0)
             {
                 GlobalCache.I.FirstOrder = 0;
@@ -481,14 +481,14 @@ namespace SollaVan.Business
             }
             try
             {
-                SollaVan.GlobalCache.I.IntegerQuantity = Convert.ToBoolean(Data.FileAccess.GetAppSetting("IntegerQuantity", "true"));
-                SollaVan.GlobalCache.I.BoxOnlyQuantity = Convert.ToBoolean(Data.FileAccess.GetAppSetting("BoxOnlyQuantity", "false"));
-                SollaVan.GlobalCache.I.UseFTP = Convert.ToBoolean(Data.FileAccess.GetAppSetting("UseFTP", Convert.ToString(GlobalCache.I.UseFTPDefault)));
-                SollaVan.GlobalCache.I.SingleFTPSession = Convert.ToBoolean(Data.FileAccess.GetAppSetting("SingleFTPSession", Convert.ToString(GlobalCache.I.SingleFTPSessionDefault)));
-                SollaVan.GlobalCache.I.LogFTPSession = Convert.ToBoolean(Data.FileAccess.GetAppSetting("LogFTPSession", Convert.ToString(GlobalCache.I.LogFTPSessionDefault)));
-                SollaVan.GlobalCache.I.UseOdometer = Convert.ToBoolean(Data.FileAccess.GetAppSetting("UseOdometer", Convert.ToString(GlobalCache.I.UseOdometerDefault)));
-                SollaVan.GlobalCache.I.EssentialPaySlipNumber = Convert.ToBoolean(Data.FileAccess.GetAppSetting("EssentialPaySlip", "false"));
-                SollaVan.GlobalCache.I.RestrictQuantity = Convert.ToBoolean(Data.FileAccess.GetAppSetting("RestrictQuantity", "false"));
+                GlobalCache.I.IntegerQuantity = Convert.ToBoolean(Data.FileAccess.GetAppSetting("IntegerQuantity", "true"));
+                GlobalCache.I.BoxOnlyQuantity = Convert.ToBoolean(Data.FileAccess.GetAppSetting("BoxOnlyQuantity", "false"));
+                GlobalCache.I.UseFTP = Convert.ToBoolean(Data.FileAccess.GetAppSetting("UseFTP", Convert.ToString(GlobalCache.I.UseFTPDefault)));
+                GlobalCache.I.SingleFTPSession = Convert.ToBoolean(Data.FileAccess.GetAppSetting("SingleFTPSession", Convert.ToString(GlobalCache.I.SingleFTPSessionDefault)));
+                GlobalCache.I.LogFTPSession = Convert.ToBoolean(Data.FileAccess.GetAppSetting("LogFTPSession", Convert.ToString(GlobalCache.I.LogFTPSessionDefault)));
+                GlobalCache.I.UseOdometer = Convert.ToBoolean(Data.FileAccess.GetAppSetting("UseOdometer", Convert.ToString(GlobalCache.I.UseOdometerDefault)));
+                GlobalCache.I.EssentialPaySlipNumber = Convert.ToBoolean(Data.FileAccess.GetAppSetting("EssentialPaySlip", "false"));
+                GlobalCache.I.RestrictQuantity = Convert.ToBoolean(Data.FileAccess.GetAppSetting("RestrictQuantity", "false"));
             }
             catch (FormatException)
             { }
@@ -503,15 +503,15 @@ namespace SollaVan.Business
         {
             try
             {
-                SollaVan.GlobalCache.I.DeleteAfter = Int16.Parse(Data.FileAccess.GetUserSetting("DeleteAfter", SollaVan.GlobalCache.I.DeleteAfterDefault.ToString()));
-                SollaVan.GlobalCache.I.ShowStock = Convert.ToBoolean(Data.FileAccess.GetUserSetting("ShowStock", SollaVan.GlobalCache.I.ShowStock.ToString()));
-                SollaVan.GlobalCache.I.ShowOrdered = Convert.ToBoolean(Data.FileAccess.GetUserSetting("ShowOrdered", SollaVan.GlobalCache.I.ShowOrdered.ToString()));
-                SollaVan.GlobalCache.I.ShowRowSumma = Convert.ToBoolean(Data.FileAccess.GetUserSetting("ShowRowSumma", SollaVan.GlobalCache.I.ShowRowSumma.ToString()));
-                SollaVan.GlobalCache.I.ShowStockInOrder = Convert.ToBoolean(Data.FileAccess.GetUserSetting("ShowStockInOrder", SollaVan.GlobalCache.I.ShowStockInOrder.ToString()));
-                SollaVan.GlobalCache.I.ShowDefaultStatusBar = Convert.ToBoolean(Data.FileAccess.GetUserSetting("ShowDefaultStatusBar", SollaVan.GlobalCache.I.ShowDefaultStatusBar.ToString()));
-                SollaVan.GlobalCache.I.OdometerCounter = Convert.ToInt32(Data.FileAccess.GetUserSetting("CurrentOdometer", "0"));
-                SollaVan.GlobalCache.I.ShowProductCode = Convert.ToBoolean(Data.FileAccess.GetUserSetting("ShowProductCode", SollaVan.GlobalCache.I.ShowProductCode.ToString()));
-                SollaVan.GlobalCache.I.ShowProductCodeInOrder = Convert.ToBoolean(Data.FileAccess.GetUserSetting("ShowProductCodeInOrder", SollaVan.GlobalCache.I.ShowProductCodeInOrder.ToString()));
+                GlobalCache.I.DeleteAfter = Int16.Parse(Data.FileAccess.GetUserSetting("DeleteAfter", GlobalCache.I.DeleteAfterDefault.ToString()));
+                GlobalCache.I.ShowStock = Convert.ToBoolean(Data.FileAccess.GetUserSetting("ShowStock", GlobalCache.I.ShowStock.ToString()));
+                GlobalCache.I.ShowOrdered = Convert.ToBoolean(Data.FileAccess.GetUserSetting("ShowOrdered", GlobalCache.I.ShowOrdered.ToString()));
+                GlobalCache.I.ShowRowSumma = Convert.ToBoolean(Data.FileAccess.GetUserSetting("ShowRowSumma", GlobalCache.I.ShowRowSumma.ToString()));
+                GlobalCache.I.ShowStockInOrder = Convert.ToBoolean(Data.FileAccess.GetUserSetting("ShowStockInOrder", GlobalCache.I.ShowStockInOrder.ToString()));
+                GlobalCache.I.ShowDefaultStatusBar = Convert.ToBoolean(Data.FileAccess.GetUserSetting("ShowDefaultStatusBar", GlobalCache.I.ShowDefaultStatusBar.ToString()));
+                GlobalCache.I.OdometerCounter = Convert.ToInt32(Data.FileAccess.GetUserSetting("CurrentOdometer", "0"));
+                GlobalCache.I.ShowProductCode = Convert.ToBoolean(Data.FileAccess.GetUserSetting("ShowProductCode", GlobalCache.I.ShowProductCode.ToString()));
+                GlobalCache.I.ShowProductCodeInOrder = Convert.ToBoolean(Data.FileAccess.GetUserSetting("ShowProductCodeInOrder", GlobalCache.I.ShowProductCodeInOrder.ToString()));
             }
             catch (FormatException)
             { }
@@ -994,7 +994,7 @@ namespace SollaVan.Business
                 }
                 if (flgNewUpdates)
                 {
-                    cmd.Transaction = SollaVan.GlobalCache.I.Connection.BeginTransaction();
+                    cmd.Transaction = GlobalCache.I.Connection.BeginTransaction();
                     try
                     {
                         cmd.CommandText = "CREATE TABLE Settings (SQLUpdate NVARCHAR(8))";
@@ -1019,6 +1019,7 @@ namespace SollaVan.Business
                     if (strLastUpdate.CompareTo("20090605") < 0) { ApplySQLUpdates(SQLUpdates.u20090605); }
                     if (strLastUpdate.CompareTo("20091028") < 0) { ApplySQLUpdates(SQLUpdates.u20091028); }
                     if (strLastUpdate.CompareTo("20091118") < 0) { ApplySQLUpdates(SQLUpdates.u20091118); }
+                    if (strLastUpdate.CompareTo("20100107") < 0) { ApplySQLUpdates(SQLUpdates.u20100107); }
                     cmd.CommandText = "SELECT COUNT(*) FROM Settings";
                     int intCount = (int)SollaVan.Data.Database.ReadSingleValue(cmd);
                     if (intCount == 0)

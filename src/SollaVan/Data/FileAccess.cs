@@ -2,6 +2,7 @@ namespace SollaVan.Data
 {
     using SollaVan.Business;
     using SollaVan.Resources;
+    using ICSharpCode.SharpZipLib;
     using ICSharpCode.SharpZipLib.Zip;
     using System;
     using System.Collections.Generic;
@@ -16,8 +17,8 @@ namespace SollaVan.Data
     {
         private const string cDESCRIPTIONTXT = "ReadMe.txt";
         private const string cDEVICEIDFILE = "Device.bin";
-        private const string cEXPORTDIR = @"My Documents\Export";
-        private const string cIMPORTDIR = @"My Documents\Import";
+        private static readonly string cEXPORTDIR = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Export");
+        private static readonly string cIMPORTDIR = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Import");
         private const string cLICENSEFILE = "SollaVan.lic";
         private const string cLICENSEFILEEXTENSION = "*.lic";
         private static string FileDateTimeStamp = string.Empty;
@@ -382,7 +383,7 @@ namespace SollaVan.Data
             int ordinal;
             List<string> list = new List<string>();
             StringBuilder builder = new StringBuilder();
-            string path = @"My Documents\Export\";
+            string path = cEXPORTDIR + Path.DirectorySeparatorChar;
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);
@@ -620,7 +621,7 @@ namespace SollaVan.Data
         }
 
         /// <summary>
-        /// Returns -2 when the import folder is missing, -3 on a zip error with the text in
+        /// Makes the import folder when it is missing. Returns -3 on a zip error with the text in
         /// Error.Message, and 0 otherwise.
         /// </summary>
         internal static int UnzipAllFiles()
@@ -628,7 +629,7 @@ namespace SollaVan.Data
             string directoryName = cIMPORTDIR;
             if (!Directory.Exists(directoryName))
             {
-                return -2;
+                Directory.CreateDirectory(directoryName);
             }
             ZipInputStream stream = null;
             ZipEntry nextEntry = null;

@@ -464,7 +464,6 @@ namespace SollaVan.UI
             // 
             this.dsPaymentsBindingSource.DataMember = "dtCash";
             this.dsPaymentsBindingSource.DataSource = this.dsOrders;
-            this.dsPaymentsBindingSource.Sort = "NDoc";
             this.dsPaymentsBindingSource.CurrentChanged += new System.EventHandler(this.dsPaymentsBindingSource_CurrentChanged);
             // 
             // dsOrders
@@ -477,7 +476,6 @@ namespace SollaVan.UI
             // 
             this.dsOrdersBindingSource.DataMember = "dtOrders";
             this.dsOrdersBindingSource.DataSource = this.dsOrders;
-            this.dsOrdersBindingSource.Sort = "NDoc";
             this.dsOrdersBindingSource.CurrentChanged += new System.EventHandler(this.dsOrdersBindingSource_CurrentChanged);
             // 
             // dsRoutesBindingSource
@@ -507,6 +505,9 @@ namespace SollaVan.UI
             ((System.ComponentModel.ISupportInitialize)(this.dsOrdersBindingSource)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.dsRoutesBindingSource)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.dsPlatByDocBindingSource)).EndInit();
+            // Mono refuses Sort while a BindingSource is being initialised.
+            this.dsPaymentsBindingSource.Sort = "NDoc";
+            this.dsOrdersBindingSource.Sort = "NDoc";
             this.ResumeLayout(false);
         }
 

@@ -1447,7 +1447,7 @@ namespace SollaVan.UI
                     if (previousPoint.Closed)  // предыдущая точка закрыта, работаем
                         Ok = true;
                     else
-                        if (!previousPoint.Closed && previousPoint.ResultVisit != ResultVisit.SupplierChange)
+                        if (!previousPoint.Closed && previousPoint.ResultVisit != PointResult.SupplierChange)
                             Ok = true;          // предыдущая маршрутная точка действия есть, но она не закрыта и имеет результат визита не Замена поставщика
 
             return Ok;

@@ -802,7 +802,7 @@ namespace SollaVan.UI
                 if (pointAction.Complete())
                 {
                     // Операции завершены
-                    if (pointAction.ResultVisit != RoutePointResult.Success)
+                    if (pointAction.ResultVisit != PointResult.Undefined)
                     {
                         if (showDontSetResultInfo)
                         {
@@ -819,7 +819,7 @@ namespace SollaVan.UI
                 else
                 {
                     // Операции не завершены, не установлен результат
-                    if (pointAction.ResultVisit == RoutePointResult.Success)
+                    if (pointAction.ResultVisit == PointResult.Undefined)
                     {
                         changeResult = true;
                         if (showSetResultInfo)

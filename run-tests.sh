@@ -1,0 +1,19 @@
+#!/usr/bin/env bash
+# Builds the program, its stand-ins and the tests, then runs every test on a copy of the program's folder,
+# under Xvfb with a window manager. Extra arguments go to the xunit console runner.
+set -eo pipefail
+cd "$(dirname "$0")"
+dotnet build tests/SollaVan.Tests/SollaVan.Tests.csproj -nologo -v q
+runner=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+work=$(mktemp -d)
+trap 'rm -rf "$work"' EXIT
+cp -r bin "$work/app"
+rm -rf "$work/app"/*.sdf* "$work/app"/*.user.config "$work/app"/Logs "$work/app"/Temp
+cp src/App.config "$work/app/SollaVan.exe.config"
+mkdir -p "$work/home"
+export HOME="$work/home" MONO_IOMAP=all
+xvfb-run -a -s "-screen 0 1024x768x24" bash -c '
+  matchbox-window-manager -use_titlebar no >/dev/null 2>&1 & wm=$!
+  sleep 1
+  mono "$0" "$1/SollaVan.Tests.dll" -noshadow -parallel none "${@:2}"; rc=$?
+  kill $wm 2>/dev/null; exit $rc' "$runner" "$work/app" "$@"
