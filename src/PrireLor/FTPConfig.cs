@@ -90,13 +90,13 @@ namespace PrireLor
                 {
                     _importDir = value;
 
-                    // Appends a trailing backslash so file names can be concatenated directly,
-                    // e.g. "\\Temp" becomes "\\Temp\\"; null and empty are kept as they are.
+                    // Appends a trailing directory separator so file names can be concatenated
+                    // directly, e.g. "/Temp" becomes "/Temp/"; null and empty are kept as they are.
                     if (_importDir != string.Empty
                         && _importDir != null
-                        && _importDir.LastIndexOf("\\") != _importDir.Length - 1
+                        && _importDir.LastIndexOf(Path.DirectorySeparatorChar) != _importDir.Length - 1
                         )
-                        _importDir += "\\";
+                        _importDir += Path.DirectorySeparatorChar;
                 }
             }
             public string RemoteDir
@@ -143,9 +143,9 @@ namespace PrireLor
 
                     if (_exportDir != string.Empty
                         && _exportDir != null
-                        && _exportDir.LastIndexOf("\\") != _exportDir.Length - 1
+                        && _exportDir.LastIndexOf(Path.DirectorySeparatorChar) != _exportDir.Length - 1
                         )
-                        _exportDir += "\\";
+                        _exportDir += Path.DirectorySeparatorChar;
                 }
             }
             public string RemoteDir
