@@ -77,15 +77,18 @@ namespace System.Data.SqlServerCe
         }
 
         /// <summary>
-        /// Rewrites what SQLite lacks: @@IDENTITY becomes the connection's last identity and the
-        /// datepart of DATEDIFF a string. In DDL an IDENTITY column becomes a key that never
-        /// reuses an id, and MONEY and NUMERIC columns store doubles (REAL affinity), so that sums
-        /// and arithmetic on them come back as doubles, read as Decimal, even for whole amounts.
+        /// Rewrites what SQLite lacks: @@IDENTITY becomes the connection's last identity, the
+        /// datepart of DATEDIFF a string and a Unicode literal N'..' a plain one. In DDL an
+        /// IDENTITY column becomes a key that never reuses an id, and MONEY and NUMERIC columns
+        /// store doubles (REAL affinity), so that sums and arithmetic on them come back as
+        /// doubles, read as Decimal, even for whole amounts.
         /// </summary>
         internal static string Translate(string text, object identity)
         {
             string sql = Regex.Replace(text, @"@@IDENTITY\b", identity == null ? "NULL" : identity.ToString(), RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bDATEDIFF\s*\(\s*(\w+)\s*,", "DATEDIFF('$1',", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"'(?:[^']|'')*'|\bN(?=')", m => m.Length == 1 ? string.Empty : m.Value,
+                RegexOptions.IgnoreCase);
             if (Regex.IsMatch(sql, @"^\s*(CREATE|ALTER)\s", RegexOptions.IgnoreCase))
             {
                 sql = Regex.Replace(sql, @"\b(MONEY|NUMERIC|DECIMAL)\b", "$1 REAL", RegexOptions.IgnoreCase);

@@ -403,7 +403,7 @@ namespace SollaVan.Business
             if (row != null)
             {
                 _currentStock.IdProduct = row.IdProduct;
-                _currentStock.Stock = (int)row.Stock;
+                _currentStock.Stock = row.Stock;
             }
             else
             {

@@ -751,13 +751,19 @@ namespace SollaVan.Business
                 cmd.Parameters.Add("@idProduct", SqlDbType.Int);
                 foreach (dsOrderDetails.OrderItemRow row in _order.OrderDetailsCollection)
                 {
-                    cmd.Parameters["@idProduct"].Value = row.IdProduct;
-                    price = Data.Database.ReadSingleValue(cmd);
-                    row.NewPrice = (price == DBNull.Value || price == null ? 0 : (decimal)price);
+                    if (row.RowState != DataRowState.Deleted)
+                    {
+                        cmd.Parameters["@idProduct"].Value = row.IdProduct;
+                        price = Data.Database.ReadSingleValue(cmd);
+                        row.NewPrice = (price == DBNull.Value || price == null ? 0 : (decimal)price);
+                    }
                 }
                 foreach (dsOrderDetails.OrderItemRow row in _order.OrderDetailsCollection)
                 {
-                    row.Price = row.NewPrice;
+                    if (row.RowState != DataRowState.Deleted)
+                    {
+                        row.Price = row.NewPrice;
+                    }
                 }
             }
             finally
@@ -775,19 +781,23 @@ namespace SollaVan.Business
             {
                 int i = 0;
                 dsOrderDetails.OrderItemRow detailsData;
-                while (i < _order.DetailsCount)
+                while (i < _order.OrderDetailsCollection.Rows.Count)
                 {
                     detailsData = _order.OrderDetailsCollection[i];
                     if (detailsData.RowState != DataRowState.Deleted)
                     {
                         if (detailsData.Price == 0)
                         {
-                            _order.RemoveOrderDetails(detailsData);
+                            _order.DeleteOrderDetails(detailsData);
                         }
                         else
                         {
                             i++;
                         }
+                    }
+                    else
+                    {
+                        i++;
                     }
                 }
                 return true;
@@ -857,7 +867,7 @@ namespace SollaVan.Business
                     SafeStock(detailsRow.IdProduct, detailsRow.Stock, tx);
                     detailsRow.Stock -= detailsRow.Quantity;
                     stock.IdProduct = detailsRow.IdProduct;
-                    stock.Stock = (int)detailsRow.Stock;
+                    stock.Stock = detailsRow.Stock;
                     SetNewStock(stock, tx);
                 }
                 tx.Commit();

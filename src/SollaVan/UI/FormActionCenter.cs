@@ -114,7 +114,7 @@ namespace SollaVan.UI {
 			// 
 			this.btnMakeSurvey.Location = new System.Drawing.Point(3, 118);
 			this.btnMakeSurvey.Name = "btnMakeSurvey";
-			this.btnMakeSurvey.Size = new System.Drawing.Size(135, 20);
+			this.btnMakeSurvey.Size = new System.Drawing.Size(135, 22);
 			this.btnMakeSurvey.TabIndex = 2;
 			this.btnMakeSurvey.Text = "Заполнить анкету";
 			this.btnMakeSurvey.Click += new System.EventHandler(this.btnMakeSurvey_Click);

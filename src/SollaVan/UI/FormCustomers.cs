@@ -45,6 +45,8 @@ namespace SollaVan.UI
             dgtbSaldo.ReadOnly = true;
             dgtsCustomer.GridColumnStyles.Add(dgtbSaldo);
 
+            // Mono's BindingSource names its list after the item type.
+            dgtsCustomer.MappingName = typeof(RowView).Name;
             gridCust.TableStyles.Add(dgtsCustomer);
             
             // The balance column takes about a quarter of the grid; the name gets the rest minus
@@ -59,6 +61,10 @@ namespace SollaVan.UI
             Application.DoEvents();
             System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
             Application.DoEvents();
+
+            // Mono's DataGrid takes a current row only once its window exists, as it does on the
+            // device from the start; Mono also drops the window when the dialog closes.
+            gridCust.Handle.ToString();
 
             // The flag keeps restoring the saved text from starting another search.
             DontStartSearch = true;

@@ -424,6 +424,8 @@ namespace SollaVan.UI
             this.dgcsDocSumma.Width = Business.Services.GetUserGridOptions(this.gridDocuments.Name + this.dgcsDocSumma.MappingName, (int)(gridDocuments.Width * 0.24));
             this.dgtsDoc.GridColumnStyles.Add(this.dgcsDocSumma);
 
+            // Mono's BindingSource names its list after the item type.
+            this.dgtsDoc.MappingName = typeof(System.Data.SqlServerCe.RowView).Name;
             this.gridDocuments.TableStyles.Add(this.dgtsDoc);
             #endregion
 
@@ -458,6 +460,8 @@ namespace SollaVan.UI
             this.filter.DueDate = dueDate;
             this.readOnly = ReadOnly;
             miAction.Enabled = (this.readOnly ? false : true);
+            // Mono's DataGrid sets no current cell before its window exists.
+            this.gridDocuments.Handle.ToString();
 
             this.UpdateContextMenu();
             this.UpdateForm();

@@ -130,11 +130,20 @@ namespace SollaVan.UI
 					{
 						Business.Import.Rollback();
 					}
-					// This check runs whether the import succeeded, failed or threw.
-					Business.Services.CheckConsistenceData();
+					// This check runs whether the import succeeded, failed or threw. It shows its own
+					// message, and data that fails it is not committed.
+					bool consistent = true;
+					try
+					{
+						Business.Services.CheckConsistenceData();
+					}
+					catch (System.Data.DataException)
+					{
+						consistent = false;
+					}
 					// Commit happens only when every found file succeeded. A single failure leaves
 					// the whole import rolled back.
-					if (countImport == Business.Import.CountFiles){
+					if (consistent && countImport == Business.Import.CountFiles){
 						Business.Import.Commit();
 						this.labelInfo.Text = "Импорт успешно завершен";
 					}

@@ -97,7 +97,10 @@ namespace SollaVan.UI
       dgtbStock.Width = Services.GetUserGridOptions(this.gridOrderDetails.Name + "dgtbStock", 80);
       dgtsOrderDetails.GridColumnStyles.Add(dgtbStock);
 
-      this.dgtsOrderDetails.MappingName = "OrderItem";
+      // Mono's BindingSource names its list after the item type, not the table. Its DataGrid
+      // also offers a row for adding, which the device's DataGrid has not.
+      this.dgtsOrderDetails.MappingName = typeof(DataRowView).Name;
+      orderItemBindingSource.AllowNew = false;
 
       gridOrderDetails.TableStyles.Clear();
       gridOrderDetails.TableStyles.Add(this.dgtsOrderDetails);
@@ -174,6 +177,9 @@ namespace SollaVan.UI
       else
         btnSurveys.Visible = false;
       
+      // Mono's DataGrid takes a current row only once its window exists, as it does on the
+      // device from the start; the lines tab is not shown yet.
+      gridOrderDetails.Handle.ToString();
       orderItemBindingSource.DataSource = currOrder.OrderDetailsCollection;
 
       // Without a caller-supplied customer, a new order takes the last customer and point
@@ -313,6 +319,9 @@ namespace SollaVan.UI
       strStatus.Append(" ");
       strStatus.Append(currOrder.DetailsCount.ToString());
       this.labelStatus.Text = strStatus.ToString();
+      // Mono's DataGrid misses lines added to or removed from the table; this redraws them.
+      gridOrderDetails.DataSource = null;
+      gridOrderDetails.DataSource = orderItemBindingSource;
 
       Services.SetFontForLabels(this.CreateGraphics(), this.labels, 7);
 
@@ -365,6 +374,8 @@ namespace SollaVan.UI
           // customer.
           suspendEvents = true;
           this.dtDeliveryAddressTableAdapter.Fill(this.dsOrders.dtDeliveryAddress, currOrder.Customer.Id);
+          // Mono's combo does not follow the list's position, which the device's combo shows.
+          comboDeliveryAddress.SelectedIndex = deliveryAddressBindingSource.Position;
           suspendEvents = false;
           if (ApplicationMode.UseSurveys && !ApplicationMode.UseRoute)
           {

@@ -252,6 +252,8 @@ namespace SollaVan.UI
             this.dgcsStock.ReadOnly = true;
             this.dgtsProduct.GridColumnStyles.Add(dgcsStock);
             
+            // Mono's BindingSource names its list after the item type.
+            this.dgtsProduct.MappingName = typeof(RowView).Name;
             this.gridProducts.TableStyles.Add(this.dgtsProduct);
             // A stored width of -1 or less means none saved yet; the default is a share of the
             // grid width and is written back so later opens reuse it.
@@ -308,6 +310,9 @@ namespace SollaVan.UI
         {
             Cursor.Current = Cursors.WaitCursor;
             Application.DoEvents();
+            // Mono's DataGrid takes a current row only once its window exists, as it does on the
+            // device from the start; Mono also drops the window when the dialog closes.
+            this.gridProducts.Handle.ToString();
             this.DialogRes = DialogResult.None;
             this.DontStartSearch = true;
             this.tbQuickSearch.Text = string.Empty;

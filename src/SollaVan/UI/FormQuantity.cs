@@ -46,6 +46,10 @@ namespace SollaVan.UI
 		public FormQuantity()
 		{
 			InitializeComponent();
+			// Mono's NumericUpDown drops the first typed change after a value that left its text
+			// as it was; a real change of the text here lets it take the user's first entry.
+			numKol.Value = numUpak.Value = 1;
+			numKol.Value = numUpak.Value = 0;
 		}
 
 

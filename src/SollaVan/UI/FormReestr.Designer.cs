@@ -505,9 +505,13 @@ namespace SollaVan.UI
             ((System.ComponentModel.ISupportInitialize)(this.dsOrdersBindingSource)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.dsRoutesBindingSource)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.dsPlatByDocBindingSource)).EndInit();
-            // Mono refuses Sort while a BindingSource is being initialised.
+            // Mono refuses Sort while a BindingSource is being initialised. Its DataGrid also offers
+            // a row for adding, which the device's DataGrid has not.
             this.dsPaymentsBindingSource.Sort = "NDoc";
             this.dsOrdersBindingSource.Sort = "NDoc";
+            this.dsPaymentsBindingSource.AllowNew = false;
+            this.dsOrdersBindingSource.AllowNew = false;
+            this.dsRoutesBindingSource.AllowNew = false;
             this.ResumeLayout(false);
         }
 

@@ -323,7 +323,7 @@ namespace SollaVan.UI
                 Cursor.Current = Cursors.Default;
                 if (formOnce.ShowDialog() != DialogResult.OK)
                 {
-                    Application.Exit();
+                    Environment.Exit(0);
                 }
                 formOnce.Dispose();
                 Cursor.Current = Cursors.WaitCursor;
@@ -575,6 +575,13 @@ namespace SollaVan.UI
                 statusBarReestr.Text = "Фильтр по сроку оплаты " + ((DateTime)reestrState.Filter.DueDate).ToShortDateString();
             else
                 statusBarReestr.Text = string.Empty;
+
+            // Mono's DataGrid looks a table style up by the type name of the list's items, which is
+            // the same for these lists, so the style of the view shown takes that name.
+            gridReestr.DataSource = null;
+            dgtsOrders.MappingName = reestrState.Orders ? typeof(DataRowView).Name : "dtOrders";
+            dgtsPayments.MappingName = reestrState.Payments ? typeof(DataRowView).Name : "dtCash";
+            dgtsPlatByDoc.MappingName = reestrState.PlatByDoc ? typeof(RowView).Name : reestrState.RoutePoints ? typeof(DataRowView).Name : string.Empty;
 
             switch (reestrState.View)
             {
@@ -975,8 +982,9 @@ namespace SollaVan.UI
 
         private void ShowInfo(bool needGetCurrentRow)
         {
-            // Reselecting the current row makes the grid highlight it after a rebind.
-            if (gridReestr.CurrentRowIndex != -1)
+            // Reselecting the current row makes the grid highlight it after a rebind. The list's
+            // position tells whether there is a row: Mono's DataGrid reports row 0 for an empty list.
+            if (gridReestr.DataSource is BindingSource list && list.Position != -1)
                 gridReestr.Select(gridReestr.CurrentRowIndex);
 
             dsOrders.dtOrdersRow selectedOrder = null;
@@ -1071,7 +1079,7 @@ namespace SollaVan.UI
 
         private void ChangeEnabledInMainMenu()
         {
-            bool GridHasItems = gridReestr.CurrentRowIndex != -1;
+            bool GridHasItems = gridReestr.DataSource is BindingSource list && list.Position != -1;
 
             // The "new" item is always available for payments. For orders it is off in route mode.
             // Otherwise it follows the view being a document list.

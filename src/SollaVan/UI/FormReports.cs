@@ -141,7 +141,8 @@ namespace SollaVan.UI
             // 
             this.dataGridTableStyle1.GridColumnStyles.Add(this.dataGridTextBoxColumn1);
             this.dataGridTableStyle1.GridColumnStyles.Add(this.dataGridTextBoxColumn2);
-            this.dataGridTableStyle1.MappingName = "dtSummaBySubject";
+            // Mono's BindingSource names its list after the item type, not the table.
+            this.dataGridTableStyle1.MappingName = typeof(System.Data.DataRowView).Name;
             // 
             // dataGridTextBoxColumn1
             // 

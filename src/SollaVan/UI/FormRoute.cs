@@ -182,7 +182,7 @@ namespace SollaVan.UI
             // 
             this.btnMakePlatByDoc.Location = new System.Drawing.Point(7, 157);
             this.btnMakePlatByDoc.Name = "btnMakePlatByDoc";
-            this.btnMakePlatByDoc.Size = new System.Drawing.Size(133, 20);
+            this.btnMakePlatByDoc.Size = new System.Drawing.Size(133, 22);
             this.btnMakePlatByDoc.TabIndex = 37;
             this.btnMakePlatByDoc.Text = "Отгрузки";
             this.btnMakePlatByDoc.Click += new System.EventHandler(this.btnMakePlatByDoc_Click);
@@ -191,7 +191,7 @@ namespace SollaVan.UI
             // 
             this.btnMakePayment.Location = new System.Drawing.Point(7, 131);
             this.btnMakePayment.Name = "btnMakePayment";
-            this.btnMakePayment.Size = new System.Drawing.Size(133, 20);
+            this.btnMakePayment.Size = new System.Drawing.Size(133, 22);
             this.btnMakePayment.TabIndex = 36;
             this.btnMakePayment.Text = "Новый платеж";
             this.btnMakePayment.Click += new System.EventHandler(this.btnMakePayment_Click);
@@ -200,7 +200,7 @@ namespace SollaVan.UI
             // 
             this.btnMakeOrder.Location = new System.Drawing.Point(7, 105);
             this.btnMakeOrder.Name = "btnMakeOrder";
-            this.btnMakeOrder.Size = new System.Drawing.Size(133, 20);
+            this.btnMakeOrder.Size = new System.Drawing.Size(133, 22);
             this.btnMakeOrder.TabIndex = 35;
             this.btnMakeOrder.Text = "Новый заказ";
             this.btnMakeOrder.Click += new System.EventHandler(this.btnMakeOrder_Click);
@@ -278,7 +278,7 @@ namespace SollaVan.UI
             // 
             this.btnOrderDelete.Location = new System.Drawing.Point(163, 219);
             this.btnOrderDelete.Name = "btnOrderDelete";
-            this.btnOrderDelete.Size = new System.Drawing.Size(70, 20);
+            this.btnOrderDelete.Size = new System.Drawing.Size(70, 22);
             this.btnOrderDelete.TabIndex = 3;
             this.btnOrderDelete.Text = "Удалить";
             this.btnOrderDelete.Click += new System.EventHandler(this.btnOrderDelete_Click);
@@ -287,7 +287,7 @@ namespace SollaVan.UI
             // 
             this.btnOrderEdit.Location = new System.Drawing.Point(85, 219);
             this.btnOrderEdit.Name = "btnOrderEdit";
-            this.btnOrderEdit.Size = new System.Drawing.Size(72, 20);
+            this.btnOrderEdit.Size = new System.Drawing.Size(72, 22);
             this.btnOrderEdit.TabIndex = 2;
             this.btnOrderEdit.Text = "Изменить";
             this.btnOrderEdit.Click += new System.EventHandler(this.btnOrderEdit_Click);
@@ -296,7 +296,7 @@ namespace SollaVan.UI
             // 
             this.btnOrderNew.Location = new System.Drawing.Point(7, 219);
             this.btnOrderNew.Name = "btnOrderNew";
-            this.btnOrderNew.Size = new System.Drawing.Size(72, 20);
+            this.btnOrderNew.Size = new System.Drawing.Size(72, 22);
             this.btnOrderNew.TabIndex = 1;
             this.btnOrderNew.Text = "Новый";
             this.btnOrderNew.Click += new System.EventHandler(this.btnOrderNew_Click);
@@ -333,7 +333,7 @@ namespace SollaVan.UI
             // 
             this.btnPaymentDelete.Location = new System.Drawing.Point(163, 219);
             this.btnPaymentDelete.Name = "btnPaymentDelete";
-            this.btnPaymentDelete.Size = new System.Drawing.Size(70, 20);
+            this.btnPaymentDelete.Size = new System.Drawing.Size(70, 22);
             this.btnPaymentDelete.TabIndex = 6;
             this.btnPaymentDelete.Text = "Удалить";
             this.btnPaymentDelete.Click += new System.EventHandler(this.btnPaymentDelete_Click);
@@ -342,7 +342,7 @@ namespace SollaVan.UI
             // 
             this.btnPaymentEdit.Location = new System.Drawing.Point(85, 219);
             this.btnPaymentEdit.Name = "btnPaymentEdit";
-            this.btnPaymentEdit.Size = new System.Drawing.Size(72, 20);
+            this.btnPaymentEdit.Size = new System.Drawing.Size(72, 22);
             this.btnPaymentEdit.TabIndex = 5;
             this.btnPaymentEdit.Text = "Изменить";
             this.btnPaymentEdit.Click += new System.EventHandler(this.btnPaymentEdit_Click);
@@ -351,7 +351,7 @@ namespace SollaVan.UI
             // 
             this.btnPaymentNew.Location = new System.Drawing.Point(7, 219);
             this.btnPaymentNew.Name = "btnPaymentNew";
-            this.btnPaymentNew.Size = new System.Drawing.Size(72, 20);
+            this.btnPaymentNew.Size = new System.Drawing.Size(72, 22);
             this.btnPaymentNew.TabIndex = 4;
             this.btnPaymentNew.Text = "Новый";
             this.btnPaymentNew.Click += new System.EventHandler(this.btnPaymentNew_Click);
@@ -453,6 +453,12 @@ namespace SollaVan.UI
             this.dgcsOrderPrim.MappingName = "Prim"; this.dgcsOrderPrim.ReadOnly = true; 
             dgtsRouteOrder.GridColumnStyles.Add(this.dgcsOrderPrim);
 
+            // Mono's BindingSource names its list after the item type. Its DataGrid takes a
+            // current row only once its window exists, as it does on the device from the start.
+            dgtsRouteOrder.MappingName = typeof(RowView).Name;
+            dgtsRoutePayment.MappingName = typeof(RowView).Name;
+            gridRouteOrder.Handle.ToString();
+            gridRoutePayment.Handle.ToString();
             gridRouteOrder.TableStyles.Add(this.dgtsRouteOrder);
 
 
@@ -947,26 +953,33 @@ namespace SollaVan.UI
         //---- Заказы и Платежи -------------------------------
         private void RebuildResultSetOrder()
         {
+            // Mono's DataGrid moves to a new list's first row before it has made rows for it, so
+            // the grid lets go of the list while it is replaced.
+            gridRouteOrder.DataSource = null;
             bsRoutePointOrder.DataSource = pointAction.GetRouteOrderResultSet().ResultSetView;
+            gridRouteOrder.DataSource = bsRoutePointOrder;
             // After a rebind the current row is highlighted again so it matches the binding's
-            // position.
-            if (gridRouteOrder.CurrentRowIndex != -1)
-                gridRouteOrder.Select(gridRouteOrder.CurrentRowIndex);
+            // position. Here and below the binding source's Position tells the current row: it
+            // is -1 on an empty list, where Mono's DataGrid.CurrentRowIndex gives 0.
+            if (bsRoutePointOrder.Position != -1)
+                gridRouteOrder.Select(bsRoutePointOrder.Position);
         }
 
         //-----------------------------------------------------
         private void RebuildResultSetPayment()
         {
+            gridRoutePayment.DataSource = null;
             bsRoutePointPayment.DataSource = pointAction.GetRoutePaymentResultSet().ResultSetView;
-            if (gridRoutePayment.CurrentRowIndex != -1)
-                gridRoutePayment.Select(gridRoutePayment.CurrentRowIndex);
+            gridRoutePayment.DataSource = bsRoutePointPayment;
+            if (bsRoutePointPayment.Position != -1)
+                gridRoutePayment.Select(bsRoutePointPayment.Position);
         }
 
         //-----------------------------------------------------
         private void bsRoutePointOrder_CurrentChanged(object sender, EventArgs e)
         {
-            if (gridRouteOrder.CurrentRowIndex != -1)
-                gridRouteOrder.Select(gridRouteOrder.CurrentRowIndex);
+            if (bsRoutePointOrder.Position != -1)
+                gridRouteOrder.Select(bsRoutePointOrder.Position);
             // Edit and Delete follow the selection. With no row selected they are disabled.
             SetEnabledInOrderPage();
         }
@@ -974,8 +987,8 @@ namespace SollaVan.UI
         //-----------------------------------------------------
         private void bsRoutePointPayment_CurrentChanged(object sender, EventArgs e)
         {
-            if (gridRoutePayment.CurrentRowIndex != -1)
-                gridRoutePayment.Select(gridRoutePayment.CurrentRowIndex);
+            if (bsRoutePointPayment.Position != -1)
+                gridRoutePayment.Select(bsRoutePointPayment.Position);
             SetEnabledInPaymentPage();
 
         }
@@ -997,7 +1010,7 @@ namespace SollaVan.UI
             else
             {
                 btnOrderNew.Enabled = true;
-                if (gridRouteOrder.CurrentRowIndex == -1)
+                if (bsRoutePointOrder.Position == -1)
                 {
                     btnOrderEdit.Enabled = false;
                     btnOrderDelete.Enabled = false;
@@ -1025,7 +1038,7 @@ namespace SollaVan.UI
             else
             {
                 btnPaymentNew.Enabled = true;
-                if (gridRoutePayment.CurrentRowIndex == -1)
+                if (bsRoutePointPayment.Position == -1)
                 {
                     btnPaymentEdit.Enabled = false;
                     btnPaymentDelete.Enabled = false;
@@ -1075,7 +1088,7 @@ namespace SollaVan.UI
             int position;
             // If there is no current row, the method returns while InProgress is still true and
             // the buttons are still disabled.
-            position = gridRouteOrder.CurrentRowIndex;
+            position = bsRoutePointOrder.Position;
             if (position == -1)
                 return;
             SqlCeUpdatableRecord row = ((SqlCeUpdatableRecord)(((RowView)(bsRoutePointOrder.Current)).UpdatableRecord));
@@ -1119,7 +1132,7 @@ namespace SollaVan.UI
             {
                 // The grid row index is used only to check whether a row is current. The real
                 // order id comes from the Id column of the bound record.
-                orderId = gridRouteOrder.CurrentRowIndex;
+                orderId = bsRoutePointOrder.Position;
                 if (orderId == -1)
                 {
                     RestoreEnabledInOrderPage();
@@ -1208,7 +1221,7 @@ namespace SollaVan.UI
             NotEnabledInPaymentPage();
 
             int position;
-            position = gridRoutePayment.CurrentRowIndex;
+            position = bsRoutePointPayment.Position;
             if (position == -1)
                 return;
 
@@ -1248,7 +1261,7 @@ namespace SollaVan.UI
                 paymentId = 0;
             else
             {
-                paymentId = gridRoutePayment.CurrentRowIndex;
+                paymentId = bsRoutePointPayment.Position;
                 if (paymentId == -1)
                 {
                     RestoreEnabledInPaymentPage();

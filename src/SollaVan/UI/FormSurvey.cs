@@ -408,10 +408,9 @@ namespace SollaVan.UI
 
         private void tbAnswer_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
         {
-            // Everything but digits is dropped, including the decimal separator and minus sign,
-            // and this runs for both StringAnsw and NumberAnsw since the same text box serves
-            // both.
-            if ( (!nonNumberEntered) && (("0123456789").IndexOf(e.KeyChar) == -1))
+            // For a number answer everything but digits is dropped, including the decimal
+            // separator and minus sign; a text answer in the same box takes any key.
+            if (question.AnswerType == AnswerType.NumberAnsw && (!nonNumberEntered) && (("0123456789").IndexOf(e.KeyChar) == -1))
                     e.Handled = true;
         }        
         #endregion
@@ -986,7 +985,7 @@ namespace SollaVan.UI
             // 
             this.btnNext.Location = new System.Drawing.Point(132, 5);
             this.btnNext.Name = "btnNext";
-            this.btnNext.Size = new System.Drawing.Size(104, 20);
+            this.btnNext.Size = new System.Drawing.Size(104, 22);
             this.btnNext.TabIndex = 0;
             this.btnNext.Text = ">";
             this.btnNext.Click += new System.EventHandler(this.btnNext_Click);
@@ -995,7 +994,7 @@ namespace SollaVan.UI
             // 
             this.btnPrev.Location = new System.Drawing.Point(5, 5);
             this.btnPrev.Name = "btnPrev";
-            this.btnPrev.Size = new System.Drawing.Size(104, 20);
+            this.btnPrev.Size = new System.Drawing.Size(104, 22);
             this.btnPrev.TabIndex = 1;
             this.btnPrev.Text = "<";
             this.btnPrev.Click += new System.EventHandler(this.btnPrev_Click);
