@@ -985,7 +985,7 @@ namespace SollaVan.UI
             // Reselecting the current row makes the grid highlight it after a rebind. The list's
             // position tells whether there is a row: Mono's DataGrid reports row 0 for an empty list.
             if (gridReestr.DataSource is BindingSource list && list.Position != -1)
-                gridReestr.Select(gridReestr.CurrentRowIndex);
+                gridReestr.Select(list.Position);
 
             dsOrders.dtOrdersRow selectedOrder = null;
             dsOrders.dtCashRow selectedPayment = null;
