@@ -44,6 +44,37 @@ namespace SollaVan.Tests
         {
             Data.Database.InsertUpdateDelete(new System.Data.SqlServerCe.SqlCeCommand(sql));
         }
+
+        /// <summary>The register as Splash opens it, with the database number already given.</summary>
+        internal static FormReestr OpenReestr()
+        {
+            FormReestr reestr = null;
+            int noBase = GlobalCache.I.NoBase;
+            GlobalCache.I.NoBase = 1;
+            try
+            {
+                NeedRefresh.ResetFlags();
+                Ui.Run(() =>
+                {
+                    reestr = new FormReestr();
+                    reestr.Show();
+                });
+            }
+            finally
+            {
+                GlobalCache.I.NoBase = noBase;
+            }
+            return reestr;
+        }
+
+        internal static void CloseReestr(FormReestr reestr)
+        {
+            if (reestr != null)
+            {
+                Ui.Answer(() => reestr.Close(), Ui.Reply(DialogResult.Yes));
+            }
+            GlobalCache.I.customerPoint = new CustomerPointId();
+        }
     }
 
     /// <summary>

@@ -26,7 +26,7 @@ namespace SollaVan.Tests
             FormReestr reestr = null;
             try
             {
-                reestr = OpenReestr();
+                reestr = App.OpenReestr();
                 Click(reestr, "miReestrPayment");
                 Assert.Equal("Платежи", reestr.Text);
                 GlobalCache.I.customerPoint.IdCustomer = 9001;
@@ -55,7 +55,7 @@ namespace SollaVan.Tests
             }
             finally
             {
-                CloseReestr(reestr);
+                App.CloseReestr(reestr);
                 RemoveCustomer(9001);
             }
         }
@@ -70,7 +70,7 @@ namespace SollaVan.Tests
             FormReestr reestr = null;
             try
             {
-                reestr = OpenReestr();
+                reestr = App.OpenReestr();
                 Click(reestr, "miReestrPayment");
                 int tied = Convert.ToInt32(App.Scalar("SELECT Id FROM Cash WHERE IdCustomer = 9011 AND Doc_Id = 9011"));
                 int exported = Convert.ToInt32(App.Scalar("SELECT Id FROM Cash WHERE IdCustomer = 9011 AND Status = 1"));
@@ -91,7 +91,7 @@ namespace SollaVan.Tests
             }
             finally
             {
-                CloseReestr(reestr);
+                App.CloseReestr(reestr);
                 RemoveCustomer(9011);
             }
         }
@@ -105,7 +105,7 @@ namespace SollaVan.Tests
             GlobalCache.I.EssentialPaySlipNumber = true;
             try
             {
-                reestr = OpenReestr();
+                reestr = App.OpenReestr();
                 Click(reestr, "miReestrPayment");
                 GlobalCache.I.customerPoint.IdCustomer = 9041;
                 bool enabledWithoutNumber = true;
@@ -137,7 +137,7 @@ namespace SollaVan.Tests
             {
                 GlobalCache.I.EssentialPaySlipNumber = false;
                 GlobalCache.I.LastPaySlipNumber = string.Empty;
-                CloseReestr(reestr);
+                App.CloseReestr(reestr);
                 RemoveCustomer(9041);
             }
         }
@@ -183,7 +183,7 @@ namespace SollaVan.Tests
             FormReestr reestr = null;
             try
             {
-                reestr = OpenReestr();
+                reestr = App.OpenReestr();
                 Click(reestr, "miPlatByDoc");
                 Assert.Equal(Strings.Debitorka, reestr.Text);
                 Assert.Equal(700m, Debt(reestr, 9002));
@@ -254,7 +254,7 @@ namespace SollaVan.Tests
             }
             finally
             {
-                CloseReestr(reestr);
+                App.CloseReestr(reestr);
                 Exec("DELETE FROM Subject WHERE Id = 9002");
                 RemoveCustomer(9002);
             }
@@ -294,7 +294,7 @@ namespace SollaVan.Tests
             FormReestr reestr = null;
             try
             {
-                reestr = OpenReestr();
+                reestr = App.OpenReestr();
                 BindingSource payments = Ui.Field<BindingSource>(reestr, "dsPaymentsBindingSource");
                 StatusBar statusBar = Ui.Field<StatusBar>(reestr, "statusBarReestr");
                 Click(reestr, "miReestrOrder");
@@ -349,7 +349,7 @@ namespace SollaVan.Tests
             }
             finally
             {
-                CloseReestr(reestr);
+                App.CloseReestr(reestr);
                 GlobalCache.I.ShowDefaultStatusBar = true;
                 Services.SaveAppOptions("ShowDefaultStatusBar", "True", true);
                 Exec("DELETE FROM Subject WHERE Id = 9004");
@@ -433,37 +433,6 @@ namespace SollaVan.Tests
         private static string Total(dsReports.dtSummaBySubjectDataTable table)
         {
             return table.Rows.Cast<dsReports.dtSummaBySubjectRow>().Sum(r => r.SummaBySubject).ToString("C");
-        }
-
-        /// <summary>The register as Splash opens it, with the database number already given.</summary>
-        private static FormReestr OpenReestr()
-        {
-            FormReestr reestr = null;
-            int noBase = GlobalCache.I.NoBase;
-            GlobalCache.I.NoBase = 1;
-            try
-            {
-                NeedRefresh.ResetFlags();
-                Ui.Run(() =>
-                {
-                    reestr = new FormReestr();
-                    reestr.Show();
-                });
-            }
-            finally
-            {
-                GlobalCache.I.NoBase = noBase;
-            }
-            return reestr;
-        }
-
-        private static void CloseReestr(FormReestr reestr)
-        {
-            if (reestr != null)
-            {
-                Ui.Answer(() => reestr.Close(), Ui.Reply(DialogResult.Yes));
-            }
-            GlobalCache.I.customerPoint = new CustomerPointId();
         }
 
         /// <summary>The user's click on a menu item of a form.</summary>

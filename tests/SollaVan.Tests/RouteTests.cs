@@ -26,7 +26,7 @@ namespace SollaVan.Tests
             FormReestr reestr = null;
             try
             {
-                reestr = OpenReestr();
+                reestr = App.OpenReestr();
                 Assert.Equal("Маршруты", reestr.Text);
                 Assert.Equal(new[] { "7002 Клиент 7002 Адрес 7002 100 ", "7001 Клиент 7001 Адрес 7001 100 " }, Routes(reestr));
 
@@ -53,7 +53,7 @@ namespace SollaVan.Tests
             }
             finally
             {
-                CloseReestr(reestr);
+                App.CloseReestr(reestr);
                 RemoveAll();
             }
         }
@@ -119,7 +119,7 @@ namespace SollaVan.Tests
             FormReestr reestr = null;
             try
             {
-                reestr = OpenReestr();
+                reestr = App.OpenReestr();
                 Assert.True(ApplicationMode.ExactRouteExecution);
                 Select(reestr, 7022);
                 Assert.True(CanWorkHere(reestr));
@@ -141,7 +141,7 @@ namespace SollaVan.Tests
             }
             finally
             {
-                CloseReestr(reestr);
+                App.CloseReestr(reestr);
                 RemoveAll();
             }
         }
@@ -154,7 +154,7 @@ namespace SollaVan.Tests
             FormReestr reestr = null;
             try
             {
-                reestr = OpenReestr();
+                reestr = App.OpenReestr();
                 Assert.True(F<MenuItem>(reestr, "miActionCenter").Enabled);
                 GlobalCache.I.customerPoint = new CustomerPointId { IdCustomer = 7031, IdAddress = 7031 };
                 var seen = new List<string>();
@@ -194,7 +194,7 @@ namespace SollaVan.Tests
             }
             finally
             {
-                CloseReestr(reestr);
+                App.CloseReestr(reestr);
                 RemoveAll();
             }
         }
@@ -258,7 +258,7 @@ namespace SollaVan.Tests
             FormReestr reestr = null;
             try
             {
-                reestr = OpenReestr();
+                reestr = App.OpenReestr();
                 GlobalCache.I.customerPoint = new CustomerPointId { IdCustomer = 7061, IdAddress = 7061 };
                 var seen = new List<string>();
                 List<string> messages = Answer(() => Click(reestr, "miNew"), Later(f =>
@@ -294,7 +294,7 @@ namespace SollaVan.Tests
             }
             finally
             {
-                CloseReestr(reestr);
+                App.CloseReestr(reestr);
                 RemoveAll();
             }
         }
@@ -310,7 +310,7 @@ namespace SollaVan.Tests
             try
             {
                 GlobalCache.I.OdometerCounter = 0;
-                reestr = OpenReestr();
+                reestr = App.OpenReestr();
                 Assert.Contains(F<MenuItem>(reestr, "miSaveOdometer"), F<MenuItem>(reestr, "miService").MenuItems.Cast<MenuItem>());
                 List<string> messages = Answer(() => Click(reestr, "miSaveOdometer"), Later(f =>
                 {
@@ -353,7 +353,7 @@ namespace SollaVan.Tests
             }
             finally
             {
-                CloseReestr(reestr);
+                App.CloseReestr(reestr);
                 RemoveAll();
                 GlobalCache.I.UseOdometer = useOdometer;
                 GlobalCache.I.OdometerCounter = counter;
@@ -514,37 +514,6 @@ namespace SollaVan.Tests
                 BindingSource source = F<BindingSource>(reestr, "dsRoutesBindingSource");
                 source.Position = source.Find("Id", id);
             });
-        }
-
-        /// <summary>The register as Splash opens it, with the database number already given.</summary>
-        private static FormReestr OpenReestr()
-        {
-            FormReestr reestr = null;
-            int noBase = GlobalCache.I.NoBase;
-            GlobalCache.I.NoBase = 1;
-            try
-            {
-                NeedRefresh.ResetFlags();
-                Ui.Run(() =>
-                {
-                    reestr = new FormReestr();
-                    reestr.Show();
-                });
-            }
-            finally
-            {
-                GlobalCache.I.NoBase = noBase;
-            }
-            return reestr;
-        }
-
-        private static void CloseReestr(FormReestr reestr)
-        {
-            if (reestr != null)
-            {
-                Ui.Answer(() => reestr.Close(), Ui.Reply(DialogResult.Yes));
-            }
-            GlobalCache.I.customerPoint = new CustomerPointId();
         }
 
         /// <summary>The user's click on a menu item (on the UI thread).</summary>
