@@ -28,6 +28,7 @@
 #define ERROR_NO_MORE_FILES 18
 #define ERROR_GEN_FAILURE 31
 #define ERROR_FILE_EXISTS 80
+#define ERROR_INVALID_PARAMETER 87
 #define ERROR_INSUFFICIENT_BUFFER 122
 #define ERROR_INTERNET_TIMEOUT 12002
 #define ERROR_INTERNET_EXTENDED_ERROR 12003
@@ -313,7 +314,8 @@ void *InternetOpen(const char *lpszAgent, uint32_t dwAccessType, const char *lps
     return (void *)add(SESSION, NULL)->id;
 }
 
-/* Connects and logs in; the remote folder is then the login folder. */
+/* Connects and logs in; the remote folder is then the login folder. A missing server name is an
+   invalid parameter. */
 void *InternetConnect(void *hInternet, const char *lpszServerName, int32_t nServerPort,
     const char *lpszUserName, const char *lpszPassword, int32_t dwService, int32_t dwFlags,
     int32_t dwContext)
@@ -324,6 +326,8 @@ void *InternetConnect(void *hInternet, const char *lpszServerName, int32_t nServ
 
     if (s == NULL)
         return failHandle(ERROR_INVALID_HANDLE);
+    if (lpszServerName == NULL || *lpszServerName == '\0')
+        return failHandle(ERROR_INVALID_PARAMETER);
     c = add(CONNECTION, s);
     c->curl = curl_easy_init();
     c->server = malloc(strlen(lpszServerName) + 20);

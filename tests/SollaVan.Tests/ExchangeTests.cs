@@ -162,8 +162,7 @@ namespace SollaVan.Tests
                 Assert.EndsWith("\nINSERT INTO Nowhere (Id) VALUES (1)", messages[1]);
                 Assert.Equal(new[] { "Импортировано 1 из 3 файл(а, ов)", "Ошибка в файле \"a6000.sql\"" }, texts);
                 Assert.Equal(new[] { "a6000.sql", "B6000.sql" }, Directory.GetFiles(importDir, "*6000.sql").Select(Path.GetFileName).OrderBy(n => n));
-                Assert.Equal(2, App.Scalar("SELECT COUNT(*) FROM Subject WHERE Id IN (6003, 6005)"));
-                Assert.Equal(2, App.Scalar("SELECT COUNT(*) FROM Subject WHERE Id BETWEEN 6000 AND 6999"));
+                Assert.Equal(6005, App.Scalar("SELECT Id FROM Subject WHERE Id BETWEEN 6000 AND 6999"));
             }
             finally
             {
@@ -189,6 +188,7 @@ namespace SollaVan.Tests
                 }, Step(DialogResult.OK), Step(DialogResult.OK));
                 Assert.Equal(new[] { "В точке маршрута адрес и клиент не могут быть пустыми одновременно\nКод точки 6002\n" }, messages);
                 Assert.Equal(new[] { "Импортировано 1 из 1 файл(а, ов)", "Импорт выполняется" }, texts);
+                Assert.Equal(0, App.Scalar("SELECT COUNT(*) FROM RoutePoint WHERE Id = 6002"));
             }
             finally
             {
@@ -200,7 +200,7 @@ namespace SollaVan.Tests
         public void ExportPacksOrdersLinesAndPaymentsAndMarksThemExported()
         {
             App.Start();
-            string now = DateTime.Today.AddHours(9.25).ToString("yyyy-MM-dd HH:mm");
+            string now = DateTime.Today.AddHours(20.25).ToString("yyyy-MM-dd HH:mm");
             foreach (int n in new[] { 6001, 6002 })
             {
                 App.Execute("INSERT INTO [Order] (NDoc, DateDoc, DateDelivery, IdCustomer, IdTypePayment, PercentDiscount, [RowCount], IdCurrency, SummaCurrency, Summa, Prim, Status, IdDeliveryAddress, IdPrice)"
@@ -227,12 +227,12 @@ namespace SollaVan.Tests
                         Func<string, string[]> lines = name => new StreamReader(zip.GetInputStream(zip.GetEntry(name + stamp + ".txt")), cp1251)
                             .ReadToEnd().Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                         Assert.Equal(new[] { "IDBASE;ID;NDOC;DATEDOC;DATEDELIVERY;IDCUSTOMER;IDPAYMENT;PERCENTDISCOUNT;NPRICE;ROWCOUNT;IDCURRENCY;SUMMACURRENCY;SUMMA;PRIM;IDDELIVERYADDRESS;" }
-                            .Concat(new[] { 0, 1 }.Select(i => "6000;" + ids[i] + ";" + (6001 + i) + ";" + date + " 09:15;" + date + ";6001;1;0;0;1;0;0;21;Срочно;6002;")),
+                            .Concat(new[] { 0, 1 }.Select(i => "6000;" + ids[i] + ";" + (6001 + i) + ";" + date + " 20:15;" + date + ";6001;1;0;0;1;0;0;21;Срочно;6002;")),
                             lines("Order_").OrderBy(l => l.StartsWith("6000;") ? l : ""));
                         Assert.Equal(new[] { "IDORDER;IDPRODUCT;QUANTITY;PRICE;" }.Concat(ids.Select(id => id + ";6003;2;" + 10.5m + ";")),
                             lines("OrderItem_").OrderBy(l => char.IsDigit(l[0]) ? l : ""));
                         Assert.Equal(new[] { "IDBASE;ID;DOC_ID;DOC_IDOWNER;DOC_IDINOWNER;NDOC;DATEDOC;IDCUSTOMER;IDDELIVERYADDRESS;IDCURRENCY;SUMMACURRENCY;SUMMA;IDSUBJECT;PAYSLIP;",
-                            "6000;" + App.Scalar("SELECT Id FROM Cash WHERE NDoc = 6001") + ";0;0;0;6001;" + date + " 09:15;6001;0;0;0;" + 7.5m + ";0;000123;" }, lines("Cash_"));
+                            "6000;" + App.Scalar("SELECT Id FROM Cash WHERE NDoc = 6001") + ";0;0;0;6001;" + date + " 20:15;6001;0;0;0;" + 7.5m + ";0;000123;" }, lines("Cash_"));
                     }
                     Assert.Empty(Directory.GetFiles(exportDir, "*.txt"));
                     Assert.Equal(2, App.Scalar("SELECT COUNT(*) FROM [Order] WHERE NDoc IN (6001, 6002) AND Status = 1"));

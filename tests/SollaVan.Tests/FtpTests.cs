@@ -141,7 +141,7 @@ namespace SollaVan.Tests
         }
 
         [Fact]
-        public void ImportWithAWrongPasswordShowsTheConnectionErrorAndOffersToGoOn()
+        public void ImportWithAWrongPasswordOrNoServerShowsTheConnectionErrorAndOffersToGoOn()
         {
             WithFtp("wrong", (form, config) =>
             {
@@ -149,6 +149,16 @@ namespace SollaVan.Tests
                     Ui.Reply(DialogResult.Yes), Ui.Reply(DialogResult.OK), Ui.Reply(DialogResult.No));
                 Assert.Equal(new[] { "Получить файлы с FTP-сервера?", "Невозможно установить соединение с сервером.", "Файлы не получены.\nПродолжить импорт?" }, messages);
                 Assert.Equal(12014, MarshalError.Code);
+
+                Ui.Answer(() => Ui.Field<MenuItem>(form, "miOptionsFTP").PerformClick(), f =>
+                {
+                    Ui.Field<TextBox>(f, "tbServerImp").Text = "";
+                    Ui.Field<MenuItem>(f, "miSave").PerformClick();
+                });
+                messages = Ui.Answer(() => Ui.Field<MenuItem>(form, "miImport").PerformClick(),
+                    Ui.Reply(DialogResult.Yes), Ui.Reply(DialogResult.OK), Ui.Reply(DialogResult.No));
+                Assert.Equal(new[] { "Получить файлы с FTP-сервера?", "Невозможно установить соединение с сервером.", "Файлы не получены.\nПродолжить импорт?" }, messages);
+                Assert.Equal(87, MarshalError.Code);
             });
         }
 

@@ -107,12 +107,14 @@ namespace SollaVan.Tests
                 Assert.Equal("Склад", read.DeliveryAddress);
                 Assert.Equal("Наличные", read.NameTypePayment);
 
+                App.Execute("UPDATE [Order] SET DateDoc = '" + DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd") + "' WHERE Id = " + id);
                 Order copy = new Order(id, DocActions.Copy);
                 Assert.True(Services.RecomputeStock(copy));
                 Assert.Equal(52m, Stock(8101));
                 Assert.True(copy.Create());
                 Assert.Equal(4300m, Convert.ToDecimal(App.Scalar("SELECT CurrentSaldo FROM Customer WHERE Id = 8101")));
                 Assert.Equal(DateTime.Today.AddDays(1), Convert.ToDateTime(App.Scalar("SELECT DateDelivery FROM [Order] WHERE Id = " + LastOrder())));
+                Assert.Equal(DateTime.Today, Convert.ToDateTime(App.Scalar("SELECT DateDoc FROM [Order] WHERE Id = " + LastOrder())).Date);
 
                 Assert.True(new Order(LastOrder(), DocActions.Read).Delete());
                 Assert.True(new Order(id, DocActions.Read).Delete());
@@ -240,6 +242,7 @@ namespace SollaVan.Tests
                 Assert.Equal(495m, Convert.ToDecimal(App.Scalar("SELECT Summa FROM [Order] WHERE Id = " + id)));
                 Assert.Equal(99m, Convert.ToDecimal(App.Scalar("SELECT Price FROM OrderItem WHERE IdProduct = 8103 AND IdOrder = " + id)));
                 Assert.Equal(1, Convert.ToInt32(App.Scalar("SELECT COUNT(*) FROM OrderItem WHERE IdOrder = " + id)));
+                Assert.Equal(50m, Stock(8102));
             }
             finally
             {

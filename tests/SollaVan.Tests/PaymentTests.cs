@@ -186,6 +186,8 @@ namespace SollaVan.Tests
                 reestr = App.OpenReestr();
                 Click(reestr, "miPlatByDoc");
                 Assert.Equal(Strings.Debitorka, reestr.Text);
+                MenuItem newPayment = Ui.Field<MenuItem>(reestr, "miNew");
+                Assert.Equal("Новый платеж True", newPayment.Text + " " + newPayment.Enabled);
                 Assert.Equal(700m, Debt(reestr, 9002));
                 Ui.Answer(() => Tap(reestr, "miFilterPaymentDate"), f =>
                 {

@@ -25,6 +25,8 @@ namespace SollaVan.Business
 
         private static SqlCeTransaction _importTransaction;
 
+        internal static SqlCeTransaction Transaction { get { return _importTransaction; } }
+
         private static bool _stringsLoaded;
 
         public static event EventHandler ImportDoneEvent;
@@ -114,7 +116,7 @@ namespace SollaVan.Business
             // WarningMessage may already have loaded the file; loading again would read it twice.
             if (!_stringsLoaded) LoadImportStrings();
 
-            var statement = Database.InsertBatchValues(line, IsSystemSQL, importProgressBar);
+            var statement = Database.InsertBatchValues(line, IsSystemSQL, importProgressBar, _importTransaction);
 
             // Buffers are reset so the next call reads the following file.
             _warningMessage = string.Empty;
@@ -140,6 +142,7 @@ namespace SollaVan.Business
                 // Runs before Commit so documents imported with a null Note end up with an empty
                 // string.
                 command = new SqlCeCommand("update Document set Note = '' where Note is null");
+                command.Transaction = _importTransaction;
                 Database.InsertUpdateDelete(command);
             }
             finally

@@ -102,6 +102,7 @@ namespace SollaVan.Business
             {
                 SetTomorrowDateDelivery();
                 ClearIdDoc();
+                _dateDoc = DateTime.Now;
             }
         }
 

@@ -788,7 +788,10 @@ namespace SollaVan.Business
                     {
                         if (detailsData.Price == 0)
                         {
+                            SafeStock(detailsData.IdProduct, detailsData.Stock, null);
                             _order.DeleteOrderDetails(detailsData);
+                            SetNewStock(_order.CurrentStock, null);
+                            NeedRefresh.Products = true;
                         }
                         else
                         {
@@ -1159,6 +1162,7 @@ namespace SollaVan.Business
                 bool result = true;
                 int resultCode = -1;
                 cmd = new SqlCeCommand("SELECT IdCustomer, IdAddress, Code FROM RoutePoint");
+                cmd.Transaction = Import.Transaction;
                 ArrayList rows = SollaVan.Data.Database.ReadValues(cmd, 0);
                 foreach (object[] row in rows)
                 {

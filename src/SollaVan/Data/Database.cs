@@ -103,10 +103,10 @@ namespace SollaVan.Data
         }
         /// <summary>
         /// Runs each line as its own SQL statement. System batches skip failing lines. Other
-        /// batches stop at the first failing line, report it and return false, with earlier lines
-        /// already applied.
+        /// batches run in the given transaction, if any, and stop at the first failing line,
+        /// report it and return false.
         /// </summary>
-        internal static bool InsertBatchValues(List<string> lines, bool IsSystemSQL, System.Windows.Forms.ProgressBar progressBar)
+        internal static bool InsertBatchValues(List<string> lines, bool IsSystemSQL, System.Windows.Forms.ProgressBar progressBar, SqlCeTransaction transaction = null)
         {
             SqlCeCommand command = null;
             if (progressBar != null)
@@ -153,6 +153,7 @@ namespace SollaVan.Data
                 {
                     command = new SqlCeCommand();
                     command.Connection = GlobalCache.I.Connection;
+                    command.Transaction = transaction;
                     foreach (string line in lines)
                     {
                         recordCounter++;

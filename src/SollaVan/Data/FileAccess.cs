@@ -434,7 +434,7 @@ namespace SollaVan.Data
                         builder.Append(";");
                         // "hh" is a 12-hour clock with no AM/PM, so 14:30 and 02:30 both come out
                         // as "02:30".
-                        builder.Append(drOrder.GetDateTime(num3).ToString("dd.MM.yyyy hh:mm"));
+                        builder.Append(drOrder.GetDateTime(num3).ToString("dd.MM.yyyy HH:mm"));
                         builder.Append(";");
                         builder.Append(drOrder.GetDateTime(num4).ToString("dd.MM.yyyy"));
                         builder.Append(";");
@@ -527,7 +527,7 @@ namespace SollaVan.Data
                         builder.Append(";");
                         builder.Append(drPayment.GetInt32(num17));
                         builder.Append(";");
-                        builder.Append(drPayment.GetDateTime(num18).ToString("dd.MM.yyyy hh:mm"));
+                        builder.Append(drPayment.GetDateTime(num18).ToString("dd.MM.yyyy HH:mm"));
                         builder.Append(";");
                         builder.Append(drPayment.GetInt32(num19));
                         builder.Append(";");

@@ -142,10 +142,14 @@ namespace SollaVan.UI
 						consistent = false;
 					}
 					// Commit happens only when every found file succeeded. A single failure leaves
-					// the whole import rolled back.
+					// the whole import rolled back, and so does data that fails the check.
 					if (consistent && countImport == Business.Import.CountFiles){
 						Business.Import.Commit();
 						this.labelInfo.Text = "Импорт успешно завершен";
+					}
+					else
+					{
+						Business.Import.Dispose();
 					}
 					Business.Import.ImportDone();
 					// The refresh flags are reset whenever at least one file loaded, even if the

@@ -1081,9 +1081,9 @@ namespace SollaVan.UI
         {
             bool GridHasItems = gridReestr.DataSource is BindingSource list && list.Position != -1;
 
-            // The "new" item is always available for payments. For orders it is off in route mode.
-            // Otherwise it follows the view being a document list.
-            if (reestrState.Payments)
+            // The "new" item is always available for payments, the debtors' view included. For
+            // orders it is off in route mode. Otherwise it follows the view being a document list.
+            if (reestrState.Payments || reestrState.PlatByDoc)
                 miNew.Enabled = true;       // для платежей новый всегда, независимо от режима программы
             else
                 if (ApplicationMode.UseRoute)
