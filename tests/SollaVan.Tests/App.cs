@@ -183,6 +183,24 @@ namespace SollaVan.Tests
             return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
         }
 
+        /// <summary>A tap on a row of a grid (or below its rows), as the stylus gives it: the mouse goes down and up in its first column.</summary>
+        internal static void Tap(DataGrid grid, int row)
+        {
+            System.Drawing.Rectangle cell = grid.GetCellBounds(0, 0);
+            MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, cell.X + 2, cell.Y + row * cell.Height + 2, 0);
+            try
+            {
+                foreach (string handler in new[] { "OnMouseDown", "OnMouseUp" })
+                {
+                    typeof(Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { e });
+                }
+            }
+            catch (TargetInvocationException error)
+            {
+                ExceptionDispatchInfo.Capture(error.InnerException).Throw();
+            }
+        }
+
         /// <summary>Calls a private handler of a form, as the control it is wired to would.</summary>
         internal static void Click(object owner, string handler)
         {

@@ -144,17 +144,29 @@ namespace SollaVan.Tests
                     reestr.Show();
                 });
                 GlobalCache.I.customerPoint.IdCustomer = 8101;
-                Ui.Answer(() => Ui.Field<MenuItem>(reestr, "miNew").PerformClick(), f =>
+                int tapped = -1;
+                Ui.Answer(() => Ui.Field<MenuItem>(reestr, "miNew").PerformClick(), f => f.BeginInvoke((Action)(() =>
                 {
-                    OrderDetails od = new OrderDetails();
-                    od.Product.idProduct = 8103;
-                    od.RowPrice = 90;
-                    od.Quantity = 10;
-                    Ui.Field<Order>(f, "currOrder").AddOrderDetails(od);
+                    // two lines, each added as the picker adds it and the form then shows it
+                    foreach (int product in new[] { 8103, 8101 })
+                    {
+                        OrderDetails od = new OrderDetails();
+                        od.Product.idProduct = product;
+                        od.RowPrice = 90;
+                        od.Quantity = 10;
+                        Ui.Field<Order>(f, "currOrder").AddOrderDetails(od);
+                        f.GetType().GetMethod("UpdateForm", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(f, null);
+                    }
+                    Ui.Field<TabControl>(f, "tabControlOrder").SelectedIndex = 1;
+                    Ui.Tap(Ui.Field<DataGrid>(f, "gridOrderDetails"), 1);
+                    tapped = Ui.Field<BindingSource>(f, "orderItemBindingSource").Position;
+                    Ui.Click(f, "btnDeleteProduct_Click");
                     Ui.Field<MenuItem>(f, "miSave").PerformClick();
-                });
+                })), Ui.Reply(DialogResult.OK));
                 int id = LastOrder();
+                Assert.Equal(1, tapped);
                 Assert.Equal(900m, Convert.ToDecimal(App.Scalar("SELECT Summa FROM [Order] WHERE Id = " + id)));
+                Assert.Equal(8103, Convert.ToInt32(App.Scalar("SELECT IdProduct FROM OrderItem WHERE IdOrder = " + id)));
                 Assert.Equal(8101, Convert.ToInt32(App.Scalar("SELECT IdDeliveryAddress FROM [Order] WHERE Id = " + id)));
 
                 App.Execute("UPDATE [Order] SET Status = 1 WHERE Id = " + id);
@@ -259,13 +271,18 @@ namespace SollaVan.Tests
                 Order order = NewOrder();
                 FormProducts form = null;
                 int found = 0;
+                string nothing = null;
                 Ui.Run(() =>
                 {
                     form = new FormProducts();
                     form.Products_Load(order);
+                    Ui.Field<TextBox>(form, "tbQuickSearch").Text = "щ";
+                    nothing = Ui.Field<BindingSource>(form, "productsBindingSource").Count + " [" + Ui.Field<Label>(form, "labelProductInfo").Text + "]";
                     Ui.Field<TextBox>(form, "tbQuickSearch").Text = "ж8 му";
                     found = Ui.Field<BindingSource>(form, "productsBindingSource").Count;
+                    Ui.Tap(Ui.Field<DataGrid>(form, "gridProducts"), 0);
                 });
+                Assert.Equal("0 []", nothing);
                 Assert.Equal(1, found);
                 decimal rounded = 0;
                 Ui.Answer(() => Ui.Click(form, "gridProducts_DoubleClick"), f =>
@@ -351,7 +368,7 @@ namespace SollaVan.Tests
             try
             {
                 Customer picked = null;
-                string first = null, second = null;
+                string first = null, second = null, none = null;
                 Ui.Answer(() =>
                 {
                     FormCustomers form = new FormCustomers();
@@ -361,15 +378,18 @@ namespace SollaVan.Tests
                     form.Dispose();
                 }, f =>
                 {
-                    Ui.Field<TextBox>(f, "tbQuickSearch").Text = "ж8";
                     BindingSource customers = Ui.Field<BindingSource>(f, "customerBindingSource");
+                    Ui.Field<TextBox>(f, "tbQuickSearch").Text = "щ";
+                    none = customers.Count + " [" + Ui.Field<Label>(f, "labelCustDetails").Text + "]";
+                    Ui.Field<TextBox>(f, "tbQuickSearch").Text = "ж8";
                     Ui.Click(f, "miSortSaldo_Click");
                     first = customers.Count + " " + Ui.Field<Label>(f, "labelCustDetails").Text;
                     Ui.Click(f, "miSortName_Click");
-                    customers.Position = 1;
+                    Ui.Tap(Ui.Field<DataGrid>(f, "gridCust"), 1);
                     second = Ui.Field<Label>(f, "labelCustDetails").Text;
                     Ui.Field<MenuItem>(f, "miSelect").PerformClick();
                 });
+                Assert.Equal("0 []", none);
                 Assert.Equal("2 пр. Мира 5", first);
                 Assert.Equal("ул. Ленина 1 / 12-34", second);
                 Assert.Equal(8101, picked.Id);

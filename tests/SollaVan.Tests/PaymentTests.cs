@@ -291,6 +291,7 @@ namespace SollaVan.Tests
             Exec("INSERT INTO Subject (Id, Name) VALUES (9004, 'Субъект 9004')");
             AddCash(9001, 9004, 10m, 0, 9004, 9004, DateTime.Now);
             AddCash(9002, 9004, 20m, 0, 0, 0, DateTime.Now);
+            AddDocument(9004, 9004, DateTime.Today, 40m, 0m, "", 0, false);
             int byDoc = Convert.ToInt32(App.Scalar("SELECT Id FROM Cash WHERE IdCustomer = 9004 AND Doc_Id = 9004"));
             int withoutDoc = Convert.ToInt32(App.Scalar("SELECT Id FROM Cash WHERE IdCustomer = 9004 AND Doc_Id = 0"));
             FormReestr reestr = null;
@@ -308,6 +309,14 @@ namespace SollaVan.Tests
                 Click(reestr, "miReestrPayment");
                 Assert.Equal("Платежи", reestr.Text);
                 Assert.Equal("Архив платежей", Ui.Field<MenuItem>(reestr, "miReestrPayment").Text);
+                DataGrid grid = Ui.Field<DataGrid>(reestr, "gridReestr");
+                Ui.Run(() => Ui.Tap(grid, 1));
+                Assert.Equal(1, payments.Position);
+                Click(reestr, "miPlatByDoc");
+                Ui.Run(() => Ui.Tap(grid, 0));
+                BindingSource debtors = Ui.Field<BindingSource>(reestr, "dsPlatByDocBindingSource");
+                Assert.Equal("0 of 1", debtors.Position + " of " + debtors.Count);
+                Click(reestr, "miReestrPayment");
 
                 Click(reestr, "miFilterPlatByDoc");
                 Assert.Equal("[Платежи]", reestr.Text);

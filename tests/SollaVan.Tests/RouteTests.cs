@@ -95,12 +95,15 @@ namespace SollaVan.Tests
                     Ui.Click(f, "cbWorkDone_Click");
                     seen.Add(State(f));
                     Ui.Click(f, "cbWorkDone_Click");
+                    F<TabControl>(f, "tabControlRoute").SelectedIndex = 1;
+                    Ui.Tap(F<DataGrid>(f, "gridRouteOrder"), 1);
+                    seen.Add("orders " + F<BindingSource>(f, "bsRoutePointOrder").Count);
                     Ui.Click(f, "btnOrderDelete_Click");
                     seen.Add(State(f) + " " + F<BindingSource>(f, "bsRoutePointOrder").Count);
                     f.Close();
                 }), Ui.Reply(DialogResult.Yes), Ui.Reply(DialogResult.Yes));
                 Assert.Equal(new[] { "Если задания выполнены полностью, то необязательно указывать результат работы\nИзменить результат?", "Удалить заказ?" }, messages);
-                Assert.Equal(new[] { "False Править заказ True", "True Править заказ False", "False Новый заказ True 0" }, seen);
+                Assert.Equal(new[] { "False Править заказ True", "True Править заказ False", "orders 1", "False Новый заказ True 0" }, seen);
                 Assert.Equal(0, Convert.ToInt32(App.Scalar("SELECT COUNT(*) FROM [Order] WHERE IdCustomer = 7012")));
                 Assert.Equal("0||127", Action(7012, "SummaOrder, Closed, ResultVisit"));
             }

@@ -343,6 +343,20 @@ namespace SollaVan.Business
             return intPaymentCount;
         }
 
+        /// <summary>
+        /// Gives a grid's binding source a new list. Mono's DataGrid keeps the rows selected in a
+        /// list it lets go of, and moves to a new list's first row before it has made rows for it,
+        /// so the rows are unselected and the grid lets go of the list while it is replaced.
+        /// </summary>
+        internal static void SetGridList(DataGrid grid, BindingSource source, object list)
+        {
+            for (int row = 0; row < source.Count; row++)
+                grid.UnSelect(row);
+            grid.DataSource = null;
+            source.DataSource = list;
+            grid.DataSource = source;
+        }
+
         internal static void RecomputeColumnWidth(DataGridCustomTextBoxColumn _column, string appSettingName, string tableStyleName)
         {
             if (!_column.Owner.TableStyles.Contains(tableStyleName))

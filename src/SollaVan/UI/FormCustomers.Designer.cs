@@ -73,6 +73,8 @@ namespace SollaVan.UI
             this.gridCustomers.Name = "gridCustomers";
             this.gridCustomers.RowHeadersVisible = false;
             this.customerBindingSource.CurrentChanged += new System.EventHandler(this.customerBindingSource_CurrentChanged);
+            // Mono's BindingSource tells a list that became empty by its position alone.
+            this.customerBindingSource.PositionChanged += new System.EventHandler(this.customerBindingSource_CurrentChanged);
             // 
             // gridCust
             // 

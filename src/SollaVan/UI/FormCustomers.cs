@@ -82,7 +82,7 @@ namespace SollaVan.UI
             // A fresh customer object is filled by the row-change handler; Tag hands this same
             // instance to the caller.
             currCust = new DM_Business.Customer();
-            this.customerBindingSource.DataSource = rsCustomers.ResultSetView;
+            DM_Business.Services.SetGridList(gridCust, customerBindingSource, rsCustomers.ResultSetView);
             ReadOnly = readOnly;
             if (ReadOnly)
             {
@@ -105,14 +105,15 @@ namespace SollaVan.UI
 
         private void GetCustomerAndShowInfo()
         {
-            // With no current row the details label is cleared and no customer is loaded.
-            if (gridCust.CurrentRowIndex == -1)
+            // With no current row the details label is cleared and no customer is loaded. The
+            // list's position tells it: Mono's DataGrid gives row 0 for an empty list.
+            if (customerBindingSource.Position == -1)
             {
                 labelCustDetails.Text = string.Empty;
                 return;
             }
 
-            this.gridCust.Select(gridCust.CurrentRowIndex);
+            this.gridCust.Select(customerBindingSource.Position);
 
             SqlCeUpdatableRecord rec =
                 ((RowView)customerBindingSource.Current).UpdatableRecord;
@@ -276,7 +277,7 @@ namespace SollaVan.UI
             // method does right after.
             if (doBinding)
             {
-                this.customerBindingSource.DataSource = rsCustomers.ResultSetView;
+                DM_Business.Services.SetGridList(gridCust, customerBindingSource, rsCustomers.ResultSetView);
             }
             this.customerBindingSource.ResumeBinding();
         }

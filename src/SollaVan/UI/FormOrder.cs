@@ -180,7 +180,7 @@ namespace SollaVan.UI
       // Mono's DataGrid takes a current row only once its window exists, as it does on the
       // device from the start; the lines tab is not shown yet.
       gridOrderDetails.Handle.ToString();
-      orderItemBindingSource.DataSource = currOrder.OrderDetailsCollection;
+      Services.SetGridList(gridOrderDetails, orderItemBindingSource, currOrder.OrderDetailsCollection);
 
       // Without a caller-supplied customer, a new order takes the last customer and point
       // remembered in GlobalCache.
@@ -319,9 +319,11 @@ namespace SollaVan.UI
       strStatus.Append(" ");
       strStatus.Append(currOrder.DetailsCount.ToString());
       this.labelStatus.Text = strStatus.ToString();
-      // Mono's DataGrid misses lines added to or removed from the table; this redraws them.
+      // Mono's DataGrid misses lines added to or removed from the table, and fails when its list
+      // goes from no rows to some; it is bound afresh, and only to a list with rows.
       gridOrderDetails.DataSource = null;
-      gridOrderDetails.DataSource = orderItemBindingSource;
+      if (orderItemBindingSource.Count > 0)
+        gridOrderDetails.DataSource = orderItemBindingSource;
 
       Services.SetFontForLabels(this.CreateGraphics(), this.labels, 7);
 

@@ -357,7 +357,7 @@ namespace SollaVan.UI
             // The binding source always points at the current result set's view, so rsProducts
             // must be non-null here; every branch above either opened it now or kept the one from
             // an earlier call.
-            this.productsBindingSource.DataSource = this.rsProducts.ResultSetView;
+            Services.SetGridList(this.gridProducts, this.productsBindingSource, this.rsProducts.ResultSetView);
             this.ChangeColumnVisible();
 
             Cursor.Current = Cursors.Default;
@@ -653,10 +653,12 @@ namespace SollaVan.UI
             if (!rsProducts.HasRows)
             {  
                 // With no rows there is no current product, so the selection is cleared to stop
-                // AddProduct acting on a stale product.
+                // AddProduct acting on a stale product. Mono's BindingSource reports no current
+                // change for a list that became empty, so its details line is cleared here.
                 this.CurrentOrderDetails.Clear();
+                this.labelProductInfo.Text = string.Empty;
             }
-            this.productsBindingSource.DataSource = this.rsProducts.ResultSetView;
+            Services.SetGridList(this.gridProducts, this.productsBindingSource, this.rsProducts.ResultSetView);
             
             Cursor.Current = Cursors.Default;
             Application.DoEvents();

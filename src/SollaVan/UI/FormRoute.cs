@@ -303,7 +303,7 @@ namespace SollaVan.UI
             // 
             // bsRoutePointOrder
             // 
-            this.bsRoutePointOrder.AllowNew = true;
+            this.bsRoutePointOrder.AllowNew = false;
             this.bsRoutePointOrder.CurrentChanged += new System.EventHandler(this.bsRoutePointOrder_CurrentChanged);
             // 
             // gridRouteOrder
@@ -953,11 +953,7 @@ namespace SollaVan.UI
         //---- Заказы и Платежи -------------------------------
         private void RebuildResultSetOrder()
         {
-            // Mono's DataGrid moves to a new list's first row before it has made rows for it, so
-            // the grid lets go of the list while it is replaced.
-            gridRouteOrder.DataSource = null;
-            bsRoutePointOrder.DataSource = pointAction.GetRouteOrderResultSet().ResultSetView;
-            gridRouteOrder.DataSource = bsRoutePointOrder;
+            Services.SetGridList(gridRouteOrder, bsRoutePointOrder, pointAction.GetRouteOrderResultSet().ResultSetView);
             // After a rebind the current row is highlighted again so it matches the binding's
             // position. Here and below the binding source's Position tells the current row: it
             // is -1 on an empty list, where Mono's DataGrid.CurrentRowIndex gives 0.
@@ -968,9 +964,7 @@ namespace SollaVan.UI
         //-----------------------------------------------------
         private void RebuildResultSetPayment()
         {
-            gridRoutePayment.DataSource = null;
-            bsRoutePointPayment.DataSource = pointAction.GetRoutePaymentResultSet().ResultSetView;
-            gridRoutePayment.DataSource = bsRoutePointPayment;
+            Services.SetGridList(gridRoutePayment, bsRoutePointPayment, pointAction.GetRoutePaymentResultSet().ResultSetView);
             if (bsRoutePointPayment.Position != -1)
                 gridRoutePayment.Select(bsRoutePointPayment.Position);
         }
