@@ -145,24 +145,30 @@ namespace SollaVan.Tests
                 });
                 GlobalCache.I.customerPoint.IdCustomer = 8101;
                 int tapped = -1;
+                // the picker finds two products by their names, takes 10 of each and closes
+                Action<Form> pick = p => p.BeginInvoke((Action)(() =>
+                {
+                    foreach (string name in new[] { "ж8 му", "ж8 мо" })
+                    {
+                        Ui.Field<TextBox>(p, "tbQuickSearch").Text = name;
+                        Ui.Click(p, "gridProducts_DoubleClick");
+                    }
+                    Ui.Field<MenuItem>(p, "miClose").PerformClick();
+                }));
+                Action<Form> ten = q =>
+                {
+                    Ui.Field<NumericUpDown>(q, "numKol").Value = 10;
+                    Ui.Field<MenuItem>(q, "miOK").PerformClick();
+                };
                 Ui.Answer(() => Ui.Field<MenuItem>(reestr, "miNew").PerformClick(), f => f.BeginInvoke((Action)(() =>
                 {
-                    // two lines, each added as the picker adds it and the form then shows it
-                    foreach (int product in new[] { 8103, 8101 })
-                    {
-                        OrderDetails od = new OrderDetails();
-                        od.Product.idProduct = product;
-                        od.RowPrice = 90;
-                        od.Quantity = 10;
-                        Ui.Field<Order>(f, "currOrder").AddOrderDetails(od);
-                        f.GetType().GetMethod("UpdateForm", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(f, null);
-                    }
                     Ui.Field<TabControl>(f, "tabControlOrder").SelectedIndex = 1;
+                    Ui.Click(f, "btnAddProduct_Click");
                     Ui.Tap(Ui.Field<DataGrid>(f, "gridOrderDetails"), 1);
                     tapped = Ui.Field<BindingSource>(f, "orderItemBindingSource").Position;
                     Ui.Click(f, "btnDeleteProduct_Click");
                     Ui.Field<MenuItem>(f, "miSave").PerformClick();
-                })), Ui.Reply(DialogResult.OK));
+                })), pick, ten, ten, Ui.Reply(DialogResult.OK));
                 int id = LastOrder();
                 Assert.Equal(1, tapped);
                 Assert.Equal(900m, Convert.ToDecimal(App.Scalar("SELECT Summa FROM [Order] WHERE Id = " + id)));

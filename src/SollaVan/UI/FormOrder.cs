@@ -319,11 +319,9 @@ namespace SollaVan.UI
       strStatus.Append(" ");
       strStatus.Append(currOrder.DetailsCount.ToString());
       this.labelStatus.Text = strStatus.ToString();
-      // Mono's DataGrid misses lines added to or removed from the table, and fails when its list
-      // goes from no rows to some; it is bound afresh, and only to a list with rows.
+      // Mono's DataGrid misses lines added to or removed from the table; this redraws them.
       gridOrderDetails.DataSource = null;
-      if (orderItemBindingSource.Count > 0)
-        gridOrderDetails.DataSource = orderItemBindingSource;
+      gridOrderDetails.DataSource = orderItemBindingSource;
 
       Services.SetFontForLabels(this.CreateGraphics(), this.labels, 7);
 
@@ -924,10 +922,15 @@ namespace SollaVan.UI
       formProducts.Products_Load(currOrder);
 
       sipOrder.EnabledChanged -= new EventHandler(sipOrder_EnabledChanged);
+      // Mono's DataGrid fails when its list goes from no rows to some, so it lets go of the list
+      // while the picker adds lines.
+      gridOrderDetails.DataSource = null;
       if (formProducts.ShowDialog() == DialogResult.OK)
       {
         UpdateForm();
       }
+      else
+        gridOrderDetails.DataSource = orderItemBindingSource;
       sipOrder.EnabledChanged += new EventHandler(sipOrder_EnabledChanged);
     }
 
