@@ -214,7 +214,12 @@ namespace SollaVan.Tests
                         MenuItem subjects = Ui.Field<MenuItem>(f, "miFilterSubject");
                         subjects.MenuItems.Cast<MenuItem>().First(m => m.Text == "Субъект 9002").PerformClick();
                         seen["subject"] = documents.Count + " " + Field(documents, "Id");
+                        Tap(f, "miPayToday");
+                        seen["none"] = documents.Count;
                         Tap(f, "miClearFilter");
+                        Ui.Tap(Ui.Field<DataGrid>(f, "gridDocuments"), 1);
+                        seen["tapped"] = documents.Position;
+                        documents.Position = 0;
                         while (Field(documents, "Id") != "9002")
                         {
                             documents.Position++;
@@ -247,6 +252,8 @@ namespace SollaVan.Tests
                 Assert.Equal("Клиент 9002 2", seen["all"]);
                 Assert.Equal("[Клиент 9002] 1", seen["today"]);
                 Assert.Equal("1 9003", seen["subject"]);
+                Assert.Equal(0, seen["none"]);
+                Assert.Equal(1, seen["tapped"]);
                 Assert.Equal("Срок оплаты истек вчера|примечание|Н-9002", seen["due text"]);
                 Assert.Equal("Оплата накладной " + 500m.ToString("N") + " True", seen["payment"]);
                 Assert.Equal(9002, Convert.ToInt32(seen["cash"]));

@@ -487,7 +487,7 @@ namespace SollaVan.UI
                 this.rsDocuments = new DocumentsResultSet(this.CurrentIdCustomer, filter.DueDate, filter.PayTodayOnly, filter.IdSubject);
                 this._currentDueDate = filter.DueDate;
                 //Данные
-                this.bsDocumentsBindingSource.DataSource = this.rsDocuments.ResultSetView;
+                Business.Services.SetGridList(this.gridDocuments, this.bsDocumentsBindingSource, this.rsDocuments.ResultSetView);
                 this.bsDocumentsBindingSource.RaiseListChangedEvents = true;
                 this.bsDocumentsBindingSource.ResetBindings(true);
                 // This must be set after the reload, or the next call would rebuild the result set
