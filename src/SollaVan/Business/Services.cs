@@ -344,14 +344,23 @@ namespace SollaVan.Business
         }
 
         /// <summary>
-        /// Gives a grid's binding source a new list. Mono's DataGrid keeps the rows selected in a
-        /// list it lets go of, and moves to a new list's first row before it has made rows for it,
-        /// so the rows are unselected and the grid lets go of the list while it is replaced.
+        /// Unselects the rows of the list a grid shows, before the grid lets go of it: Mono's
+        /// DataGrid keeps the rows selected in a list it lets go of, and fails on them once a
+        /// shorter list is shown.
+        /// </summary>
+        internal static void UnSelectRows(DataGrid grid, BindingSource shown)
+        {
+            for (int row = 0; row < shown.Count; row++)
+                grid.UnSelect(row);
+        }
+
+        /// <summary>
+        /// Gives a grid's binding source a new list. Mono's DataGrid moves to a new list's first
+        /// row before it has made rows for it, so the grid lets go of the list while it is replaced.
         /// </summary>
         internal static void SetGridList(DataGrid grid, BindingSource source, object list)
         {
-            for (int row = 0; row < source.Count; row++)
-                grid.UnSelect(row);
+            UnSelectRows(grid, source);
             grid.DataSource = null;
             source.DataSource = list;
             grid.DataSource = source;

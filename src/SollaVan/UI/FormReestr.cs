@@ -576,11 +576,8 @@ namespace SollaVan.UI
             else
                 statusBarReestr.Text = string.Empty;
 
-            // Mono's DataGrid keeps the rows selected in a list it lets go of, and fails on them
-            // once a shorter list is shown, so the rows of the list shown before are unselected.
             if (gridReestr.DataSource is BindingSource shown)
-                for (int row = 0; row < shown.Count; row++)
-                    gridReestr.UnSelect(row);
+                Services.UnSelectRows(gridReestr, shown);
             // Mono's DataGrid looks a table style up by the type name of the list's items, which is
             // the same for these lists, so the style of the view shown takes that name.
             gridReestr.DataSource = null;
