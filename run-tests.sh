@@ -16,9 +16,12 @@ cp -r bin "$work/app"
 rm -rf "$work/app"/*.sdf* "$work/app"/*.user.config "$work/app"/Logs "$work/app"/Temp
 cp src/App.config "$work/app/SollaVan.exe.config"
 mkdir -p "$work/home"
-export HOME="$work/home" MONO_IOMAP=all
+# no gdb attached to a crashed process (it can hang there)
+export HOME="$work/home" MONO_IOMAP=all MONO_DEBUG=no-gdb-backtrace
 xvfb-run -a -s "-screen 0 1024x768x24" bash -c '
   matchbox-window-manager -use_titlebar no >/dev/null 2>&1 & wm=$!
   sleep 1
-  mono "$0" "$1/SollaVan.Tests.dll" -noshadow -parallel none "${@:2}"; rc=$?
+  # the tests run in the runner'"'"'s own domain: unloading a second one finalizes every live font at once, and
+  # libgdiplus was seen to fail there (double free in GdipDeleteFont) after all tests had passed
+  timeout -k 30 1500 mono "$0" "$1/SollaVan.Tests.dll" -noshadow -appdomains denied -parallel none "${@:2}"; rc=$?
   kill $wm 2>/dev/null; exit $rc' "$runner" "$work/app" "$@"
