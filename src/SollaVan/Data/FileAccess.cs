@@ -432,8 +432,6 @@ namespace SollaVan.Data
                         builder.Append(";");
                         builder.Append(drOrder.GetInt32(num2));
                         builder.Append(";");
-                        // "hh" is a 12-hour clock with no AM/PM, so 14:30 and 02:30 both come out
-                        // as "02:30".
                         builder.Append(drOrder.GetDateTime(num3).ToString("dd.MM.yyyy HH:mm"));
                         builder.Append(";");
                         builder.Append(drOrder.GetDateTime(num4).ToString("dd.MM.yyyy"));
