@@ -373,11 +373,25 @@ namespace SollaVan.Tests
             Reference();
             try
             {
-                Customer picked = null;
+                Customer picked = null, before = null;
                 string first = null, second = null, none = null;
+                // one form for every pick, as the register keeps it: its list is filled again once shown
+                FormCustomers form = null;
                 Ui.Answer(() =>
                 {
-                    FormCustomers form = new FormCustomers();
+                    form = new FormCustomers();
+                    form.Customers_Load(false);
+                    form.ShowDialog();
+                    before = (Customer)form.Tag;
+                }, f =>
+                {
+                    Ui.Tap(Ui.Field<DataGrid>(f, "gridCust"), 1);
+                    Ui.Field<MenuItem>(f, "miSelect").PerformClick();
+                });
+                // the pick's payment or order changes a saldo, which has the list read again
+                NeedRefresh.Customers = true;
+                Ui.Answer(() =>
+                {
                     form.Customers_Load(false);
                     form.ShowDialog();
                     picked = (Customer)form.Tag;
@@ -395,6 +409,7 @@ namespace SollaVan.Tests
                     second = Ui.Field<Label>(f, "labelCustDetails").Text;
                     Ui.Field<MenuItem>(f, "miSelect").PerformClick();
                 });
+                Assert.Equal(8101, before.Id);
                 Assert.Equal("0 []", none);
                 Assert.Equal("2 пр. Мира 5", first);
                 Assert.Equal("ул. Ленина 1 / 12-34", second);

@@ -83,6 +83,7 @@ namespace SollaVan.UI
             // instance to the caller.
             currCust = new DM_Business.Customer();
             DM_Business.Services.SetGridList(gridCust, customerBindingSource, rsCustomers.ResultSetView);
+            SelectCurrent();
             ReadOnly = readOnly;
             if (ReadOnly)
             {
@@ -113,7 +114,12 @@ namespace SollaVan.UI
                 return;
             }
 
-            this.gridCust.Select(customerBindingSource.Position);
+            // While SetGridList gives the source a new list the grid holds none; SelectCurrent
+            // selects the row once it does.
+            if (this.gridCust.DataSource != null)
+            {
+                this.gridCust.Select(customerBindingSource.Position);
+            }
 
             SqlCeUpdatableRecord rec =
                 ((RowView)customerBindingSource.Current).UpdatableRecord;
@@ -278,8 +284,17 @@ namespace SollaVan.UI
             if (doBinding)
             {
                 DM_Business.Services.SetGridList(gridCust, customerBindingSource, rsCustomers.ResultSetView);
+                SelectCurrent();
             }
             this.customerBindingSource.ResumeBinding();
+        }
+
+        private void SelectCurrent()
+        {
+            if (customerBindingSource.Position != -1)
+            {
+                this.gridCust.Select(customerBindingSource.Position);
+            }
         }
 
         
