@@ -90,12 +90,22 @@ namespace SollaVan.Tests
             ApplicationMode.Check();
         }
 
+        /// <summary>A stream that cannot seek, as a pipe or a download.</summary>
+        private class OneWayStream : MemoryStream
+        {
+            public override bool CanSeek { get { return false; } }
+        }
+
         [Fact]
-        public void ImportUnpacksThePackageRunsItsFilesAndTheRegisterFollows()
+        public void ImportUnpacksThePackagesRunsTheirFilesAndTheRegisterFollows()
         {
             App.Start();
             Directory.CreateDirectory(importDir);
+            // The data file comes in a second package written as a streaming zip tool writes it: its stream
+            // cannot seek, so the entry's local header gives no size and a data descriptor follows its data.
+            OneWayStream streamed = new OneWayStream();
             using (ZipOutputStream zip = new ZipOutputStream(File.Create(Path.Combine(importDir, "Imp6000.zip"))))
+            using (ZipOutputStream zipStreamed = new ZipOutputStream(streamed))
             {
                 foreach (string[] file in new[]
                 {
@@ -107,10 +117,12 @@ namespace SollaVan.Tests
                 })
                 {
                     byte[] bytes = cp1251.GetBytes(string.Join("\r\n", file.Skip(1)) + "\r\n");
-                    zip.PutNextEntry(new ZipEntry(file[0]) { Size = bytes.Length });
-                    zip.Write(bytes, 0, bytes.Length);
+                    ZipOutputStream package = file[0].StartsWith("update") ? zip : zipStreamed;
+                    package.PutNextEntry(new ZipEntry(file[0]) { Size = bytes.Length });
+                    package.Write(bytes, 0, bytes.Length);
                 }
             }
+            File.WriteAllBytes(Path.Combine(importDir, "Imp6000s.zip"), streamed.ToArray());
             try
             {
                 WithRegister(form =>

@@ -678,8 +678,9 @@ namespace SollaVan.Data
                                     writer = new BinaryWriter(baseStream, Encoding.ASCII);
                                     // The declared size only decides whether reading starts; the
                                     // loop then reads until the stream returns 0. An entry with
-                                    // size 0 or an unknown size of -1 is written empty.
-                                    size = (int)nextEntry.Size;
+                                    // size 0 is written empty; one of unknown size (-1, as streaming
+                                    // zip tools write it) is read like any other.
+                                    size = nextEntry.Size == 0 ? 0 : 1;
                                     while (size > 0)
                                     {
                                         size = stream.Read(buffer, 0, buffer.Length);
