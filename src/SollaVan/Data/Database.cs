@@ -83,6 +83,7 @@ namespace SollaVan.Data
                 }
                 catch (SqlCeInvalidDatabaseFormatException)
                 {
+                    sqlconn.Dispose();
                     return -1;
                 }
                 // The connection is stored only after Open succeeds, so a failed open leaves the
@@ -218,6 +219,7 @@ namespace SollaVan.Data
         {
             SqlCeEngine engine = new SqlCeEngine(GlobalCache.I.ConnectionString);
             engine.Shrink();
+            engine.Dispose();
         }
         /// <summary>
         /// Upgrades the database file to the format of the running engine version, for example

@@ -69,8 +69,8 @@ namespace SollaVan.Data
             FileSystemInfo[] infoArray = info2.GetFileSystemInfos(cZIPFILEMASK);
             FileSystemInfo[] infoArray2 = info2.GetFileSystemInfos(cSQLFILEMASK);
             num = infoArray.Length + infoArray2.Length;
-            // When the import folder is missing it is created and 0 is returned, so files in the
-            // application folder are ignored on that call even if some were counted above.
+            // When the import folder is missing it is created and only the files in the
+            // application folder are counted.
             if (info.Exists)
             {
                 // The description file is removed on every count so it never stays next to the
@@ -90,7 +90,7 @@ namespace SollaVan.Data
             catch
             {
             }
-            return 0;
+            return num;
         }
 
         /// <summary>

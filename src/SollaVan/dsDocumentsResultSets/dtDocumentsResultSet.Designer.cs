@@ -341,6 +341,8 @@ namespace SollaVan.dsDocumentsResultSets
 
             try
             {
+                // A second call lets go of the connection the first one opened.
+                if (sqlCeConnection != null) { sqlCeConnection.Dispose(); }
                 sqlCeConnection = new SqlCeConnection(resultSetConnectionString);
 
                 sqlCeConnection.Open();
@@ -350,6 +352,12 @@ namespace SollaVan.dsDocumentsResultSets
                 command.CommandType = System.Data.CommandType.TableDirect;
 
                 command.ExecuteResultSet(resultSetOptions, this);
+            }
+            catch
+            {
+                // A constructor that fails here hands no set back to be disposed.
+                if (sqlCeConnection != null) { sqlCeConnection.Dispose(); }
+                throw;
             }
             finally
             {
