@@ -223,6 +223,21 @@ namespace SollaVan.dsOrderDetailsTableAdapters
                 return this._connection;
             }
         }
+        /// <summary>
+        /// Runs the insert, update and delete commands in the given transaction, on its connection.
+        /// </summary>
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        internal SqlCeTransaction Transaction
+        {
+            set
+            {
+                foreach (SqlCeCommand command in new SqlCeCommand[] { this.Adapter.InsertCommand, this.Adapter.UpdateCommand, this.Adapter.DeleteCommand })
+                {
+                    command.Connection = (SqlCeConnection)value.Connection;
+                    command.Transaction = value;
+                }
+            }
+        }
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         protected SqlCeCommand[] CommandCollection
         {
@@ -337,7 +352,8 @@ WHERE     ([Order].IdCustomer = @idCustomer) AND (OrderItem.IdOrder = @idOrder)"
             return returnValue;
         }
         /// <summary>
-        /// Writes the added, changed and deleted lines with the table's own connection.
+        /// Writes the added, changed and deleted lines with the table's own connection, or in the
+        /// transaction once Transaction is set.
         /// </summary>
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.ComponentModel.DataObjectMethodAttribute(System.ComponentModel.DataObjectMethodType.Update, true)]

@@ -173,6 +173,33 @@ namespace SollaVan.Tests
         }
 
         [Fact]
+        public void EditedSumOfAWaybillsPaymentMovesTheWaybillsPaidSum()
+        {
+            App.Start();
+            AddCustomer(9051, 500);
+            AddDocument(9051, 9051, DateTime.Today, 500m, 0m, "", 0, false);
+            try
+            {
+                Payment payment = new Payment(new Waybill(9051));
+                payment.Summa = 200;
+                Assert.True(payment.Create());
+                int id = Convert.ToInt32(App.Scalar("SELECT Id FROM Cash WHERE IdCustomer = 9051"));
+                payment = new Payment(id);
+                payment.Summa = 150;
+                Assert.True(payment.Save());
+                Assert.Equal("150 150 350", Convert.ToDecimal(App.Scalar("SELECT Summa FROM Cash WHERE Id = " + id)).ToString("0.##") + " "
+                    + Convert.ToDecimal(App.Scalar("SELECT SummaCash FROM Document WHERE Id = 9051")).ToString("0.##") + " " + Saldo(9051).ToString("0.##"));
+                Assert.True(new Payment(id).Delete());
+                Assert.Equal(0m, Convert.ToDecimal(App.Scalar("SELECT SummaCash FROM Document WHERE Id = 9051")));
+                Assert.Equal(500m, Saldo(9051));
+            }
+            finally
+            {
+                RemoveCustomer(9051);
+            }
+        }
+
+        [Fact]
         public void DebtIsPaidPaidInFullAndItsPaymentsDeletedFromTheDebtorsView()
         {
             App.Start();

@@ -114,6 +114,30 @@ namespace SollaVan.Tests
         }
 
         [Fact]
+        public void VisitIsSavedOnTheAddresssRowOfTheDayThatHeldAnotherCustomer()
+        {
+            App.Start();
+            AddPoint(7031, null, null, true, false);
+            // Today's row of the address as it stays once the address has moved to its customer.
+            Exec("INSERT INTO RoutePointAction (IdCustomer, IdAddress, DateAction, Closed, ResultVisit) VALUES (7032, 7031, @p0, 0, 127)",
+                DateTime.Today);
+            try
+            {
+                Answer(() => Visit(7031), Later(f =>
+                {
+                    F<ComboBox>(f, "comboRejection").SelectedIndex = 2;
+                    Ui.Click(f, "cbWorkDone_Click");
+                    f.Close();
+                }));
+                Assert.Equal("7031|True|129", Action(7031, "IdCustomer, Closed, ResultVisit"));
+            }
+            finally
+            {
+                RemoveAll();
+            }
+        }
+
+        [Fact]
         public void ExactRouteLetsAPointBeOnlyViewedWhileThePreviousOneIsOpenWithASupplierChange()
         {
             App.Start();
@@ -471,7 +495,7 @@ namespace SollaVan.Tests
                 id, (object)nomer ?? DBNull.Value, (object)dayOfWeek ?? DBNull.Value, makeOrder, makeCash);
         }
 
-        /// <summary>Removes the rows of 7000-7999 the tests add; surveys stay on once found until the program restarts.</summary>
+        /// <summary>Removes the rows of 7000-7999 the tests add; surveys found stay on until the mode is checked again.</summary>
         private static void RemoveAll()
         {
             Exec("DELETE FROM RoutePointAction WHERE IdAddress BETWEEN 7000 AND 7999");

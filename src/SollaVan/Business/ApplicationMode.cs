@@ -63,10 +63,11 @@ namespace SollaVan.Business {
 				cmd.CommandText = "SELECT Count(Id) FROM Survey s WHERE (s.DateBegin <= @CurrentDate or s.DateBegin IS NULL) AND (s.DateEnd >= @CurrentDate or s.DateEnd IS NULL)";
 				cmd.Parameters.AddWithValue ("@CurrentDate", DateTime.Today);
 				int countSurveys = Convert.ToInt32(Database.ReadSingleValue(cmd));
-				// Only ever set to true here, so once surveys are on they stay on until the
-				// process restarts.
+				// Checked again after each data load, so surveys go off when none is current.
 				if (countSurveys > 0) {
 					_useSurveys = true;
+				} else {
+					_useSurveys = false;
 				}
 
 				_useRoute = false;

@@ -771,6 +771,7 @@ namespace SollaVan.Business
                 else
                 {
                     ctr.Rollback();
+                    return false;
                 }
                 return true;
 
@@ -795,8 +796,12 @@ namespace SollaVan.Business
                 ccom = new SqlCeCommand();
                 ccom.Transaction = ctr;
 
-                OrderItemTableAdapter adapter = new OrderItemTableAdapter();
-                adapter.Update(OrderDetailsCollection);
+                // The lines are written in the same transaction as the header and the balance.
+                using (OrderItemTableAdapter adapter = new OrderItemTableAdapter())
+                {
+                    adapter.Transaction = ctr;
+                    adapter.Update(OrderDetailsCollection);
+                }
 
                 StringBuilder sb = new StringBuilder("UPDATE [Order] SET ");
                 sb.Append("DateDelivery = @DateDelivery, IdCustomer = @IdCustomer, IdDeliveryAddress = @IdDeliveryAddress, [RowCount] = @RowCount_, ");
@@ -826,6 +831,7 @@ namespace SollaVan.Business
                 else
                 {
                     ctr.Rollback();
+                    return false;
                 }
                 return true;
             }
@@ -911,6 +917,7 @@ namespace SollaVan.Business
                 else
                 {
                     ctr.Rollback();
+                    return false;
                 }
                 return true;
             }
@@ -923,6 +930,7 @@ namespace SollaVan.Business
             {
                 ccom.Dispose();
                 com.Dispose();
+                com2.Dispose();
             }
         }
 

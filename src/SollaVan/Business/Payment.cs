@@ -248,9 +248,8 @@ namespace SollaVan.Business {
                     PaymentListChangedEvent(new Object(), new EventArgs());
                 } else {
                     t.Rollback();
+                    return false;
                 }
-                // Reached also after a rollback from a failed balance update, so callers get true
-                // in that case too.
                 return true;
             } catch(Exception) {
                 t.Rollback();
@@ -277,6 +276,16 @@ namespace SollaVan.Business {
                 cmd.Parameters.AddWithValue("@PaySlip", _paySlipNumber);
                 cmd.Parameters.AddWithValue("@idPayment", idDoc);
                 Database.InsertUpdateDelete(cmd);
+                // The invoice's paid sum moves by the edit difference as well; the stored invoice
+                // id is used, as in Delete.
+                if(_doc_Id != 0) {
+                    cmd.CommandText = "UPDATE Document SET SummaCash = SummaCash + @SummaCash WHERE Id = @Id";
+                    cmd.Parameters.Clear();
+                    cmd.Parameters.AddWithValue("@SummaCash", SummaDoc - SummaDocBeforeEdit);
+                    cmd.Parameters.AddWithValue("@Id", _doc_Id);
+                    Database.InsertUpdateDelete(cmd);
+                    NeedRefresh.ReestrWaybill = true;
+                }
                 // Applies only the edit difference: raising 100 to 150 passes -50, lowering it to
                 // 80 passes +20.
                 if(_customer.SaveSaldo(SummaDocBeforeEdit - SummaDoc, t)) {
@@ -284,6 +293,7 @@ namespace SollaVan.Business {
                     PaymentListChangedEvent(new Object(), new EventArgs());
                 } else {
                     t.Rollback();
+                    return false;
                 }
                 return true;
             } catch(Exception) {
@@ -297,15 +307,17 @@ namespace SollaVan.Business {
         internal bool Delete() {
             SqlCeCommand cmd = null;
             // The transaction is opened before the export and archive checks, so an early return
-            // leaves it neither committed nor rolled back.
+            // rolls it back.
             SqlCeTransaction t = Services.NewTransaction();
 
             // Exported or archived payments are not removed, so data already sent out stays
             // consistent.
             if(Export == ExportStatus.Exported) {
+                t.Rollback();
                 return false;
             }
             if(IsArchive) {
+                t.Rollback();
                 return false;
             }
 
@@ -344,6 +356,7 @@ namespace SollaVan.Business {
                     PaymentListChangedEvent(new Object(), new EventArgs());
                 } else {
                     t.Rollback();
+                    return false;
                 }
                 return true;
             } catch(SqlCeException) {

@@ -183,12 +183,11 @@ namespace SollaVan.Business {
 				// "20240105", not as a DateTime.
 				comm.Parameters.AddWithValue( "@dateAction", _date.Date.ToString("yyyyMMdd") );
 				StringBuilder commText = new StringBuilder("SELECT O_Start, O_Finish, ResultVisit, Closed FROM RoutePointAction WHERE DateAction = @dateAction");
-				// If there is neither an address nor a customer, no key filter is added and the
-				// first row of the day is taken.
+				// Keyed on the address when there is one, else on the customer, as Save keys the row.
 				if( _salesPoint.IdAddress > 0 ) {
 					commText.Append(" AND IdAddress = @idAddress");
 					comm.Parameters.AddWithValue( "@idAddress", _salesPoint.IdAddress );
-				} else if( _salesPoint.IdCustomer > 0 ) {
+				} else {
 					commText.Append(" AND IdCustomer = @idCustomer");
 					comm.Parameters.AddWithValue( "@idCustomer", _salesPoint.IdCustomer );
 				}
@@ -223,9 +222,9 @@ namespace SollaVan.Business {
 					commText.Append("SELECT Count(*) FROM RoutePointAction");
 					commText.Append(" WHERE DateAction = @dateAction");
 					commExist.Parameters.AddWithValue( "@dateAction", _date.Date.ToString("yyyyMMdd") );
-					// The existence check keys on the address when there is one, but the UPDATE
-					// matches customer, address and date together, so a row with a different
-					// IdCustomer is counted here but not updated.
+					// The existence check keys on the address when there is one, and the UPDATE
+					// keys the same way, so a row of the address that holds another IdCustomer is
+					// updated and takes the point's customer.
 					if( _salesPoint.IdAddress > 0 ) {
 						commText.Append(" AND IdAddress = @idAddress");
 						commExist.Parameters.AddWithValue( "@idAddress", _salesPoint.IdAddress );
@@ -243,9 +242,9 @@ namespace SollaVan.Business {
 						"SummaOrder, SummaCash, SummaPay, Closed, ResultVisit) VALUES (@idCustomer, @idAddress, @dateAction, " +
 						"@o_start, @o_finish, @summaOrder, @summaCash, @summaPlatByDoc, @pointClosed, @resultVisit)";
 				else
-					comm.CommandText = "UPDATE RoutePointAction SET O_Start = @o_start, O_Finish = @o_finish, SummaOrder = @summaOrder, " +
+					comm.CommandText = "UPDATE RoutePointAction SET IdCustomer = @idCustomer, O_Start = @o_start, O_Finish = @o_finish, SummaOrder = @summaOrder, " +
 						"SummaCash = @summaCash, SummaPay = @summaPlatByDoc, Closed = @pointClosed, ResultVisit = @resultVisit " +
-						"WHERE IdCustomer = @idCustomer AND IdAddress = @idAddress AND DateAction = @dateAction";
+						"WHERE DateAction = @dateAction AND " + ( _salesPoint.IdAddress > 0 ? "IdAddress = @idAddress" : "IdCustomer = @idCustomer" );
 
 				comm.Parameters.AddWithValue( "@idCustomer", _salesPoint.IdCustomer );
 				comm.Parameters.AddWithValue( "@idAddress", _salesPoint.IdAddress );

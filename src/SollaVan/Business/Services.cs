@@ -300,6 +300,10 @@ namespace SollaVan.Business
                 cmd.Dispose();
                 rsO.Dispose();
                 rsOI.Dispose();
+                if (rsC != null)
+                {
+                    rsC.Dispose();
+                }
             }
             return lngCount;
         }
@@ -1100,7 +1104,6 @@ namespace SollaVan.Business
                 {
                     System.IO.StreamReader ts = new System.IO.StreamReader(GlobalCacheFTP.Instance.ConfigFileFTP);
                     System.Xml.XmlReader tr = System.Xml.XmlReader.Create(ts);
-                    ts.Close();
                     if (tr.ReadToFollowing("GET"))
                         if (tr.ReadToDescendant("PARAMS"))
                             while (tr.MoveToNextAttribute())
@@ -1109,6 +1112,7 @@ namespace SollaVan.Business
                                     tServer = tr.Value;
                                     break;
                                 }
+                    ts.Close();
                 }
                 if (tServer == string.Empty || tServer == "127.0.0.1")
                 {
