@@ -173,7 +173,7 @@ namespace SollaVan.Tests
         }
 
         [Fact]
-        public void EditedSumOfAWaybillsPaymentMovesTheWaybillsPaidSum()
+        public void WaybillsPaymentIsEditedWithItsPaidSumAndDeletedAlsoWithoutTheWaybill()
         {
             App.Start();
             AddCustomer(9051, 500);
@@ -192,6 +192,11 @@ namespace SollaVan.Tests
                 Assert.True(new Payment(id).Delete());
                 Assert.Equal(0m, Convert.ToDecimal(App.Scalar("SELECT SummaCash FROM Document WHERE Id = 9051")));
                 Assert.Equal(500m, Saldo(9051));
+
+                // A payment whose waybill a later import no longer brings is still deleted.
+                AddCash(2, 9051, 50m, 0, 9052, 0, DateTime.Now);
+                Assert.True(new Payment(Convert.ToInt32(App.Scalar("SELECT Id FROM Cash WHERE IdCustomer = 9051"))).Delete());
+                Assert.Equal("0 550", App.Scalar("SELECT COUNT(*) FROM Cash WHERE IdCustomer = 9051") + " " + Saldo(9051).ToString("0.##"));
             }
             finally
             {

@@ -335,7 +335,8 @@ namespace SollaVan.Business {
 
                     Decimal summaCash;
                     object resultObj = Database.ReadSingleValue(cmd);
-                    if(resultObj != DBNull.Value) {
+                    // No row (null) when the invoice is no longer in Document.
+                    if(resultObj != null && resultObj != DBNull.Value) {
                         summaCash = (Decimal)resultObj;
                         // Skips the subtraction when nothing is recorded as paid on the invoice.
                         if(summaCash > 0) {
