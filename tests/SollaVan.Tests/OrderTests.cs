@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlServerCe;
 using System.Windows.Forms;
 using SollaVan.Business;
 using SollaVan.UI;
@@ -278,17 +279,22 @@ namespace SollaVan.Tests
                 FormProducts form = null;
                 int found = 0;
                 string nothing = null;
+                bool replacedClosed = false;
                 Ui.Run(() =>
                 {
                     form = new FormProducts();
                     form.Products_Load(order);
                     Ui.Field<TextBox>(form, "tbQuickSearch").Text = "щ";
                     nothing = Ui.Field<BindingSource>(form, "productsBindingSource").Count + " [" + Ui.Field<Label>(form, "labelProductInfo").Text + "]";
+                    SqlCeResultSet searched = Ui.Field<SqlCeResultSet>(form, "rsProducts");
                     Ui.Field<TextBox>(form, "tbQuickSearch").Text = "ж8 му";
+                    // the next search lets the result set of the one before go
+                    replacedClosed = searched.IsClosed;
                     found = Ui.Field<BindingSource>(form, "productsBindingSource").Count;
                     Ui.Tap(Ui.Field<DataGrid>(form, "gridProducts"), 0);
                 });
                 Assert.Equal("0 []", nothing);
+                Assert.True(replacedClosed);
                 Assert.Equal(1, found);
                 decimal rounded = 0;
                 Ui.Answer(() => Ui.Click(form, "gridProducts_DoubleClick"), f =>
@@ -373,7 +379,7 @@ namespace SollaVan.Tests
             Reference();
             try
             {
-                Customer picked = null, before = null;
+                Customer picked = null, before = null, again = null;
                 string first = null, second = null, none = null;
                 // one form for every pick, as the register keeps it: its list is filled again once shown
                 FormCustomers form = null;
@@ -395,7 +401,6 @@ namespace SollaVan.Tests
                     form.Customers_Load(false);
                     form.ShowDialog();
                     picked = (Customer)form.Tag;
-                    form.Dispose();
                 }, f =>
                 {
                     BindingSource customers = Ui.Field<BindingSource>(f, "customerBindingSource");
@@ -409,12 +414,21 @@ namespace SollaVan.Tests
                     second = Ui.Field<Label>(f, "labelCustDetails").Text;
                     Ui.Field<MenuItem>(f, "miSelect").PerformClick();
                 });
+                // the list unchanged since, the row shown is picked as it is
+                Ui.Answer(() =>
+                {
+                    form.Customers_Load(false);
+                    form.ShowDialog();
+                    again = (Customer)form.Tag;
+                    form.Dispose();
+                }, f => Ui.Field<MenuItem>(f, "miSelect").PerformClick());
                 Assert.Equal(8101, before.Id);
                 Assert.Equal("0 []", none);
                 Assert.Equal("2 пр. Мира 5", first);
                 Assert.Equal("ул. Ленина 1 / 12-34", second);
                 Assert.Equal(8101, picked.Id);
                 Assert.Equal("Ж8 Ромашка", picked.Name);
+                Assert.Equal("8101 Ж8 Ромашка", again.Id + " " + again.Name);
             }
             finally
             {

@@ -260,6 +260,15 @@ namespace SollaVan.Tests
                 Assert.Equal("200 300", seen["pay"]);
                 Assert.Equal("500 200", seen["pay all"]);
                 Assert.Equal("0 700", seen["deleted"]);
+
+                // a due date before every document leaves no debtor; a double tap on the empty list opens nothing
+                Ui.Answer(() => Tap(reestr, "miFilterPaymentDate"), f =>
+                {
+                    Ui.Field<DateTimePicker>(f, "dtpPaymentDate").Value = DateTime.Today.AddDays(-2);
+                    Tap(f, "miOk");
+                });
+                Assert.Empty(Ui.Field<BindingSource>(reestr, "dsPlatByDocBindingSource"));
+                Assert.Empty(Ui.Answer(() => Ui.Click(reestr, "gridReestr_DoubleClick")));
             }
             finally
             {

@@ -79,10 +79,13 @@ namespace SollaVan.Tests
                     Ui.Click(f, "cbWorkDone_Click");
                     seen.Add(State(f));
                     Ui.Click(f, "cbWorkDone_Click");
+                    // the point takes no payments: its payments tab offers no new one
+                    F<TabControl>(f, "tabControlRoute").SelectedIndex = 2;
+                    seen.Add("new payment " + F<Button>(f, "btnPaymentNew").Visible);
                     f.Close();
                 }), Ui.Reply(DialogResult.OK));
                 Assert.Equal(new[] { "Работа выполнена не полностью, поэтому необходимо указать результат" }, messages);
-                Assert.Equal(new[] { "False Новый заказ True", "True Новый заказ False", "False Новый заказ True" }, seen);
+                Assert.Equal(new[] { "False Новый заказ True", "True Новый заказ False", "False Новый заказ True", "new payment False" }, seen);
                 Assert.Equal("0|True|129", Action(7011, "SummaOrder, Closed, ResultVisit"));
 
                 seen.Clear();
@@ -119,9 +122,13 @@ namespace SollaVan.Tests
             App.Start();
             AddPoint(7021, 1, null, true, false);
             AddPoint(7022, 2, null, true, false);
+            int counter = GlobalCache.I.OdometerCounter;
+            bool useOdometer = GlobalCache.I.UseOdometer;
             FormReestr reestr = null;
             try
             {
+                GlobalCache.I.UseOdometer = true;
+                GlobalCache.I.OdometerCounter = 1000;
                 reestr = App.OpenReestr();
                 Assert.True(ApplicationMode.ExactRouteExecution);
                 Select(reestr, 7022);
@@ -136,6 +143,8 @@ namespace SollaVan.Tests
                     f.Close();
                 }));
                 Assert.Equal("False Новый заказ False False False", state);
+                // the point only viewed keeps its readings: the offered start is not saved
+                Assert.Equal("0|0", Action(7022, "O_Start, O_Finish"));
                 Select(reestr, 7021);
                 Assert.True(CanWorkHere(reestr));
                 Exec("UPDATE RoutePointAction SET Closed = 1 WHERE IdAddress = 7021");
@@ -146,6 +155,8 @@ namespace SollaVan.Tests
             {
                 App.CloseReestr(reestr);
                 RemoveAll();
+                GlobalCache.I.UseOdometer = useOdometer;
+                GlobalCache.I.OdometerCounter = counter;
             }
         }
 

@@ -66,9 +66,10 @@ namespace SollaVan.UI
             // device from the start; Mono also drops the window when the dialog closes.
             gridCust.Handle.ToString();
 
-            // The flag keeps restoring the saved text from starting another search.
+            // The flag keeps restoring the saved text from starting another search. The search
+            // box shows the wildcard as the user typed it.
             DontStartSearch = true;
-            this.tbQuickSearch.Text = SqlLikeString; // Поле может быть пустым
+            this.tbQuickSearch.Text = SqlLikeString.Replace("%", "*"); // Поле может быть пустым
             DontStartSearch = false;
 
             // The result set is reused across calls unless it is flagged stale or has never been
@@ -79,11 +80,13 @@ namespace SollaVan.UI
                 DM_Business.NeedRefresh.Customers = false;
             }
 
-            // A fresh customer object is filled by the row-change handler; Tag hands this same
-            // instance to the caller.
+            // A fresh customer object is filled from the current row; Tag hands this same
+            // instance to the caller. A list given again raises no row change, so it is filled
+            // here too.
             currCust = new DM_Business.Customer();
             DM_Business.Services.SetGridList(gridCust, customerBindingSource, rsCustomers.ResultSetView);
             SelectCurrent();
+            GetCustomerAndShowInfo();
             ReadOnly = readOnly;
             if (ReadOnly)
             {
@@ -204,9 +207,9 @@ namespace SollaVan.UI
                 return;
             }
 
-            // Single quotes are doubled before the text is used as a LIKE pattern, and * becomes
-            // the SQL % wildcard. Example: O'Br* becomes O''Br%.
-            string str = this.tbQuickSearch.Text.Replace("'", "''");
+            // The text goes to the query as a parameter, so quotes stay as typed; * becomes the
+            // SQL % wildcard. Example: O'Br* becomes O'Br%.
+            string str = this.tbQuickSearch.Text;
             str = str.Replace("*", "%");
 
             if (str != string.Empty)
@@ -278,6 +281,7 @@ namespace SollaVan.UI
             // Binding is suspended while the result set is replaced so the grid does not read from
             // the old set mid-swap.
             this.customerBindingSource.SuspendBinding();
+            SqlCeResultSet rsShown = rsCustomers;
             rsCustomers = DM_Business.Services.GetCustomerResultSet(Sort, SqlLikeString);
             // When doBinding is false the caller assigns the data source itself, as the load
             // method does right after.
@@ -285,6 +289,8 @@ namespace SollaVan.UI
             {
                 DM_Business.Services.SetGridList(gridCust, customerBindingSource, rsCustomers.ResultSetView);
                 SelectCurrent();
+                // The grid has let go of the result set shown before, so it is closed now.
+                rsShown.Dispose();
             }
             this.customerBindingSource.ResumeBinding();
         }

@@ -68,7 +68,7 @@ namespace SollaVan.UI
 						switch (cur.Substring(cur.Length - 1, 1))
 						{
 							case "1":
-								mesTemp = "Найден 1 файл";
+								mesTemp = "Найден " + Business.Import.CountFiles.ToString() + " файл";
 								break;
 							case "2":
 							case "3":

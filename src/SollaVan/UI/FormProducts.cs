@@ -325,6 +325,7 @@ namespace SollaVan.UI
             // columns get zero width and prices are read with price id 0.
             this.CanSelect = CurrOrder == null ? false : true;
             this.miShowOrdered.Enabled = this.CanSelect;
+            SqlCeResultSet rsShown = rsProducts;
             if (CanSelect)
             {
                 // Two refresh flags gate rebuilding: NeedRefresh.Products here for order mode, and
@@ -358,6 +359,9 @@ namespace SollaVan.UI
             // must be non-null here; every branch above either opened it now or kept the one from
             // an earlier call.
             Services.SetGridList(this.gridProducts, this.productsBindingSource, this.rsProducts.ResultSetView);
+            // A result set replaced above is closed once the grid has let go of it.
+            if (rsShown != null && rsShown != rsProducts)
+                rsShown.Dispose();
             this.ChangeColumnVisible();
 
             Cursor.Current = Cursors.Default;
@@ -384,10 +388,10 @@ namespace SollaVan.UI
             }
             this.dgcsPrice.Width = CanSelect ? GlobalCache.I.ColumnPriceWidth : 0;
             this.dgcsCode.Width = this.miShowProductCode.Checked ? GlobalCache.I.ColumnCodeWidth : 0;
-            // Name gets the leftover width after Price and Stock plus 34 pixels of margin. Ordered
-            // and Code widths are not subtracted here, unlike the constructor. Example: grid 240,
-            // price 43, stock 40 gives name 240 - 117 = 123.
-            this.dgcsName.Width = this.gridProducts.Width - (dgcsPrice.Width + dgcsStock.Width + 34);
+            // Name gets the leftover width after Price, Stock, Ordered and Code plus 34 pixels of
+            // margin; a hidden column has width 0. Example: grid 240, price 43, stock 40, the
+            // others hidden gives name 240 - 117 = 123.
+            this.dgcsName.Width = this.gridProducts.Width - (dgcsPrice.Width + dgcsStock.Width + dgcsOrdered.Width + dgcsCode.Width + 34);
         }
         private void tbQuickSearch_TextChanged(object sender, EventArgs e)
         {
@@ -641,6 +645,7 @@ namespace SollaVan.UI
                 NeedRefreshProducts = true;
                 NeedRefresh.Products = true;
             }
+            SqlCeResultSet rsShown = rsProducts;
             if (this.CanSelect)
             {
                 rsProducts = Services.GetProductsResultSet(CurrOrder.IdPrice, SqlWhereString);
@@ -659,6 +664,8 @@ namespace SollaVan.UI
                 this.labelProductInfo.Text = string.Empty;
             }
             Services.SetGridList(this.gridProducts, this.productsBindingSource, this.rsProducts.ResultSetView);
+            // The grid has let go of the result set shown before, so it is closed now.
+            rsShown.Dispose();
             
             Cursor.Current = Cursors.Default;
             Application.DoEvents();

@@ -666,9 +666,14 @@ namespace SollaVan.UI
                         // Binding is suspended while the result set is replaced, so the grid does
                         // not react to a half-swapped data source.
                         dsPlatByDocBindingSource.SuspendBinding();
+                        SqlCeResultSet rsShown = rsPlatByDoc;
                         rsPlatByDoc = Services.GetPlatByDocResultSet(reestrState.Filter.DueDate);
                         dsPlatByDocBindingSource.DataSource = rsPlatByDoc.ResultSetView;
                         dsPlatByDocBindingSource.ResumeBinding();
+                        // The grid and the binding source have let go of the result set shown
+                        // before, so it is closed now.
+                        if (rsShown != null)
+                            rsShown.Dispose();
                         NeedRefresh.ReestrDebtor = false;
                     }
                     // In the debtor view the saldo column is shown, while the closed-flag and
@@ -1040,10 +1045,8 @@ namespace SollaVan.UI
                         statusBarReestr.Text = selectedOrder.NameSubject;
                     break;
                 case ReestrType.ArcPayments:
-                    // Unlike today's payments view, this balance is formatted with the thread's
-                    // culture, not Translator.Culture.
                     if (GlobalCache.I.ShowDefaultStatusBar)
-                        statusBarReestr.Text = Translator.GetString("Saldo") + " " + selectedPayment.CurrentSaldo.ToString("C");
+                        statusBarReestr.Text = Translator.GetString("Saldo") + " " + selectedPayment.CurrentSaldo.ToString("C", Translator.Culture);
                     else
                         statusBarReestr.Text = selectedPayment.NameSubject;
                     break;
@@ -1700,9 +1703,10 @@ namespace SollaVan.UI
 
         private object GetSelectedGridRowPlatByDoc()
         {
-            // This assumes the debtor binding source has a current RowView. It is used only when
-            // the grid has a selected row.
-            SqlCeUpdatableRecord result = ((RowView)dsPlatByDocBindingSource.Current).UpdatableRecord;
+            // With no current row (an empty debtor list) there is no record.
+            SqlCeUpdatableRecord result = null;
+            if (dsPlatByDocBindingSource.Current != null)
+                result = ((RowView)dsPlatByDocBindingSource.Current).UpdatableRecord;
             return result;
         }
 
@@ -2052,6 +2056,13 @@ namespace SollaVan.UI
             }
             catch (Exception ex)
             {
+                // Any other failure (an IO or network error) is marked and logged as an FTP one.
+                if (!result.ErrorDuringSend && !result.ErrorDuringReceive)
+                {
+                    result.ErrorDuringSend = true;
+                    result.ErrorDuringReceive = true;
+                }
+                Services.WriteFTPLog(Services.LogMsgCategory.Exception, ex.ToString() + "\n" + ex.Message + "\n" + ex.StackTrace);
                 if (ex.Message != string.Empty)
                     MessageBox.Show(ex.Message, Strings.Zenritor, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
             }

@@ -404,11 +404,11 @@ namespace SollaVan.UI
         /// </summary>
         private bool showSetResultInfo = false, showDontSetResultInfo = true;
         /// <summary>
-        /// Set on KeyDown so the KeyPress that follows for Backspace or Delete is let through by
-        /// the digit filter. Without it those keys would be swallowed and a digit field could not
-        /// be edited. The flag is cleared by that one KeyPress.
+        /// Set on KeyDown so the KeyPress that follows for Backspace is let through by the digit
+        /// filter. Without it that key would be swallowed and a digit field could not be edited.
+        /// The flag is cleared by that one KeyPress; Delete raises none, so it does not set it.
         /// </summary>
-        private bool backspaceOrDeleteChar; // нажата ли клавиша Backspace или Delete при вводе данных в поля с ограничениями. Без этого нельзя использовать этои кливиши, т.к. страбатывает KeyPress.    
+        private bool backspaceOrDeleteChar; // нажата ли клавиша Backspace при вводе данных в поля с ограничениями. Без этого нельзя использовать эту клавишу, т.к. срабатывает KeyPress (Delete его не вызывает).    
 
         private bool readOnly; // режим работы: чтение данных
         private bool updated;  // форма уже обновлена в режиме чтения
@@ -525,6 +525,10 @@ namespace SollaVan.UI
             btnOrderNew.Visible = pointAction.MakeOrder;
             btnOrderEdit.Visible = pointAction.MakeOrder;
             btnOrderDelete.Visible = pointAction.MakeOrder;
+
+            btnPaymentNew.Visible = pointAction.MakePayment;
+            btnPaymentEdit.Visible = pointAction.MakePayment;
+            btnPaymentDelete.Visible = pointAction.MakePayment;
 
             // Суммы по отчетам действий
             labelSummaOrder.Visible = pointAction.MakeOrder;
@@ -719,10 +723,10 @@ namespace SollaVan.UI
         //-----------------------------------------------------
         private void FormRoute_Closing(object sender, CancelEventArgs e)
         {
-            // Readings are taken only while the stop is open. A closed stop keeps the values saved
-            // when it was closed.
+            // Readings are taken only while the stop is open and the form is not read-only. A
+            // closed stop keeps the values saved when it was closed.
             if (GlobalCache.I.UseOdometer)
-                if (!pointAction.Closed)
+                if (!pointAction.Closed && !readOnly)
                     GetOdometer();
             // The stop is saved on every close, whatever mode the form is in.
             pointAction.Save();
@@ -738,7 +742,7 @@ namespace SollaVan.UI
 
         private void tbStart_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.Back || e.KeyCode == Keys.Delete)
+            if (e.KeyCode == Keys.Back)
                 backspaceOrDeleteChar = true;
 
         }
@@ -757,7 +761,7 @@ namespace SollaVan.UI
         }
         private void tbFinish_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.Back || e.KeyCode == Keys.Delete)
+            if (e.KeyCode == Keys.Back)
                 backspaceOrDeleteChar = true;
 
         }
