@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Data.SqlServerCe;
 using System.Windows.Forms;
 using SollaVan.Business;
 using SollaVan.UI;
@@ -145,6 +147,7 @@ namespace SollaVan.Tests
                 });
                 GlobalCache.I.customerPoint.IdCustomer = 8101;
                 int tapped = -1;
+                string refused = null;
                 // the picker finds two products by their names, takes 10 of each and closes
                 Action<Form> pick = p => p.BeginInvoke((Action)(() =>
                 {
@@ -160,15 +163,27 @@ namespace SollaVan.Tests
                     Ui.Field<NumericUpDown>(q, "numKol").Value = 10;
                     Ui.Field<MenuItem>(q, "miOK").PerformClick();
                 };
-                Ui.Answer(() => Ui.Field<MenuItem>(reestr, "miNew").PerformClick(), f => f.BeginInvoke((Action)(() =>
+                List<string> messages = Ui.Answer(() => Ui.Field<MenuItem>(reestr, "miNew").PerformClick(), f => f.BeginInvoke((Action)(() =>
                 {
                     Ui.Field<TabControl>(f, "tabControlOrder").SelectedIndex = 1;
                     Ui.Click(f, "btnAddProduct_Click");
                     Ui.Tap(Ui.Field<DataGrid>(f, "gridOrderDetails"), 1);
                     tapped = Ui.Field<BindingSource>(f, "orderItemBindingSource").Position;
                     Ui.Click(f, "btnDeleteProduct_Click");
+                    // while another writer holds the database the save fails, and the order stays on the form
+                    SqlCeTransaction writer = GlobalCache.I.Connection.BeginTransaction();
+                    using (SqlCeCommand command = new SqlCeCommand("DELETE FROM TempKart WHERE IdProduct = 0"))
+                    {
+                        command.Transaction = writer;
+                        Data.Database.InsertUpdateDelete(command);
+                    }
+                    Ui.Field<MenuItem>(f, "miSave").PerformClick();
+                    refused = f.DialogResult + " " + Convert.ToInt32(App.Scalar("SELECT COUNT(*) FROM [Order] WHERE IdCustomer = 8101"));
+                    writer.Rollback();
                     Ui.Field<MenuItem>(f, "miSave").PerformClick();
                 })), pick, ten, ten, Ui.Reply(DialogResult.OK));
+                Assert.Equal("None 0", refused);
+                Assert.Contains("Ошибка при сохранении заказа", messages);
                 int id = LastOrder();
                 Assert.Equal(1, tapped);
                 Assert.Equal(900m, Convert.ToDecimal(App.Scalar("SELECT Summa FROM [Order] WHERE Id = " + id)));

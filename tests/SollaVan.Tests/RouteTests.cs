@@ -303,6 +303,109 @@ namespace SollaVan.Tests
         }
 
         [Fact]
+        public void ActionCenterKeepsWholeItemIdsClosesASurveyWithoutQuestionsAndDropsTheSurveysOfACustomerWithoutAddresses()
+        {
+            App.Start();
+            Exec("INSERT INTO Customer (Id, Name, CurrentSaldo) VALUES (7081, 'Клиент 7081', 0)");
+            Exec("INSERT INTO Customer (Id, Name, CurrentSaldo) VALUES (7083, 'Клиент 7083', 0)");
+            foreach (int id in new[] { 7081, 7082 })
+            {
+                Exec("INSERT INTO DeliveryAddress (Id, IdCustomer, Name) VALUES (@p0, 7081, @p1)", id, "Адрес " + id);
+                Exec("INSERT INTO Survey (Id, Name) VALUES (@p0, @p1)", id, "Анкета " + id);
+                Exec("INSERT INTO SurveyPoints (IdSurvey, IdAddress, Exclude) VALUES (@p0, @p0, 0)", id);
+            }
+            // 7081 asks one multiple choice of the items 1 and 13; 7082 has no questions yet
+            Exec("INSERT INTO SurveyQuestions (Id, IdSurvey, IdParent, Nomer, QuestionText, AnswerType) VALUES (7081, 7081, 0, '1.', 'Какие соки есть', 5)");
+            Exec("INSERT INTO SurveyAnswerItems (IdSurvey, IdQuestion, IdItem, ItemText) VALUES (7081, 7081, 1, 'Яблочный')");
+            Exec("INSERT INTO SurveyAnswerItems (IdSurvey, IdQuestion, IdItem, ItemText) VALUES (7081, 7081, 13, 'Вишнёвый')");
+            FormReestr reestr = null;
+            try
+            {
+                reestr = App.OpenReestr();
+                GlobalCache.I.customerPoint = new CustomerPointId { IdCustomer = 7081, IdAddress = 7081 };
+                var seen = new List<string>();
+                Func<Form, string> state = f => F<Button>(f, "btnMakeSurvey").Enabled + " " + F<Button>(f, "btnMakeSurvey").Text;
+                Func<Form, string> items = f => F<CheckBox>(f, "cbAnswer1").Checked + " " + F<CheckBox>(f, "cbAnswer2").Checked;
+                List<string> messages = Answer(() => Click(reestr, "miActionCenter"), Later(f =>
+                {
+                    Ui.Click(f, "btnMakeSurvey_Click");
+                    Ui.Click(f, "btnMakeSurvey_Click");
+                    seen.Add(state(f));
+                    F<ComboBox>(f, "comboDeliveryAddress").SelectedValue = 7082;
+                    seen.Add(state(f));
+                    Ui.Click(f, "btnMakeSurvey_Click");
+                    Ui.Click(f, "linkCustomer_Click");
+                    seen.Add(F<LinkLabel>(f, "linkCustomer").Text + "|" + state(f));
+                    f.Close();
+                }), Later(f =>
+                {
+                    F<CheckBox>(f, "cbAnswer2").CheckState = CheckState.Checked;
+                    F<MenuItem>(f, "miClose").PerformClick();
+                }), Later(f =>
+                {
+                    seen.Add(items(f));
+                    F<MenuItem>(f, "miClose").PerformClick();
+                }), Later(f =>
+                {
+                    seen.Add(Question(f));
+                    F<MenuItem>(f, "miClose").PerformClick();
+                }), Ui.Reply(DialogResult.Yes), f =>
+                {
+                    F<TextBox>(f, "tbQuickSearch").Text = "клиент 7083";
+                    Ui.Tap(F<DataGrid>(f, "gridCust"), 0);
+                    F<MenuItem>(f, "miSelect").PerformClick();
+                });
+                Assert.Equal(new[] { "Анкета заполнена не полностью. Всё равно выйти?" }, messages);
+                Assert.Equal(new[] { "False True", "True Готовые анкеты", "True Заполнить анкеты", " False Закрыть", "Клиент 7083|False Анкеты" }, seen);
+                Assert.Equal("13,", Answers(7081));
+            }
+            finally
+            {
+                App.CloseReestr(reestr);
+                RemoveAll();
+            }
+        }
+
+        [Fact]
+        public void OrderWhoseAddressLeftTheCustomerIsEditedWithTheCustomersSurvey()
+        {
+            App.Start();
+            AddSurvey(7091, 7091);
+            Exec("INSERT INTO Customer (Id, Name, CurrentSaldo) VALUES (7092, 'Клиент 7092', 0)");
+            Exec("INSERT INTO DeliveryAddress (Id, IdCustomer, Name) VALUES (7092, 7092, 'Адрес 7092')");
+            Exec("INSERT INTO [Order] (NDoc, DateDoc, DateDelivery, IdCustomer, IdTypePayment, Summa, Status, IdDeliveryAddress, IdPrice) VALUES (7091, @p0, @p0, 7091, 0, 0, 0, 7092, 0)",
+                DateTime.Today);
+            FormReestr reestr = null;
+            try
+            {
+                reestr = App.OpenReestr();
+                int id = Convert.ToInt32(App.Scalar("SELECT Id FROM [Order] WHERE IdCustomer = 7091"));
+                Ui.Run(() =>
+                {
+                    BindingSource orders = F<BindingSource>(reestr, "dsOrdersBindingSource");
+                    orders.Position = orders.Find("Id", id);
+                });
+                var seen = new List<string>();
+                List<string> messages = Answer(() => Click(reestr, "miEdit"), Later(f =>
+                {
+                    Button surveys = F<Button>(f, "btnSurveys");
+                    ComboBox address = F<ComboBox>(f, "comboDeliveryAddress");
+                    seen.Add(address.Text + "|" + surveys.Visible + " " + surveys.Enabled + " " + surveys.Text);
+                    address.SelectedValue = 7091;
+                    seen.Add(address.Text + "|" + surveys.Visible + " " + surveys.Enabled + " " + surveys.Text);
+                    F<MenuItem>(f, "miCancel").PerformClick();
+                }), Ui.Reply(DialogResult.Yes));
+                Assert.Equal(new[] { "Прервать изменение заказа?" }, messages);
+                Assert.Equal(new[] { "|True False Заполнить анкету", "Адрес 7091|True True Заполнить анкету" }, seen);
+            }
+            finally
+            {
+                App.CloseReestr(reestr);
+                RemoveAll();
+            }
+        }
+
+        [Fact]
         public void OdometerTakesAPositiveReadingConfirmsALowerOneAndStartsTheNextVisit()
         {
             App.Start();

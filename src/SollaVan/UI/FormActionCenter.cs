@@ -33,6 +33,7 @@ namespace SollaVan.UI {
 			if( disposing && (components != null) ) {
 				components.Dispose();
 			}
+			SollaVan.Business.Import.ImportDoneEvent -= new EventHandler(Import_ImportDoneEvent);
 			base.Dispose( disposing );
 		}
 
@@ -175,8 +176,8 @@ namespace SollaVan.UI {
 		public FormActionCenter() {
 			InitializeComponent();
 			// Subscribes to a static event, so the static event keeps a reference to this form for
-			// as long as the subscription stands; an import drops the cached surveys so they are
-			// not shown stale.
+			// as long as the subscription stands, until Dispose; an import drops the cached surveys
+			// so they are not shown stale.
 			SollaVan.Business.Import.ImportDoneEvent += new EventHandler(Import_ImportDoneEvent);
 
             comboDeliveryAddress.Focus();
@@ -253,11 +254,14 @@ namespace SollaVan.UI {
 			// The global is written only after IdAddress has been taken from the combo, so other
 			// forms get an address that belongs to this customer.
 			GlobalCache.I.customerPoint = customerPoint;
-            // When the address is 0 the previous surveys object is kept, so the button can still
-            // show the surveys of an earlier address.
+            // Without an address there are no surveys, so the button is off.
             if (customerPoint.IdAddress > 0)
             {
                 surveys = new SurveyCollection(customerPoint.IdAddress);
+            }
+            else
+            {
+                surveys = null;
             }
 
 			UpdateForm();

@@ -323,7 +323,8 @@ namespace SollaVan.UI
       gridOrderDetails.DataSource = null;
       gridOrderDetails.DataSource = orderItemBindingSource;
 
-      Services.SetFontForLabels(this.CreateGraphics(), this.labels, 7);
+      using (Graphics graphics = this.CreateGraphics())
+        Services.SetFontForLabels(graphics, this.labels, 7);
 
       if (!readOnly)
       {
@@ -380,7 +381,7 @@ namespace SollaVan.UI
           if (ApplicationMode.UseSurveys && !ApplicationMode.UseRoute)
           {
             // Finds the combo row index of the order's current address. If the address is not
-            // found, i equals the row count.
+            // found, i equals the row count, and the scan starts from the first point instead.
             if (currOrder.IdDeliveryAddress > 0)
             {
               int i = 0;
@@ -392,7 +393,7 @@ namespace SollaVan.UI
               }
               // The index is passed on to ScanSurveysForCustomerPoints. A not-found i equal to
               // Count would be out of range for IdDeliveryAddressList.
-              UpdateSurveyList(i);
+              UpdateSurveyList(i < this.dsOrders.dtDeliveryAddress.Rows.Count ? i : -1);
             }
             else
               UpdateSurveyList(-1);
@@ -597,9 +598,9 @@ namespace SollaVan.UI
       int counter_first = 0;
       int counter_last = 0;
 
-      // The lock only guards against this method running on the UI thread and the background scan
-      // thread at once. Other readers of SurveyList (the closing check, the tab switch, the
-      // address combo) read without the lock.
+      // The lock guards against this method running on the UI thread and the background scan
+      // thread at once, and StartFillSurvey takes it too. Other readers of SurveyList (the closing
+      // check, the tab switch, the address combo) read without the lock.
       lock (this.SurveyList)
       {
         // Пересчитаем
@@ -669,22 +670,26 @@ namespace SollaVan.UI
       // Если заполнили - смахнуть из планируемых этот пункт
       // Если нет - заново запланировать проверку
       // Хотя проще все-таки было бы просто обнулить, потом проверка все-равно идет
-      if (bAnketFilled)
+      // The lock waits for a background scan that is still adding points.
+      lock (this.SurveyList)
       {
-        // The point stays in the dictionary with a null collection, which the readers treat as
-        // "survey completed".
-        this.SurveyList[idToFill].surveyCollection = null;
-      }
-      else
-      {
-        // Dropping the key lets ScanSurveysForCustomerPoints query this point again; otherwise
-        // ContainsKey would skip it.
-        if (SurveyList.ContainsKey(idToFill))
-          SurveyList.Remove(idToFill);
-        // The rescan index is the combo position, which assumes the combo rows are in the same
-        // order as Customer.IdDeliveryAddressList.
-        SurveyScanIndex = comboDeliveryAddress.SelectedIndex;
-        ScanSurveysForCustomerPoints();
+        if (bAnketFilled)
+        {
+          // The point stays in the dictionary with a null collection, which the readers treat as
+          // "survey completed".
+          this.SurveyList[idToFill].surveyCollection = null;
+        }
+        else
+        {
+          // Dropping the key lets ScanSurveysForCustomerPoints query this point again; otherwise
+          // ContainsKey would skip it.
+          if (SurveyList.ContainsKey(idToFill))
+            SurveyList.Remove(idToFill);
+          // The rescan index is the combo position, which assumes the combo rows are in the same
+          // order as Customer.IdDeliveryAddressList.
+          SurveyScanIndex = comboDeliveryAddress.SelectedIndex;
+          ScanSurveysForCustomerPoints();
+        }
       }
       // Смена надписи на кнопке
       btnSurveys.Text = bAnketFilled ? cSURVEYCOMPLETED : cFILLSURVEY;
@@ -758,7 +763,7 @@ namespace SollaVan.UI
         else
         {
           e.Cancel = true;
-          this.DialogResult = DialogResult.Cancel;
+          this.DialogResult = DialogResult.None;
         }
       else
       {
@@ -807,10 +812,14 @@ namespace SollaVan.UI
           else
           {
             SollaVan.Business.NeedRefresh.Products = true;
-            // SaveOrder's result is ignored: DialogResult is OK even when it returns false after
-            // showing an error.
-            SaveOrder();
-            this.DialogResult = DialogResult.OK;
+            // A failed save has shown its error and keeps the form open with the entered order.
+            if (SaveOrder())
+              this.DialogResult = DialogResult.OK;
+            else
+            {
+              DialogResult = DialogResult.None;
+              e.Cancel = true;
+            }
           }
         }
         else
@@ -988,6 +997,7 @@ namespace SollaVan.UI
         UpdateForm();
       }
       currOrder.EndEditOrderDetails();
+      formQuantity.Dispose();
       sipOrder.EnabledChanged += new EventHandler(sipOrder_EnabledChanged);
     }
 
@@ -1174,7 +1184,8 @@ namespace SollaVan.UI
     {
       if (suspendEvents)
         return;
-      if (!ApplicationMode.UseSurveys)
+      // SurveyList exists only with surveys on and routes off.
+      if (!ApplicationMode.UseSurveys || ApplicationMode.UseRoute)
         return;
       // A new address may have its own unfilled survey, so the prompt on the details tab is shown
       // again.
@@ -1245,7 +1256,10 @@ namespace SollaVan.UI
       if (this.comboDeliveryAddress.SelectedIndex == -1)
         return;
       // Проверим, не заполнена ли анкета
-      if (this.SurveyList[(int)this.comboDeliveryAddress.SelectedValue].surveyCollection != null)
+      // A point that was never scanned (the caller fixed the customer) is taken as filled, as in
+      // FormOrder_Closing.
+      PointSurvey p;
+      if (this.SurveyList.TryGetValue((int)this.comboDeliveryAddress.SelectedValue, out p) && p.surveyCollection != null)
       {
         // Анкета не заполнена
         // Выдать сообщение со спросом о заполнении

@@ -311,7 +311,8 @@ namespace SollaVan.UI
                     e.Cancel = true;
                     this.DialogResult = DialogResult.None;
                 }
-                this.DialogResult = DialogResult.Cancel;
+                else
+                    this.DialogResult = DialogResult.Cancel;
             }
             else
             {
@@ -325,7 +326,8 @@ namespace SollaVan.UI
                     {
                         // Waits for the background scan started by UpdateFormByNewCustomer, so
                         // SurveyList holds every delivery address of the current customer before
-                        // it is read below. The scan thread and this loop both touch SurveyList.
+                        // it is read below. Each earlier scan was joined before the next one
+                        // started, so no other thread touches SurveyList then.
                         thSurveyScan.Join();
                         bool dialogSendToAnketaShow = false;
 
@@ -654,8 +656,10 @@ namespace SollaVan.UI
 
             if (ApplicationMode.UseSurveys && !ApplicationMode.UseRoute)
             {
-                // A new scan thread is started for every customer change; only the most recent one
-                // is joined before saving.
+                // A new scan thread is started for every customer change, once the previous one
+                // has ended, so only one thread adds to SurveyList at a time.
+                if (thSurveyScan != null)
+                    thSurveyScan.Join();
                 thSurveyScan = new Thread(new ThreadStart(ScanSurveysForCustomerPoints));
                 thSurveyScan.IsBackground = true;
                 thSurveyScan.Start();
