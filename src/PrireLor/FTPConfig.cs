@@ -65,9 +65,8 @@ namespace PrireLor
             // The template path is built from the default export flag name, so a LOCAL value read
             // later for PUT does not change it.
             _inProgressTemplate = GlobalCacheFTP.Instance.TempPath + _InProgressFlagExport.Local;
-            // The returned stream is not kept or closed, so the file handle stays open for the
-            // process lifetime.
-            File.Create(_inProgressTemplate);
+            // The empty file is only uploaded under the marker names, so it is closed at once.
+            File.Create(_inProgressTemplate).Close();
         }
 
         private static List<ImportTask> _listImportTask = new List<ImportTask>();
@@ -403,11 +402,10 @@ namespace PrireLor
                 throw new ConfigException("Не найден файл настроек FTP");
             }
 
-            // Closing the stream right after creating the reader does not stop the reads below
-            // from working here; the reader is never closed.
+            // The reader fills its buffer from the stream as it goes, so the stream is closed only
+            // when the load ends.
             StreamReader stream = new StreamReader(GlobalCacheFTP.Instance.ConfigFileFTP);
             XmlReader reader = XmlReader.Create(stream);
-            stream.Close();
 
             try
             {
@@ -468,13 +466,14 @@ namespace PrireLor
                     throw new ConfigException("Не определены параметры сервера импорта");
 
                 // Skips whitespace, comments and end tags to land on the next element after
-                // PARAMS.
+                // PARAMS, or stops at the end of the file.
                 do
                     reader.Read();
-                while (reader.NodeType != XmlNodeType.Element);
+                while (reader.NodeType != XmlNodeType.Element && !reader.EOF);
 
                 string _flag;
 
+                _useInProgressFlagImport = false;
                 if (reader.Name == "INPROGRESSFLAG")
                 {
                     while (reader.MoveToNextAttribute())
@@ -483,8 +482,7 @@ namespace PrireLor
                         {
                             case "USE":
                                 _flag = reader.Value.ToUpper();
-                                // USE is only ever switched on; once true it stays true even if a
-                                // later load says otherwise.
+                                // USE is off unless this load switches it on.
                                 if (_flag == "TRUE" || _flag == "ДА" || _flag == "YES")
                                     _useInProgressFlagImport = true;
                                 break;
@@ -498,7 +496,7 @@ namespace PrireLor
                     }
                     do
                         reader.Read();
-                    while (reader.NodeType != XmlNodeType.Element);
+                    while (reader.NodeType != XmlNodeType.Element && !reader.EOF);
                 }
 
                 if (reader.Name != "TASKS")
@@ -596,9 +594,10 @@ namespace PrireLor
                 if (!ExportServer.CheckValues())
                     throw new ConfigException("Не определены параметры сервера экспорта");
 
+                _useInProgressFlagExport = false;
                 do
                     reader.Read();
-                while (reader.NodeType != XmlNodeType.Element);
+                while (reader.NodeType != XmlNodeType.Element && !reader.EOF);
 
                 if (reader.Name == "INPROGRESSFLAG")
                 {
@@ -621,7 +620,7 @@ namespace PrireLor
                     }
                     do
                         reader.Read();
-                    while (reader.NodeType != XmlNodeType.Element);
+                    while (reader.NodeType != XmlNodeType.Element && !reader.EOF);
                 }
 
                 if (reader.Name != "TASKS")
@@ -681,6 +680,10 @@ namespace PrireLor
                 }
                 return false;
             }
+            finally
+            {
+                stream.Close();
+            }
 
             // Only a complete, successful load marks settings as unchanged; the setter calls above
             // all raised the flag.
@@ -702,9 +705,14 @@ namespace PrireLor
             // External entities and DTDs are not resolved while loading the file.
             _xmlDocument20.XmlResolver = null;
 
-            _xmlDocument20.Load(_stream);
-
-            _stream.Close();
+            try
+            {
+                _xmlDocument20.Load(_stream);
+            }
+            finally
+            {
+                _stream.Close();
+            }
 
             // The indexers return null for a missing element, so a file without
             // FTPCLIENT/GET/PARAMS throws NullReferenceException here.

@@ -336,8 +336,7 @@ namespace PrireLor
       //
       InitializeComponent();
       // Index 1 stands for socket transfer and 0 for the other method. Setting it here, before
-      // Load, shows the stored choice. miSave_Click never reads comboMethod back, so a change made
-      // here is not saved.
+      // Load, shows the stored choice; miSave_Click stores a change.
       comboMethod.SelectedIndex = FTPConfig.UseSocket ? 1 : 0;
     }
 
@@ -434,7 +433,8 @@ namespace PrireLor
       }
 
       // Ports are parsed after the host, user, password and mode have already been written to
-      // FTPConfig, so a bad port returns with those fields changed in memory but not saved.
+      // FTPConfig, so a bad port returns with those fields changed in memory but not saved;
+      // miCancel_Click reads the saved ones back.
       try
       {
         // Only an exactly empty box gets port 21; a box holding only spaces goes to
@@ -448,7 +448,7 @@ namespace PrireLor
         else
           FTPConfig.ImportServer.Port = Convert.ToInt32(tbFtpPortImp.Text);
       }
-      catch (FormatException)
+      catch (Exception ex) when (ex is FormatException || ex is OverflowException)
       {
         MessageBox.Show("Порт сервера импорта задан неправильно", GlobalCacheFTP.Zenritor,
           MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
@@ -472,7 +472,7 @@ namespace PrireLor
         else
           FTPConfig.ExportServer.Port = Convert.ToInt32(tbFtpPortExp.Text);
       }
-      catch (FormatException)
+      catch (Exception ex) when (ex is FormatException || ex is OverflowException)
       {
         MessageBox.Show("Порт сервера экспорта задан неправильно",
           GlobalCacheFTP.Zenritor, MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
@@ -480,6 +480,7 @@ namespace PrireLor
         tbFtpPortExp.SelectAll();
         return;
       }
+      FTPConfig.UseSocket = comboMethod.SelectedIndex == 1;
       // A failed save closes the form with Cancel even though FTPConfig in memory already holds
       // the edited values.
       if (FTPConfig.SaveAppSettings())
@@ -489,6 +490,7 @@ namespace PrireLor
 
     private void miCancel_Click(object sender, System.EventArgs e)
     {
+      FTPConfig.LoadAppSettings(false);
       DialogResult = DialogResult.Cancel;
     }
 

@@ -337,9 +337,13 @@ namespace PrireLor
 
         #region ФАЙЛЫ
 
+        /// <summary>
+        /// Forgets the handle once closed, so a second call closes nothing.
+        /// </summary>
         private static void CloseFindHandle()
         {
             Ftp.InternetCloseHandle(hFind);
+            hFind = IntPtr.Zero;
         }
 
         /// <summary>
@@ -388,10 +392,11 @@ namespace PrireLor
             bool _globalFlagSet = false;
             bool _result = true;
 
-            // The global marker goes into whatever directory is current when the upload starts,
-            // before any change of folder.
+            // The global marker goes into the root folder before any task folder, and is deleted
+            // there.
             if (FTPConfig.UseInProgressFlagExport && FTPConfig.InProgressFlagExport.Global != string.Empty)
             {
+                Ftp.FtpSetCurrentDirectory(hConnect, FTPConfig.ExportServer.RootDir);
                 _globalFlagSet = SetInProgressFlag(FTPConfig.InProgressFlagExport.Global);
             }
 
@@ -465,6 +470,7 @@ namespace PrireLor
 
                             if (_globalFlagSet)
                             {
+                                Ftp.FtpSetCurrentDirectory(hConnect, FTPConfig.ExportServer.RootDir);
                                 ClearInProgressFlag(FTPConfig.InProgressFlagExport.Global);
                             }
                         }
@@ -482,6 +488,7 @@ namespace PrireLor
 
                 if (_globalFlagSet)
                 {
+                    Ftp.FtpSetCurrentDirectory(hConnect, FTPConfig.ExportServer.RootDir);
                     ClearInProgressFlag(FTPConfig.InProgressFlagExport.Global);
                 }
             }
@@ -669,6 +676,7 @@ namespace PrireLor
                         fileNameFullPath = Path.Combine(FTPConfig.ListImportTask[i].ImportDir, FileFindData.cFileName);
                         if (!GetFile(FileFindData.cFileName, fileNameFullPath))
                         {
+                            CloseFindHandle();
                             return GetFilesResult.AnyError;
                         }
                     }
@@ -678,7 +686,7 @@ namespace PrireLor
                     MarshalError.Code = Marshal.GetLastWin32Error();
                     if (MarshalError.Code != Ftp.ERROR_NO_MORE_FILES)
                     {
-                        // The find handle is not closed on this return.
+                        // The search failed, so no find handle is open on this return.
                         return GetFilesResult.AnyError;
                     }
 
@@ -705,6 +713,7 @@ namespace PrireLor
                     fileNameFullPath = Path.Combine(FTPConfig.ListImportTask[i].ImportDir, FileFindData.cFileName);
                     if (!GetFile(FileFindData.cFileName, fileNameFullPath))
                     {
+                        CloseFindHandle();
                         return GetFilesResult.AnyError;
                     }
 
@@ -715,6 +724,7 @@ namespace PrireLor
                 MarshalError.Code = Marshal.GetLastWin32Error();
                 if (MarshalError.Code != Ftp.ERROR_NO_MORE_FILES)
                 {
+                    CloseFindHandle();
                     return GetFilesResult.AnyError;
                 }
                 CloseFindHandle();
@@ -767,20 +777,20 @@ namespace PrireLor
             // Глобальный флаг проверяем только 1 раз в начале приема данных
             if (isFirstCheck && FTPConfig.InProgressFlagImport.Global != string.Empty)
             {
-                if (Ftp.FtpFindFirstFile(hConnect, FTPConfig.InProgressFlagImport.Global,
-                                              _FileFindData, INTERNET_FLAG_RELOAD | INTERNET_FLAG_NO_CACHE_WRITE, 0) != IntPtr.Zero)
+                if ((hFind = Ftp.FtpFindFirstFile(hConnect, FTPConfig.InProgressFlagImport.Global,
+                                              _FileFindData, INTERNET_FLAG_RELOAD | INTERNET_FLAG_NO_CACHE_WRITE, 0)) != IntPtr.Zero)
                 {
                     result = ResultCheckInProgress.Global;
                 }
-                // CloseFindHandle closes hFind, not the handle returned by this search.
+                // The search's own handle is closed, so the next search on the session can start.
                 CloseFindHandle();
             }
 
             // Проверим наличие локального флага в текущей папке с файлами
             if (result != ResultCheckInProgress.Global)
             {
-                if (Ftp.FtpFindFirstFile(hConnect, FTPConfig.InProgressFlagImport.Local,
-                                              _FileFindData, INTERNET_FLAG_RELOAD | INTERNET_FLAG_NO_CACHE_WRITE, 0) != IntPtr.Zero)
+                if ((hFind = Ftp.FtpFindFirstFile(hConnect, FTPConfig.InProgressFlagImport.Local,
+                                              _FileFindData, INTERNET_FLAG_RELOAD | INTERNET_FLAG_NO_CACHE_WRITE, 0)) != IntPtr.Zero)
                 {
                     result = ResultCheckInProgress.Local;
                 }
@@ -824,21 +834,33 @@ namespace PrireLor
                 {
                     bGetSuccess = true;
                     CloseFindHandle();
-                    for (int p = FileFoundTaskNumber; p < FTPConfig.ListImportTask.Count; p++)
+                    for (int p = FileFoundTaskNumber + 1; p < FTPConfig.ListImportTask.Count; p++)
                     {
-                        // This searches with the task's RemoteDir as the pattern, in the current
-                        // directory, and the first entry found is not downloaded.
-                        if ((hFind = Ftp.FtpFindFirstFile(hConnect, FTPConfig.ListImportTask[p].RemoteDir,
+                        // Each following task searches its own mask in its own folder, and its
+                        // first entry is downloaded before the rest; a task without files is
+                        // passed over.
+                        if (!FtpChangeDir(FTPConfig.ImportServer.RootDir, FTPConfig.ListImportTask[p].RemoteDir))
+                        {
+                            bGetSuccess = false;
+                            break;
+                        }
+                        if ((hFind = Ftp.FtpFindFirstFile(hConnect, FTPConfig.ListImportTask[p].FileMask,
                             FileFindData, INTERNET_FLAG_RELOAD | INTERNET_FLAG_NO_CACHE_WRITE, 0)) == IntPtr.Zero)
                         {
                             MarshalError.Code = Marshal.GetLastWin32Error();
                             if (MarshalError.Code != Ftp.ERROR_NO_MORE_FILES)
                             {
                                 bGetSuccess = false;
+                                break;
                             }
-                            break;
+                            continue;
                         }
 
+                        if (!GetFile_PrireLor(FileFindData.cFileName, p))
+                        {
+                            bGetSuccess = false;
+                            break;
+                        }
                         while (Ftp.InternetFindNextFile(hFind, FileFindData))
                         {
                             if (!GetFile_PrireLor(FileFindData.cFileName, p))
@@ -857,6 +879,11 @@ namespace PrireLor
                         CloseFindHandle();
                     }
                 }
+            }
+            // A failed download or listing leaves its find handle open.
+            if (!bGetSuccess)
+            {
+                CloseFindHandle();
             }
             // Reset on every exit, so each run needs a new successful search first.
             FileFoundTaskNumber = -1;

@@ -92,8 +92,8 @@ namespace PrireLor
 			}
 
 
-			// Codes with no entry here still get the "Ошибка #<code>" prefix below, with an empty
-			// explanation.
+			// Codes with no entry here still get the "Ошибка #<code>" prefix below, with the system's
+			// text, if any, as the explanation.
 			switch (_code)
 			{
 				case 12002://ERROR_INTERNET_TIMEOUT
@@ -130,7 +130,7 @@ namespace PrireLor
 								_message = "FTP-сессия была прервана.";
 								break;
 							default:
-								_message = string.Empty;
+								_message = _nativeMessage;
 								break;
 						}
 					}

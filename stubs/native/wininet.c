@@ -9,7 +9,8 @@
  * A connection handle holds one libcurl easy handle, which keeps the FTP control connection open
  * between requests, and the current remote folder as an absolute path: each request names its
  * folder or file by that path, so libcurl goes there with one CWD. A find handle holds the names
- * that matched its mask, read with one NLST.
+ * that matched its mask, read with one NLST; as in WinINet, a connection has one find at a time,
+ * until that find's handle is closed.
  */
 #define _GNU_SOURCE /* FNM_CASEFOLD */
 #include <ctype.h>
@@ -35,6 +36,7 @@
 #define ERROR_INTERNET_INCORRECT_PASSWORD 12014
 #define ERROR_INTERNET_CANNOT_CONNECT 12029
 #define ERROR_INTERNET_CONNECTION_RESET 12031
+#define ERROR_FTP_TRANSFER_IN_PROGRESS 12110
 
 #define INTERNET_DEFAULT_FTP_PORT 21
 #define INTERNET_FLAG_PASSIVE 0x08000000
@@ -397,7 +399,7 @@ int32_t FtpSetCurrentDirectory(void *hConnect, const char *lpszDirectory)
 }
 
 /* The names in the current folder that match the mask (case aside, as masks go on Windows),
-   the first into lpFindFileData. */
+   the first into lpFindFileData. Refused while the connection's last find is still open. */
 void *FtpFindFirstFile(void *hConnect, const char *lpszSearchFile, WIN32_FIND_DATA *lpFindFileData,
     uint32_t dwFlags, uint32_t dwContext)
 {
@@ -409,6 +411,11 @@ void *FtpFindFirstFile(void *hConnect, const char *lpszSearchFile, WIN32_FIND_DA
 
     if (c == NULL)
         return failHandle(ERROR_INVALID_HANDLE);
+    for (f = handles; f != NULL; f = f->next)
+    {
+        if (f->kind == FIND && f->parent == c)
+            return failHandle(ERROR_FTP_TRANSFER_IN_PROGRESS);
+    }
     curl_easy_setopt(c->curl, CURLOPT_DIRLISTONLY, 1L);
     curl_easy_setopt(c->curl, CURLOPT_WRITEFUNCTION, collect);
     curl_easy_setopt(c->curl, CURLOPT_WRITEDATA, &list);

@@ -25,20 +25,21 @@ namespace SollaVan.Tests
         /// <summary>
         /// Writes config.xml beside the program for the local server, turns FTP and its log on as the
         /// start does with UseFTP set (Services.InitFTP), runs test on a shown register, then puts
-        /// config.xml and the options back.
+        /// config.xml and the options back. edit, when given, changes the text of config.xml first.
         /// </summary>
-        private static void WithFtp(string password, Action<FormReestr, string> test)
+        private static void WithFtp(string password, Action<FormReestr, string> test, Func<string, string> edit = null)
         {
             App.Start();
             string config = GlobalCacheFTP.Instance.ConfigFileFTP;
             string saved = File.Exists(config) ? File.ReadAllText(config) : null;
             int noBase = GlobalCache.I.NoBase;
             FormReestr form = null;
-            File.WriteAllText(config, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<FTPCLIENT>\n"
+            string text = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<FTPCLIENT>\n"
                 + "<GET><PARAMS SERVER=\"127.0.0.1\" PORT=\"" + port + "\" USER=\"user\" PASSWORD=\"" + password + "\" PASSIVE=\"true\"/>"
                 + "<TASKS><TASK NAME=\"Import\" SOURCEPATH=\"import\" DESTINATIONPATH=\"" + importDir + "\" FILEMASK=\"*.zip\"/></TASKS></GET>\n"
                 + "<PUT><PARAMS SERVER=\"127.0.0.1\" PORT=\"" + port + "\" USER=\"user\" PASSWORD=\"" + password + "\" PASSIVE=\"true\"/>"
-                + "<TASKS><TASK NAME=\"Export\" SOURCEPATH=\"" + exportDir + "\" DESTINATIONPATH=\"export\" FILEMASK=\"*.zip\"/></TASKS></PUT>\n</FTPCLIENT>\n");
+                + "<TASKS><TASK NAME=\"Export\" SOURCEPATH=\"" + exportDir + "\" DESTINATIONPATH=\"export\" FILEMASK=\"*.zip\"/></TASKS></PUT>\n</FTPCLIENT>\n";
+            File.WriteAllText(config, edit == null ? text : edit(text));
             try
             {
                 GlobalCache.I.UseFTP = true;
@@ -111,6 +112,45 @@ namespace SollaVan.Tests
         }
 
         [Fact]
+        public void FtpSessionSkipsAFolderInUseAndClearsItsOwnMarkers()
+        {
+            byte[] package = Encoding.ASCII.GetBytes("PK package 8003");
+            byte[] archive = Encoding.ASCII.GetBytes("PK archive 8003");
+            string busy = Path.Combine(root, "busy");
+            Directory.CreateDirectory(busy);
+            File.WriteAllText(Path.Combine(busy, "inprogress"), "");
+            File.WriteAllBytes(Path.Combine(busy, "Imp8002.zip"), package);
+            File.WriteAllBytes(Path.Combine(root, "import", "Imp8003.zip"), package);
+            Directory.CreateDirectory(exportDir);
+            File.WriteAllBytes(Path.Combine(exportDir, "Exp8003.zip"), archive);
+            try
+            {
+                WithFtp("pass", (form, config) =>
+                {
+                    var messages = Ui.Answer(() => Ui.Field<MenuItem>(form, "miFTPSession").PerformClick(), Ui.Reply(DialogResult.OK));
+                    Assert.Equal("Импорт: сервер обрабатывает файлы, повторите обмен позже\nЭкспорт: файлы отправлены", messages.Single());
+                    // the folder being written is skipped, the next task's folder is still received
+                    Assert.False(File.Exists(Path.Combine(importDir, "Imp8002.zip")));
+                    Assert.Equal(package, File.ReadAllBytes(Path.Combine(importDir, "Imp8003.zip")));
+                    Assert.Equal(archive, File.ReadAllBytes(Path.Combine(root, "export", "Exp8003.zip")));
+                    // the export's own markers, the global one and the folder's, are gone from the server
+                    Assert.Empty(Directory.GetFiles(root, "put_*", SearchOption.AllDirectories));
+                }, text => text
+                    .Replace("<TASKS><TASK NAME=\"Import\"", "<INPROGRESSFLAG USE=\"true\"/><TASKS>"
+                        + "<TASK NAME=\"Busy\" SOURCEPATH=\"busy\" DESTINATIONPATH=\"" + importDir + "\" FILEMASK=\"*.zip\"/><TASK NAME=\"Import\"")
+                    .Replace("<TASKS><TASK NAME=\"Export\"", "<INPROGRESSFLAG USE=\"true\" GLOBAL=\"put_global\"/><TASKS><TASK NAME=\"Export\""));
+            }
+            finally
+            {
+                Directory.Delete(busy, true);
+                File.Delete(Path.Combine(root, "import", "Imp8003.zip"));
+                File.Delete(Path.Combine(root, "export", "Exp8003.zip"));
+                File.Delete(Path.Combine(importDir, "Imp8003.zip"));
+                File.Delete(Path.Combine(exportDir, "Exp8003.zip"));
+            }
+        }
+
+        [Fact]
         public void ExportOffersToSendTheArchiveToTheServer()
         {
             App.Start();
@@ -176,6 +216,7 @@ namespace SollaVan.Tests
                     Ui.Field<TextBox>(f, "tbUserExp").Text = "agent";
                     Ui.Field<TextBox>(f, "tbPasswordExp").Text = "secret";
                     Ui.Field<ComboBox>(f, "comboImpMode").SelectedIndex = 0;
+                    Ui.Field<ComboBox>(f, "comboMethod").SelectedIndex = 1;
                     Ui.Field<MenuItem>(f, "miSave").PerformClick();
                     result = f.DialogResult;
                 });
@@ -187,7 +228,34 @@ namespace SollaVan.Tests
                 Assert.Equal("agent", saved.SelectSingleNode("/FTPCLIENT/PUT/PARAMS/@USER").Value);
                 Assert.Equal("secret", saved.SelectSingleNode("/FTPCLIENT/PUT/PARAMS/@PASSWORD").Value);
                 Assert.Equal("*.zip", saved.SelectSingleNode("/FTPCLIENT/PUT/TASKS/TASK/@FILEMASK").Value);
+
+                // the transfer method chosen is the one shown when the settings are opened again
+                int method = -1;
+                Ui.Answer(() => Ui.Field<MenuItem>(form, "miOptionsFTP").PerformClick(), f =>
+                {
+                    method = Ui.Field<ComboBox>(f, "comboMethod").SelectedIndex;
+                    Ui.Field<ComboBox>(f, "comboMethod").SelectedIndex = 0;
+                    Ui.Field<MenuItem>(f, "miSave").PerformClick();
+                });
+                Assert.Equal(1, method);
             });
+        }
+
+        [Fact]
+        public void FtpSettingsLoadFromALongFileAndAFileWithoutExportTasksTurnsFtpOff()
+        {
+            string comment = "<!-- " + string.Concat(Enumerable.Repeat("Настройки обмена с FTP-сервером: GET - приём пакетов, PUT - отправка архивов.\n", 80)) + "-->\n";
+            WithFtp("pass", (form, config) =>
+            {
+                // the settings were read to their end, past the reader's first 4096 characters
+                Assert.True(GlobalCache.I.UseFTP);
+
+                string text = File.ReadAllText(config);
+                File.WriteAllText(config, text.Substring(0, text.LastIndexOf("<TASKS>")) + "</PUT>\n</FTPCLIENT>\n");
+                var messages = Ui.Answer(() => Services.InitFTP(), Ui.Reply(DialogResult.OK));
+                Assert.Equal(new[] { "Ошибка при загрузке конфигурации\nНе найден узел <PUT><TASKS>" }, messages);
+                Assert.False(GlobalCache.I.UseFTP);
+            }, text => text.Replace("<FTPCLIENT>", comment + "<FTPCLIENT>"));
         }
     }
 }

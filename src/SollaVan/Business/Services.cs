@@ -1100,7 +1100,6 @@ namespace SollaVan.Business
                 {
                     System.IO.StreamReader ts = new System.IO.StreamReader(GlobalCacheFTP.Instance.ConfigFileFTP);
                     System.Xml.XmlReader tr = System.Xml.XmlReader.Create(ts);
-                    ts.Close();
                     if (tr.ReadToFollowing("GET"))
                         if (tr.ReadToDescendant("PARAMS"))
                             while (tr.MoveToNextAttribute())
@@ -1109,6 +1108,7 @@ namespace SollaVan.Business
                                     tServer = tr.Value;
                                     break;
                                 }
+                    ts.Close();
                 }
                 if (tServer == string.Empty || tServer == "127.0.0.1")
                 {
