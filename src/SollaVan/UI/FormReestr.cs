@@ -2040,23 +2040,11 @@ namespace SollaVan.UI
                 }
                 return result;
             }
-            catch (CommonFTPException ex)
-            {
-                // An exception that happened before either direction set its own error flag marks
-                // both directions as failed. Callers then never read the result as a partial
-                // success.
-                if (!result.ErrorDuringSend && !result.ErrorDuringReceive)
-                {
-                    result.ErrorDuringSend = true;
-                    result.ErrorDuringReceive = true;
-                }
-                Services.WriteFTPLog(Services.LogMsgCategory.Exception, ex.ToString() + "\n" + ex.Message + "\n" + ex.StackTrace);
-                if (ex.Message != string.Empty)
-                    MessageBox.Show(ex.Message, Strings.Zenritor, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
-            }
             catch (Exception ex)
             {
-                // Any other failure (an IO or network error) is marked and logged as an FTP one.
+                // An exception (an FTP one, or an IO or network error) that happened before either
+                // direction set its own error flag marks both directions as failed. Callers then
+                // never read the result as a partial success.
                 if (!result.ErrorDuringSend && !result.ErrorDuringReceive)
                 {
                     result.ErrorDuringSend = true;

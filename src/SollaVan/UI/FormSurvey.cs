@@ -551,13 +551,14 @@ namespace SollaVan.UI
         {
             // The saved answer is "id," per checked item ("3,13,"); an item is checked when its
             // whole id is there, so 1 is not found in "13,".
+            string answered = "," + _answ + ",";
             // item #1
             if (this.question.AnswerItems.Count > 0)
             {
                 this.cbAnswer1.Text = this.question.AnswerItems[0].ItemText;
                 this.cbAnswer1.Visible = true;
                 // is answered
-                if (("," + _answ + ",").IndexOf("," + this.question.AnswerItems[0].IdItem.ToString() + ",") == -1)
+                if (answered.IndexOf("," + this.question.AnswerItems[0].IdItem.ToString() + ",") == -1)
                     cbAnswer1.Checked = false;
                 else
                     cbAnswer1.Checked = true;
@@ -570,7 +571,7 @@ namespace SollaVan.UI
                 this.cbAnswer2.Text = this.question.AnswerItems[1].ItemText;
                 this.cbAnswer2.Visible = true;
                 // is answered
-                if (("," + _answ + ",").IndexOf("," + this.question.AnswerItems[1].IdItem.ToString() + ",") == -1)
+                if (answered.IndexOf("," + this.question.AnswerItems[1].IdItem.ToString() + ",") == -1)
                     cbAnswer2.Checked = false;
                 else
                     cbAnswer2.Checked = true;
@@ -583,7 +584,7 @@ namespace SollaVan.UI
                 this.cbAnswer3.Text = this.question.AnswerItems[2].ItemText;
                 this.cbAnswer3.Visible = true;
                 // is answered
-                if (("," + _answ + ",").IndexOf("," + this.question.AnswerItems[2].IdItem.ToString() + ",") == -1)
+                if (answered.IndexOf("," + this.question.AnswerItems[2].IdItem.ToString() + ",") == -1)
                     cbAnswer3.Checked = false;
                 else
                     cbAnswer3.Checked = true;
@@ -596,7 +597,7 @@ namespace SollaVan.UI
                 this.cbAnswer4.Text = this.question.AnswerItems[3].ItemText;
                 this.cbAnswer4.Visible = true;
                 // is answered
-                if (("," + _answ + ",").IndexOf("," + this.question.AnswerItems[3].IdItem.ToString() + ",") == -1)
+                if (answered.IndexOf("," + this.question.AnswerItems[3].IdItem.ToString() + ",") == -1)
                     cbAnswer4.Checked = false;
                 else
                     cbAnswer4.Checked = true;
@@ -609,7 +610,7 @@ namespace SollaVan.UI
                 this.cbAnswer5.Text = this.question.AnswerItems[4].ItemText;
                 this.cbAnswer5.Visible = true;
                 // is answered
-                if (("," + _answ + ",").IndexOf("," + this.question.AnswerItems[4].IdItem.ToString() + ",") == -1)
+                if (answered.IndexOf("," + this.question.AnswerItems[4].IdItem.ToString() + ",") == -1)
                     cbAnswer5.Checked = false;
                 else
                     cbAnswer5.Checked = true;
