@@ -19,10 +19,10 @@ namespace dsDocumentsUtil
             // typeof(Int32).Assembly is the core library of whichever runtime is loaded, so the
             // public key token at the end of its FullName tells the frameworks apart. ToUpper
             // makes the match ignore the token's case.
-            Assembly executingAssy = typeof(Int32).Assembly;
-            if (executingAssy != null)
+            Assembly coreAssembly = typeof(Int32).Assembly;
+            if (coreAssembly != null)
             {
-                if (executingAssy.FullName.ToUpper().EndsWith("B77A5C561934E089"))
+                if (coreAssembly.FullName.ToUpper().EndsWith("B77A5C561934E089"))
                 {
                     // This is the long token that indicates that the full framework is running
                     return true;
@@ -37,10 +37,10 @@ namespace dsDocumentsUtil
         /// </summary>
         public static bool IsRunTime()
         {
-            Assembly executingAssy = typeof(Int32).Assembly;
-            if (executingAssy != null)
+            Assembly coreAssembly = typeof(Int32).Assembly;
+            if (coreAssembly != null)
             {
-                if (executingAssy.FullName.ToUpper().EndsWith("969DB8053D3322AC"))
+                if (coreAssembly.FullName.ToUpper().EndsWith("969DB8053D3322AC"))
                 {
                     // This is the long token that indicates that the Compact Framework is running
                     return true;
