@@ -60,7 +60,7 @@ namespace PrireLor
 
 			// For this code the useful text is the server's own reply, fetched via
 			// InternetGetLastResponseInfo; the system message table is not consulted.
-			if (_code == 12003) //12003 (ERROR_INTERNET_EXTENDED_ERROR)
+			if (_code == Ftp.ERROR_INTERNET_EXTENDED_ERROR)
 			{
 				_internetExtendedError = true;
 
@@ -78,11 +78,11 @@ namespace PrireLor
 			else
 			{
 				if (Ftp.FormatMessage(
-					4096,										//FORMAT_MESSAGE_FROM_SYSTEM
+					Ftp.FORMAT_MESSAGE_FROM_SYSTEM,
 					IntPtr.Zero,
 					(uint)_code,
 					0,
-					(StringBuilder)strBuilder,
+					strBuilder,
 					uBuffLen,
 					null
 					) > 0)
@@ -99,41 +99,31 @@ namespace PrireLor
 				case 12002://ERROR_INTERNET_TIMEOUT
 					_message = "Истек тайм-аут ожидания.";
 					break;
-				case 12003://ERROR_INTERNET_EXTENDED_ERROR
+				case Ftp.ERROR_INTERNET_EXTENDED_ERROR:
 					break;
 				case 3: //path not found
 					_message = "Путь не найден.";
 					break;
-				case 18://no more files found
+				case Ftp.ERROR_NO_MORE_FILES:
 					_message = "Файлы не найдены.";
 					break;
 				case 12006://INTERNET_INVALID_URL
+					_message = "Неправильная схема URL, или она не поддерживается";
+					break;
+				case 12014: //ERROR_FTP_LOGIN_FAILED
+					_message = "Неверный пароль";
+					break;
+				case 12029: //ERROR_INTERNET_CANNOT_CONNECT
+					_message = "Попытка соединения с сервером завершилась неудачей.";
+					break;
+				case 12031: //ERROR_INTERNET_CONNECTION_RESET
+					_message = "Соединение было разорвано.";
+					break;
+				case 12111: //ERROR_FTP_TRANSFER_IN_PROGRESS
+					_message = "FTP-сессия была прервана.";
+					break;
 				default:
-					if (_code == 12006)
-					{
-						_message = "Неправильная схема URL, или она не поддерживается";
-					}
-					else
-					{
-						switch (_code)
-						{
-							case 12014: //ERROR_FTP_LOGIN_FAILED
-								_message = "Неверный пароль";
-								break;
-							case 12029: //ERROR_INTERNET_CANNOT_CONNECT
-								_message = "Попытка соединения с сервером завершилась неудачей.";
-								break;
-							case 12031: //ERROR_INTERNET_CONNECTION_RESET
-								_message = "Соединение было разорвано.";
-								break;
-							case 12111: //ERROR_FTP_TRANSFER_IN_PROGRESS
-								_message = "FTP-сессия была прервана.";
-								break;
-							default:
-								_message = _nativeMessage;
-								break;
-						}
-					}
+					_message = _nativeMessage;
 					break;
 			}
 
