@@ -123,11 +123,10 @@ namespace PrireLor
                 return true;
             }
             ConnectionManager.ConnMgrStatus status = ConnectionManager.ConnMgrStatus.Unknown;
-            Guid connectionGUIDAPN = Guid.Empty;
 
             // Fixed destination network GUID that is passed to Connection Manager for the
             // connection request.
-            connectionGUIDAPN = new Guid("436EF144-B4FB-4863-A041-8F905A62C572");
+            Guid connectionGUIDAPN = new Guid("436EF144-B4FB-4863-A041-8F905A62C572");
 
             ConnectionManager.ConnMgrConnectionInfo connInfo = new ConnectionManager.ConnMgrConnectionInfo(connectionGUIDAPN, ConnectionManager.ConnMgrPriority.HighPriorityBackground);
 
@@ -159,10 +158,10 @@ namespace PrireLor
                 return false;
             }
 
-            ConnectionManager.ConnMgrStatus connStatus1 = ConnectionManager.ConnMgrStatus.Unknown;
-            ConnectionManager.ConnMgrConnectionStatus(_connectionManagerHandle, ref connStatus1);
+            ConnectionManager.ConnMgrStatus connStatus = ConnectionManager.ConnMgrStatus.Unknown;
+            ConnectionManager.ConnMgrConnectionStatus(_connectionManagerHandle, ref connStatus);
 
-            if (connStatus1 == ConnectionManager.ConnMgrStatus.Connected)
+            if (connStatus == ConnectionManager.ConnMgrStatus.Connected)
             {
                 return true;
             }
@@ -188,25 +187,24 @@ namespace PrireLor
         /// falls back to the mode stored for that direction's server. Returns true even if reading
         /// the current directory fails.
         /// </summary>
-        internal static bool ConnectToFTP(DirectionType impexp, FTPMode _sessionFTPMode)
+        internal static bool ConnectToFTP(DirectionType impexp, FTPMode sessionFTPMode)
         {
-            if (_sessionFTPMode == FTPMode.NotSelected)//режим подключения не задан
+            if (sessionFTPMode == FTPMode.NotSelected)//режим подключения не задан
             {
                 if (impexp == DirectionType.Import)
                 {
-                    _sessionFTPMode = FTPConfig.ImportServer.FTPMode;
+                    sessionFTPMode = FTPConfig.ImportServer.FTPMode;
                 }
                 else
                 {
-                    _sessionFTPMode = FTPConfig.ExportServer.FTPMode;
+                    sessionFTPMode = FTPConfig.ExportServer.FTPMode;
                 }
             }
 
-            // Access type 1 is the preconfigured access type, so proxy settings come from the
-            // system.
+            // Direct access: no proxy is used.
             hInternetOpen = Ftp.InternetOpen(
                                 "PrireLor",        // пользовательский агент
-                                1,       // преконфигурированный доступ
+                                (uint)Ftp.AccessTypes.INTERNET_OPEN_TYPE_DIRECT,       // прямой доступ
                                 null,     // имя прокси
                                 null,     // список приоритетных обходимых адресов
                                 0);       // флаги 
@@ -217,12 +215,12 @@ namespace PrireLor
             }
 
             // 0 selects active FTP. Only Passive mode sets INTERNET_FLAG_PASSIVE.
-            int _FTPConnectionMode = 0;
+            int connectionFlags = 0;
 
             // Определяем режим подключения: пассивный или активный
-            if (_sessionFTPMode == FTPMode.Passive)
+            if (sessionFTPMode == FTPMode.Passive)
             {
-                _FTPConnectionMode = Ftp.INTERNET_FLAG_PASSIVE;
+                connectionFlags = Ftp.INTERNET_FLAG_PASSIVE;
             }
             if (impexp == DirectionType.Import)
             {
@@ -232,7 +230,7 @@ namespace PrireLor
                     FTPConfig.ImportServer.User,
                     FTPConfig.ImportServer.Password,
                     Ftp.INTERNET_SERVICE_FTP,
-                    _FTPConnectionMode,
+                    connectionFlags,
                     0);
             }
             else
@@ -243,7 +241,7 @@ namespace PrireLor
                     FTPConfig.ExportServer.User,
                     FTPConfig.ExportServer.Password,
                     Ftp.INTERNET_SERVICE_FTP,
-                    _FTPConnectionMode,
+                    connectionFlags,
                     0);
             }
 
@@ -325,7 +323,7 @@ namespace PrireLor
 
             try
             {
-                ConnectionManager.ConnMgrReleaseConnection(_connectionManagerHandle, 20);
+                ConnectionManager.ConnMgrReleaseConnection(_connectionManagerHandle, FTPConfig.ConnectionReleaseTimeOut);
             }
             finally
             {
@@ -388,16 +386,16 @@ namespace PrireLor
         internal static bool SendFiles()
         {
             string currentRemoteDir = string.Empty;
-            bool _localFlagSet = false;
-            bool _globalFlagSet = false;
-            bool _result = true;
+            bool localFlagSet = false;
+            bool globalFlagSet = false;
+            bool result = true;
 
             // The global marker goes into the root folder before any task folder, and is deleted
             // there.
             if (FTPConfig.UseInProgressFlagExport && FTPConfig.InProgressFlagExport.Global != string.Empty)
             {
                 Ftp.FtpSetCurrentDirectory(hConnect, FTPConfig.ExportServer.RootDir);
-                _globalFlagSet = SetInProgressFlag(FTPConfig.InProgressFlagExport.Global);
+                globalFlagSet = SetInProgressFlag(FTPConfig.InProgressFlagExport.Global);
             }
 
             for (int i = 0; i < FTPConfig.ListExportTasks.Count; i++)
@@ -412,7 +410,7 @@ namespace PrireLor
                     {
                         if (FTPConfig.UseInProgressFlagExport)
                         {
-                            if (_localFlagSet)
+                            if (localFlagSet)
                             {
                                 ClearInProgressFlag(FTPConfig.InProgressFlagExport.Local);
                             }
@@ -429,18 +427,18 @@ namespace PrireLor
                             {
                                 // SetInProgressFlag always returns true, so after the first folder
                                 // change this stays true even if the marker upload failed.
-                                _localFlagSet = SetInProgressFlag(FTPConfig.InProgressFlagExport.Local);
+                                localFlagSet = SetInProgressFlag(FTPConfig.InProgressFlagExport.Local);
                             }
                         }
                         else
                         {
                             MarshalError.ShowErrorMessage(
                                 "Ошибка при переходе в папку \"" + FTPConfig.ListExportTasks[i].RemoteDir + "\"", true);
-                            _result = false;
+                            result = false;
                         }
                     }
 
-                    if (_result)
+                    if (result)
                     {
                         foreach (string file in listFiles[i])
                         {
@@ -454,7 +452,7 @@ namespace PrireLor
                             {
                                 MarshalError.Code = Marshal.GetLastWin32Error();
                                 MarshalError.ShowErrorMessage(string.Empty, true);
-                                _result = false;
+                                result = false;
                                 break;
                             }
                         }
@@ -462,13 +460,13 @@ namespace PrireLor
 
                     // On failure the marker in the current folder is removed. After a failed
                     // folder change that may still be the previous folder, or the root.
-                    if (!_result)
+                    if (!result)
                     {
                         if (FTPConfig.UseInProgressFlagExport)
                         {
                             ClearInProgressFlag(FTPConfig.InProgressFlagExport.Local);
 
-                            if (_globalFlagSet)
+                            if (globalFlagSet)
                             {
                                 Ftp.FtpSetCurrentDirectory(hConnect, FTPConfig.ExportServer.RootDir);
                                 ClearInProgressFlag(FTPConfig.InProgressFlagExport.Global);
@@ -486,7 +484,7 @@ namespace PrireLor
                 // error is ignored.
                 ClearInProgressFlag(FTPConfig.InProgressFlagExport.Local);
 
-                if (_globalFlagSet)
+                if (globalFlagSet)
                 {
                     Ftp.FtpSetCurrentDirectory(hConnect, FTPConfig.ExportServer.RootDir);
                     ClearInProgressFlag(FTPConfig.InProgressFlagExport.Global);
@@ -771,14 +769,13 @@ namespace PrireLor
         private static ResultCheckInProgress InProgressFlagPresent(bool isFirstCheck)
         {
             ResultCheckInProgress result = ResultCheckInProgress.NotPresent;
-            string currentDir = string.Empty;
-            Ftp.WIN32_FIND_DATA _FileFindData = new Ftp.WIN32_FIND_DATA();
+            Ftp.WIN32_FIND_DATA findData = new Ftp.WIN32_FIND_DATA();
 
             // Глобальный флаг проверяем только 1 раз в начале приема данных
             if (isFirstCheck && FTPConfig.InProgressFlagImport.Global != string.Empty)
             {
                 if ((hFind = Ftp.FtpFindFirstFile(hConnect, FTPConfig.InProgressFlagImport.Global,
-                                              _FileFindData, INTERNET_FLAG_RELOAD | INTERNET_FLAG_NO_CACHE_WRITE, 0)) != IntPtr.Zero)
+                                              findData, INTERNET_FLAG_RELOAD | INTERNET_FLAG_NO_CACHE_WRITE, 0)) != IntPtr.Zero)
                 {
                     result = ResultCheckInProgress.Global;
                 }
@@ -790,7 +787,7 @@ namespace PrireLor
             if (result != ResultCheckInProgress.Global)
             {
                 if ((hFind = Ftp.FtpFindFirstFile(hConnect, FTPConfig.InProgressFlagImport.Local,
-                                              _FileFindData, INTERNET_FLAG_RELOAD | INTERNET_FLAG_NO_CACHE_WRITE, 0)) != IntPtr.Zero)
+                                              findData, INTERNET_FLAG_RELOAD | INTERNET_FLAG_NO_CACHE_WRITE, 0)) != IntPtr.Zero)
                 {
                     result = ResultCheckInProgress.Local;
                 }
@@ -895,15 +892,15 @@ namespace PrireLor
         /// continues.
         /// </summary>
         [Obsolete("Устарела, но используется в PrireLor")]
-        private static bool GetFile_PrireLor(string _FileName, int taskIndex)
+        private static bool GetFile_PrireLor(string fileName, int taskIndex)
         {
-            if (!IsPlainFileName(_FileName))
+            if (!IsPlainFileName(fileName))
             {
                 return true;
             }
 
-            string fileNameFullPath = Path.Combine(FTPConfig.ListImportTask[taskIndex].ImportDir, _FileName);
-            if (Ftp.FtpGetFile(hConnect, _FileName, fileNameFullPath, false, Ftp.FILE_ATTRIBUTE_NORMAL,
+            string fileNameFullPath = Path.Combine(FTPConfig.ListImportTask[taskIndex].ImportDir, fileName);
+            if (Ftp.FtpGetFile(hConnect, fileName, fileNameFullPath, false, Ftp.FILE_ATTRIBUTE_NORMAL,
                 Ftp.FTP_TRANSFER_TYPE_BINARY | INTERNET_FLAG_NO_CACHE_WRITE, 0) == false)
             {
                 MarshalError.Code = Marshal.GetLastWin32Error();
