@@ -46,7 +46,7 @@ namespace PrireLor
         private static bool _useInProgressFlagExport = false;
 
         private static InProgressFlag _inProgressFlagImport;
-        private static InProgressFlag _InProgressFlagExport;
+        private static InProgressFlag _inProgressFlagExport;
 
         private static string _inProgressTemplate;
 
@@ -59,12 +59,12 @@ namespace PrireLor
             _inProgressFlagImport.Local = "inprogress";
             _inProgressFlagImport.Global = string.Empty;
 
-            _InProgressFlagExport.Local = "put_inprogress";
-            _InProgressFlagExport.Global = string.Empty;
+            _inProgressFlagExport.Local = "put_inprogress";
+            _inProgressFlagExport.Global = string.Empty;
 
             // The template path is built from the default export flag name, so a LOCAL value read
             // later for PUT does not change it.
-            _inProgressTemplate = GlobalCacheFTP.Instance.TempPath + _InProgressFlagExport.Local;
+            _inProgressTemplate = GlobalCacheFTP.Instance.TempPath + _inProgressFlagExport.Local;
             // The empty file is only uploaded under the marker names, so it is closed at once.
             File.Create(_inProgressTemplate).Close();
         }
@@ -305,13 +305,13 @@ namespace PrireLor
             /// Compares connection fields only; RootDir is ignored, so two servers differing only
             /// in root count as equal.
             /// </summary>
-            public bool Equal(ServerParams _copy)
+            public bool Equal(ServerParams other)
             {
-                if (_serverName == _copy._serverName
-                    && _port == _copy._port
-                    && _ftpMode == _copy._ftpMode
-                    && _user == _copy._user
-                    && _password == _copy._password
+                if (_serverName == other._serverName
+                    && _port == other._port
+                    && _ftpMode == other._ftpMode
+                    && _user == other._user
+                    && _password == other._password
                     )
                 {
                     return true;
@@ -344,7 +344,7 @@ namespace PrireLor
         }
         public static InProgressFlag InProgressFlagExport
         {
-            get { return _InProgressFlagExport; }
+            get { return _inProgressFlagExport; }
         }
 
         public static string InProgressTemplate
@@ -471,7 +471,7 @@ namespace PrireLor
                     reader.Read();
                 while (reader.NodeType != XmlNodeType.Element && !reader.EOF);
 
-                string _flag;
+                string flag;
 
                 _useInProgressFlagImport = false;
                 if (reader.Name == "INPROGRESSFLAG")
@@ -481,9 +481,9 @@ namespace PrireLor
                         switch (reader.Name)
                         {
                             case "USE":
-                                _flag = reader.Value.ToUpper();
+                                flag = reader.Value.ToUpper();
                                 // USE is off unless this load switches it on.
-                                if (_flag == "TRUE" || _flag == "ДА" || _flag == "YES")
+                                if (flag == "TRUE" || flag == "ДА" || flag == "YES")
                                     _useInProgressFlagImport = true;
                                 break;
                             case "GLOBAL":
@@ -514,31 +514,31 @@ namespace PrireLor
 
                 do
                 {
-                    ImportTask _task = new ImportTask();
+                    ImportTask task = new ImportTask();
                     while (reader.MoveToNextAttribute())
                     {
                         switch (reader.Name)
                         {
                             case "NAME":
-                                _task.name = reader.Value;
+                                task.name = reader.Value;
                                 break;
                             case "SOURCEPATH":
-                                _task.RemoteDir = reader.Value;
+                                task.RemoteDir = reader.Value;
                                 break;
                             case "DESTINATIONPATH":
-                                _task.ImportDir = reader.Value;
+                                task.ImportDir = reader.Value;
                                 break;
                             case "FILEMASK":
-                                _task.FileMask = reader.Value;
+                                task.FileMask = reader.Value;
                                 break;
                         }
                     }
 
-                    if (!_task.Valid())
+                    if (!task.Valid())
                         throw new ConfigException("Ошибка загрузки задачи импорта");
 
-                    ListImportTask.Add(_task);
-                } while (reader.ReadToNextSibling("TASK")); ;
+                    ListImportTask.Add(task);
+                } while (reader.ReadToNextSibling("TASK"));
 
                 // Consume the closing tags of TASKS and GET before searching for PUT.
                 reader.ReadEndElement();
@@ -606,15 +606,15 @@ namespace PrireLor
                         switch (reader.Name)
                         {
                             case "USE":
-                                _flag = reader.Value.ToUpper();
-                                if (_flag == "TRUE" || _flag == "ДА" || _flag == "YES")
+                                flag = reader.Value.ToUpper();
+                                if (flag == "TRUE" || flag == "ДА" || flag == "YES")
                                     _useInProgressFlagExport = true;
                                 break;
                             case "GLOBAL":
-                                _InProgressFlagExport.Global = reader.Value;
+                                _inProgressFlagExport.Global = reader.Value;
                                 break;
                             case "LOCAL":
-                                _InProgressFlagExport.Local = reader.Value;
+                                _inProgressFlagExport.Local = reader.Value;
                                 break;
                         }
                     }
@@ -637,33 +637,33 @@ namespace PrireLor
 
                 do
                 {
-                    ExportTask _task = new ExportTask();
+                    ExportTask task = new ExportTask();
                     while (reader.MoveToNextAttribute())
                     {
                         switch (reader.Name)
                         {
                             case "NAME":
-                                _task.name = reader.Value;
+                                task.name = reader.Value;
                                 break;
                             // For export the source is the local folder and the destination the
                             // remote one, the reverse of import.
                             case "SOURCEPATH":
-                                _task.ExportDir = reader.Value;
+                                task.ExportDir = reader.Value;
                                 break;
                             case "DESTINATIONPATH":
-                                _task.RemoteDir = reader.Value;
+                                task.RemoteDir = reader.Value;
                                 break;
                             case "FILEMASK":
-                                _task.FileMask = reader.Value;
+                                task.FileMask = reader.Value;
                                 break;
                         }
                     }
 
-                    if (!_task.Valid())
+                    if (!task.Valid())
                         throw new ConfigException("Ошибка загрузки задачи экспорта");
 
-                    ListExportTasks.Add(_task);
-                } while (reader.ReadToNextSibling("TASK")); ;
+                    ListExportTasks.Add(task);
+                } while (reader.ReadToNextSibling("TASK"));
 
             }
             catch (ConfigException ex)
@@ -700,66 +700,66 @@ namespace PrireLor
             if (!ConfigChanged)
                 return false;
 
-            StreamReader _stream = new StreamReader(GlobalCacheFTP.Instance.ConfigFileFTP);
-            XmlDocument _xmlDocument20 = new XmlDocument();
+            StreamReader stream = new StreamReader(GlobalCacheFTP.Instance.ConfigFileFTP);
+            XmlDocument xmlDocument = new XmlDocument();
             // External entities and DTDs are not resolved while loading the file.
-            _xmlDocument20.XmlResolver = null;
+            xmlDocument.XmlResolver = null;
 
             try
             {
-                _xmlDocument20.Load(_stream);
+                xmlDocument.Load(stream);
             }
             finally
             {
-                _stream.Close();
+                stream.Close();
             }
 
             // The indexers return null for a missing element, so a file without
             // FTPCLIENT/GET/PARAMS throws NullReferenceException here.
-            XmlNode _configNode = _xmlDocument20["FTPCLIENT"]["GET"]["PARAMS"];
+            XmlNode configNode = xmlDocument["FTPCLIENT"]["GET"]["PARAMS"];
 
             // Assumes every attribute already exists in the file; a missing one throws instead of
             // being added.
-            _configNode.Attributes["SERVER"].Value = ImportServer.ServerName;
-            _configNode.Attributes["PORT"].Value = Convert.ToString(ImportServer.Port);
+            configNode.Attributes["SERVER"].Value = ImportServer.ServerName;
+            configNode.Attributes["PORT"].Value = Convert.ToString(ImportServer.Port);
 
-            _configNode.Attributes["USER"].Value = ImportServer.User;
-            _configNode.Attributes["PASSWORD"].Value = ImportServer.Password;
+            configNode.Attributes["USER"].Value = ImportServer.User;
+            configNode.Attributes["PASSWORD"].Value = ImportServer.Password;
             if (ImportServer.FTPMode == FTPMode.NotSelected)
             {
-                _configNode.Attributes["PASSIVE"].Value = "NOTSELECTED";
+                configNode.Attributes["PASSIVE"].Value = "NOTSELECTED";
             }
             else if (ImportServer.FTPMode == FTPMode.Passive)
             {
                 // Written in lowercase; LoadAppSettings accepts it because it compares upper-cased
                 // values.
-                _configNode.Attributes["PASSIVE"].Value = "true";
+                configNode.Attributes["PASSIVE"].Value = "true";
             }
             else
             {
-                _configNode.Attributes["PASSIVE"].Value = "false";
+                configNode.Attributes["PASSIVE"].Value = "false";
             }
 
-            _configNode = _xmlDocument20["FTPCLIENT"]["PUT"]["PARAMS"];
+            configNode = xmlDocument["FTPCLIENT"]["PUT"]["PARAMS"];
 
-            _configNode.Attributes["SERVER"].Value = ExportServer.ServerName;
-            _configNode.Attributes["PORT"].Value = Convert.ToString(ExportServer.Port);
-            _configNode.Attributes["USER"].Value = ExportServer.User;
-            _configNode.Attributes["PASSWORD"].Value = ExportServer.Password;
+            configNode.Attributes["SERVER"].Value = ExportServer.ServerName;
+            configNode.Attributes["PORT"].Value = Convert.ToString(ExportServer.Port);
+            configNode.Attributes["USER"].Value = ExportServer.User;
+            configNode.Attributes["PASSWORD"].Value = ExportServer.Password;
             if (ExportServer.FTPMode == FTPMode.NotSelected)
             {
-                _configNode.Attributes["PASSIVE"].Value = "NOTSELECTED";
+                configNode.Attributes["PASSIVE"].Value = "NOTSELECTED";
             }
             else if (ExportServer.FTPMode == FTPMode.Passive)
             {
-                _configNode.Attributes["PASSIVE"].Value = "true";
+                configNode.Attributes["PASSIVE"].Value = "true";
             }
             else
             {
-                _configNode.Attributes["PASSIVE"].Value = "false";
+                configNode.Attributes["PASSIVE"].Value = "false";
             }
 
-            _xmlDocument20.Save(GlobalCacheFTP.Instance.ConfigFileFTP);
+            xmlDocument.Save(GlobalCacheFTP.Instance.ConfigFileFTP);
             ConfigChanged = false;
             return true;
         }
