@@ -1,4 +1,3 @@
-using PrireLor;
 using System;
 using System.Windows.Forms;
 using Microsoft.WindowsCE.Forms;
@@ -505,7 +504,7 @@ namespace PrireLor
     {
       // A password only applies when a user name is given, so an empty user disables the password
       // box and its label. Its text is still saved as it is.
-      tbPasswordImp.Enabled = tbUserImp.Text == string.Empty ? false : true;
+      tbPasswordImp.Enabled = tbUserImp.Text != string.Empty;
       labelPasswordImp.Enabled = tbPasswordImp.Enabled;
     }
 
@@ -513,7 +512,7 @@ namespace PrireLor
     {
       // Same rule for the export server: no user name means the password box and its label are
       // disabled.
-      tbPasswordExp.Enabled = tbUserExp.Text == string.Empty ? false : true;
+      tbPasswordExp.Enabled = tbUserExp.Text != string.Empty;
       labelPasswordExp.Enabled = tbPasswordExp.Enabled;
     }
   }
