@@ -52,7 +52,7 @@ namespace SollaVan.Business
                 queryText.Append("SELECT Id FROM [Order]");
                 queryText.Append(" WHERE DateDoc < @DateDoc");
                 queryText.Append(" AND Status = ");
-                queryText.Append(1);
+                queryText.Append((int)ExportStatus.Exported);
                 cmdSelect = new SqlCeCommand(queryText.ToString());
                 cmdSelect.Parameters.AddWithValue("@DateDoc", ActualDate);
                 rows = Data.Database.ReadValues(cmdSelect, 0);
@@ -112,7 +112,7 @@ namespace SollaVan.Business
                 queryText = new StringBuilder();
                 queryText.Append("DELETE FROM Cash WHERE DateDoc < @actualDate");
                 queryText.Append(" AND Status = ");
-                queryText.Append(1);
+                queryText.Append((int)ExportStatus.Exported);
                 cmd.CommandText = queryText.ToString();
                 cmd.Parameters.AddWithValue("@actualDate", ActualDate);
                 if (Data.Database.InsertUpdateDelete(cmd) > 0)
@@ -125,7 +125,7 @@ namespace SollaVan.Business
                 queryText = new StringBuilder();
                 queryText.Append("DELETE FROM RoutePointAction WHERE DateAction < @actualDate");
                 queryText.Append(" AND Status = ");
-                queryText.Append(1);
+                queryText.Append((int)ExportStatus.Exported);
                 cmd.CommandText = queryText.ToString();
                 if (Data.Database.InsertUpdateDelete(cmd) > 0)
                 {
@@ -140,7 +140,7 @@ namespace SollaVan.Business
                 queryText = new StringBuilder();
                 queryText.Append("SELECT Id FROM SurveyActions WHERE DateAction < @actualDate");
                 queryText.Append(" AND Status = ");
-                queryText.Append(1);
+                queryText.Append((int)ExportStatus.Exported);
                 cmdSelect = new SqlCeCommand(queryText.ToString());
                 cmdSelect.Parameters.AddWithValue("@actualDate", ActualDate);
                 rows = Data.Database.ReadValues(cmdSelect, 0);
@@ -454,7 +454,7 @@ namespace SollaVan.Business
             System.IO.Directory.CreateDirectory(GlobalCacheFTP.Instance.TempPath);
 
             //Полный путь до файла пользовательских настроек
-            GlobalCache.I.ConfigFileUser = appPath + ".user.config";
+            GlobalCache.I.ConfigFileUser = appPath + GlobalCache.UserConfigFileMask;
 
             //Версия программы
             GlobalCache.I.AppVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
@@ -477,12 +477,12 @@ namespace SollaVan.Business
         /// </summary>
         public static void LoadSettings()
         {
-            GlobalCache.I.CompressionLevel = Int16.Parse(Data.FileAccess.GetAppSetting("CompressionLevel", "ThrowExceptionIfNotFound"));
-            GlobalCache.I.SqlEvDatabase = Data.FileAccess.GetAppSetting("SQLEVDatabase", "ThrowExceptionIfNotFound");
+            GlobalCache.I.CompressionLevel = Int16.Parse(Data.FileAccess.GetAppSetting("CompressionLevel", GlobalCache.cCONFIGVALUENOTFOUND));
+            GlobalCache.I.SqlEvDatabase = Data.FileAccess.GetAppSetting("SQLEVDatabase", GlobalCache.cCONFIGVALUENOTFOUND);
             GlobalCache.I.SqlEvPassword = Data.FileAccess.GetAppSetting("SQLEVPassword", "");
-            GlobalCache.I.NoBase = Convert.ToInt32(Data.FileAccess.GetAppSetting("NoBase", "ThrowExceptionIfNotFound"));
-            GlobalCache.I.OffsetOrder = Convert.ToInt32(Data.FileAccess.GetAppSetting("OffsetOrder", "ThrowExceptionIfNotFound"));
-            GlobalCache.I.OffsetPayment = Convert.ToInt32(Data.FileAccess.GetAppSetting("OffsetPayment", "ThrowExceptionIfNotFound"));
+            GlobalCache.I.NoBase = Convert.ToInt32(Data.FileAccess.GetAppSetting("NoBase", GlobalCache.cCONFIGVALUENOTFOUND));
+            GlobalCache.I.OffsetOrder = Convert.ToInt32(Data.FileAccess.GetAppSetting("OffsetOrder", GlobalCache.cCONFIGVALUENOTFOUND));
+            GlobalCache.I.OffsetPayment = Convert.ToInt32(Data.FileAccess.GetAppSetting("OffsetPayment", GlobalCache.cCONFIGVALUENOTFOUND));
             if (GlobalCache.I.NoBase < 0)
             {
                 GlobalCache.I.NoBase = 0;
@@ -1173,7 +1173,7 @@ namespace SollaVan.Business
             // они вовсе никогда и не запускались, да и в любом случае, зачем хранить такую ерунду)
             DateTime dt = System.DateTime.Now.AddDays(-7);
 
-            Data.FileAccess.DeleteOldLogs("ftplog*.txt", dt);
+            Data.FileAccess.DeleteOldLogs(GlobalCache.FTPLogFileMask + "*" + GlobalCache.FTPLogFileExtensionMask, dt);
         }
 
         #endregion
