@@ -12,7 +12,7 @@ namespace SollaVan.Business
     /// </summary>
     static class Import
     {
-        private static List<string> line = new List<string>();
+        private static List<string> lines = new List<string>();
 
         private static int _countFiles = -1;
         private const string WarningString = "WARNING";
@@ -86,10 +86,10 @@ namespace SollaVan.Business
             if (!Initialized) throw new Exception("Класс Import не инициализирован");
 
             var errorMessages = new List<string>();
-            line.Clear();
+            lines.Clear();
             // The return value marks the file as system SQL; only such files are checked for a
             // warning in their first line.
-            IsSystemSQL = FileAccess.LoadFromImportFile(line, errorMessages);
+            IsSystemSQL = FileAccess.LoadFromImportFile(lines, errorMessages);
 
             foreach (string s in errorMessages)
                 MessageBox.Show(s, "Получено сообщение", MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
@@ -98,11 +98,11 @@ namespace SollaVan.Business
             {
                 // Text after "WARNING" in the first line becomes the warning message, and that
                 // line is dropped so it is not executed.
-                int index = line[0].ToUpper().IndexOf(WarningString);
+                int index = lines[0].ToUpper().IndexOf(WarningString);
                 if (index != -1)
                 {
-                    _warningMessage = line[0].Substring(index + WarningString.Length).Trim();
-                    line.RemoveAt(0);
+                    _warningMessage = lines[0].Substring(index + WarningString.Length).Trim();
+                    lines.RemoveAt(0);
                 }
             }
             _stringsLoaded = true;
@@ -116,16 +116,16 @@ namespace SollaVan.Business
             // WarningMessage may already have loaded the file; loading again would read it twice.
             if (!_stringsLoaded) LoadImportStrings();
 
-            var statement = Database.InsertBatchValues(line, IsSystemSQL, importProgressBar, _importTransaction);
+            var executed = Database.InsertBatchValues(lines, IsSystemSQL, importProgressBar, _importTransaction);
 
             // Buffers are reset so the next call reads the following file.
             _warningMessage = string.Empty;
-            line.Clear();
+            lines.Clear();
             _stringsLoaded = false;
 
             // The file is deleted only when its statements succeeded; the && skips deletion on
             // failure.
-            return statement && FileAccess.DeleteLastImportedFile();
+            return executed && FileAccess.DeleteLastImportedFile();
         }
 
         internal static void Rollback()
@@ -156,7 +156,7 @@ namespace SollaVan.Business
 
         public static void Dispose()
         {
-            line.Clear();
+            lines.Clear();
             _stringsLoaded = false;
             // After this, LoadImportStrings throws until Initialize runs again.
             Initialized = false;

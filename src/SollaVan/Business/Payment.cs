@@ -213,12 +213,12 @@ namespace SollaVan.Business {
                 
                 // return last inserted primary field
                 cmd.CommandText = "SELECT @@IDENTITY";
-                int idOrder = Convert.ToInt32(Database.ReadSingleValue(cmd));
+                int idPayment = Convert.ToInt32(Database.ReadSingleValue(cmd));
                 // A nonzero FirstPayment is consumed once: the offset is set so this first row
                 // gets that number, then FirstPayment is reset to 0. E.g. FirstPayment 1000 with
                 // new Id 7 gives offset 993, so later Id 8 is numbered 1001.
                 if (GlobalCache.I.FirstPayment != 0) {
-                    GlobalCache.I.OffsetPayment = GlobalCache.I.FirstPayment - idOrder;
+                    GlobalCache.I.OffsetPayment = GlobalCache.I.FirstPayment - idPayment;
                     Services.SaveAppOptions("OffsetPayment", GlobalCache.I.OffsetPayment.ToString(), false);
                     GlobalCache.I.FirstPayment = 0;
                     Services.SaveAppOptions("FirstPayment", GlobalCache.I.FirstPayment.ToString(), false);
@@ -226,8 +226,8 @@ namespace SollaVan.Business {
                 cmd.CommandText = "UPDATE Cash SET NDoc = @NDoc WHERE Id = @idOrder";
                 cmd.Parameters.Clear();
                 // The receipt number shown to users is the row Id shifted by the saved offset.
-                cmd.Parameters.AddWithValue("@NDoc", idOrder + GlobalCache.I.OffsetPayment);
-                cmd.Parameters.AddWithValue("@idOrder", idOrder);
+                cmd.Parameters.AddWithValue("@NDoc", idPayment + GlobalCache.I.OffsetPayment);
+                cmd.Parameters.AddWithValue("@idOrder", idPayment);
                 Database.InsertUpdateDelete(cmd);
 
                 // apply summ paid to the waybill

@@ -118,9 +118,9 @@ namespace SollaVan.Business
         {
           // A null address is written back as 0 so later reads find a number; the CustomerPoint
           // below is still built with address 0.
-          using (SqlCeCommand command2 = new SqlCeCommand("UPDATE RoutePoint SET IdAddress = 0 WHERE Id = " + _id.ToString()))
+          using (SqlCeCommand updateCommand = new SqlCeCommand("UPDATE RoutePoint SET IdAddress = 0 WHERE Id = " + _id.ToString()))
           {
-            SollaVan.Data.Database.InsertUpdateDelete(command2);
+            SollaVan.Data.Database.InsertUpdateDelete(updateCommand);
           }
         }
 
@@ -137,9 +137,9 @@ namespace SollaVan.Business
         // stored back into the route row.
         if (_routePoint.CustomerDontCorrespondWithAddress)
         {
-          using (SqlCeCommand command2 = new SqlCeCommand("UPDATE RoutePoint SET IdCustomer = " + _routePoint.IdCustomer.ToString() + " WHERE Id = " + _id.ToString()))
+          using (SqlCeCommand updateCommand = new SqlCeCommand("UPDATE RoutePoint SET IdCustomer = " + _routePoint.IdCustomer.ToString() + " WHERE Id = " + _id.ToString()))
           {
-            SollaVan.Data.Database.InsertUpdateDelete(command2);
+            SollaVan.Data.Database.InsertUpdateDelete(updateCommand);
           }
         }
 

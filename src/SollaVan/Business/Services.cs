@@ -766,7 +766,7 @@ namespace SollaVan.Business
 
         internal static int RecomputePrice(Order _order)
         {
-            int _idResult = 0;
+            int noPriceCount = 0;
             SqlCeCommand cmd = null;
             try
             {
@@ -795,10 +795,10 @@ namespace SollaVan.Business
             }
             finally
             {
-                _idResult = _order.Recompute();
+                noPriceCount = _order.Recompute();
                 cmd.Dispose();
             }
-            return _idResult;
+            return noPriceCount;
         }
 
         internal static bool DeleteNullRow(Order _order)
