@@ -131,8 +131,7 @@ namespace SollaVan.Business
 		// Предполагается, что используется для TC, и на тот случай, если из... CELL-PHONE база не заполнена деталями!
 		private void GetAddressByCustomer()
 		{
-			Customer cc = new Customer( this._idCustomer );
-			this._pointAddress = cc.Address;
+			this._pointAddress = new Customer( this._idCustomer ).Address;
 			// An empty address is shown as the placeholder, so Address never returns an empty
 			// string from this path.
 			if (this._pointAddress == String.Empty)

@@ -67,7 +67,6 @@ namespace SollaVan.Business {
 
 				ArrayList arrList = Database.ReadValues(comm, 0);
 				if( arrList.Count > 0 ) {
-					object[] vals = (object[])arrList[0];
 					foreach( object[] item in arrList ) {
 						// Rows with a null Id are not counted, and a null Summa counts the order
 						// without adding to the total.
