@@ -855,30 +855,30 @@ namespace SollaVan.Business
             }
             // Восстановление остатка товара по каждой строке документа
             SqlCeCommand ccom = null;
-            SqlCeCommand com = null;
-            SqlCeCommand com2 = null;
+            SqlCeCommand comUpdateStock = null;
+            SqlCeCommand comReadStock = null;
             SqlCeTransaction ctr = Services.NewTransaction();
             object[] val = null;
             try
             {
                 ccom = new SqlCeCommand();
-                com = new SqlCeCommand();
-                com2 = new SqlCeCommand();
+                comUpdateStock = new SqlCeCommand();
+                comReadStock = new SqlCeCommand();
                 ccom.Transaction = ctr;
-                com.Transaction = ctr;
-                com2.Transaction = ctr;
+                comUpdateStock.Transaction = ctr;
+                comReadStock.Transaction = ctr;
 
 
                 ccom.Parameters.AddWithValue("@idOrder", idDoc);
                 ccom.CommandText = "SELECT IdProduct, Quantity FROM OrderItem WHERE IdOrder = @idOrder";
                 ArrayList vals = Database.ReadValues(ccom, 0);
 
-                com2.CommandText = "SELECT Quantity FROM Product WHERE Id = @idProduct";
-                com2.Parameters.Add("@idProduct", SqlDbType.Int);
+                comReadStock.CommandText = "SELECT Quantity FROM Product WHERE Id = @idProduct";
+                comReadStock.Parameters.Add("@idProduct", SqlDbType.Int);
 
-                com.CommandText = "UPDATE Product SET Quantity = @quantity WHERE Id = @idProduct";
-                com.Parameters.Add("@quantity", SqlDbType.Decimal);
-                com.Parameters.Add("@idProduct", SqlDbType.Int);
+                comUpdateStock.CommandText = "UPDATE Product SET Quantity = @quantity WHERE Id = @idProduct";
+                comUpdateStock.Parameters.Add("@quantity", SqlDbType.Decimal);
+                comUpdateStock.Parameters.Add("@idProduct", SqlDbType.Int);
 
                 decimal currQuantity = 0;
                 for (int i = 0; i < vals.Count; i++)
@@ -889,14 +889,14 @@ namespace SollaVan.Business
                     if (val[0] != DBNull.Value && val[1] != DBNull.Value)
                     {
                         // Read the current stock
-                        com2.Parameters["@idProduct"].Value = Convert.ToInt32(val[0]); // @idProduct
-                        com.Parameters["@idProduct"].Value = Convert.ToInt32(val[0]); // @idProduct
+                        comReadStock.Parameters["@idProduct"].Value = Convert.ToInt32(val[0]); // @idProduct
+                        comUpdateStock.Parameters["@idProduct"].Value = Convert.ToInt32(val[0]); // @idProduct
                         // If the product row is missing, the unboxing cast throws and the whole
                         // delete is rolled back.
-                        currQuantity = (decimal)Database.ReadSingleValue(com2);
+                        currQuantity = (decimal)Database.ReadSingleValue(comReadStock);
                         // Increase the stock and store it to the database
-                        com.Parameters["@quantity"].Value = currQuantity + Convert.ToDecimal(val[1]); // @Quantity
-                        Database.InsertUpdateDelete(com);
+                        comUpdateStock.Parameters["@quantity"].Value = currQuantity + Convert.ToDecimal(val[1]); // @Quantity
+                        Database.InsertUpdateDelete(comUpdateStock);
                     }
                 }
                 // Удаление строк документа
@@ -929,8 +929,8 @@ namespace SollaVan.Business
             finally
             {
                 ccom.Dispose();
-                com.Dispose();
-                com2.Dispose();
+                comUpdateStock.Dispose();
+                comReadStock.Dispose();
             }
         }
 
