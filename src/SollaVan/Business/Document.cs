@@ -24,7 +24,7 @@ namespace SollaVan.Business {
 
 		#region накладная в учетной системе
 		/// <summary>
-		/// Id складского подразделения, на котором оформлена накладная
+		/// Номер документа на КПК (NDoc), показываемый в заголовке формы
 		/// </summary>
 		protected int _internalNDoc = 0;
 		/// <summary>

@@ -15,7 +15,7 @@ namespace SollaVan.Business
         private List<Survey> _items = new List<Survey>();
 
         /// <summary>
-        /// Список комментариев к документам
+        /// Опросы, действующие сегодня в этой точке
         /// </summary>
         internal List<Survey> Items
         {
