@@ -444,17 +444,17 @@ namespace SollaVan.Business
         /// </summary>
         public static void LoadDeviceData()
         {
-            string appPath = new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath;
-            GlobalCache.I.AppPath = Path.GetDirectoryName(appPath) + Path.DirectorySeparatorChar;
+            string exePath = new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath;
+            GlobalCache.I.AppPath = Path.GetDirectoryName(exePath) + Path.DirectorySeparatorChar;
             //Полный путь до конфигурационного файла
-            GlobalCache.I.ConfigFile = appPath + ".config";
+            GlobalCache.I.ConfigFile = exePath + ".config";
 
             GlobalCacheFTP.Instance.ConfigFileFTP = GlobalCache.I.AppPath + "config.xml";
             GlobalCacheFTP.Instance.TempPath = GlobalCache.I.AppPath + "Temp" + Path.DirectorySeparatorChar;
             System.IO.Directory.CreateDirectory(GlobalCacheFTP.Instance.TempPath);
 
             //Полный путь до файла пользовательских настроек
-            GlobalCache.I.ConfigFileUser = appPath + GlobalCache.UserConfigFileMask;
+            GlobalCache.I.ConfigFileUser = exePath + GlobalCache.UserConfigFileMask;
 
             //Версия программы
             GlobalCache.I.AppVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
