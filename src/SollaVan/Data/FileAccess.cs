@@ -380,81 +380,80 @@ namespace SollaVan.Data
         /// </summary>
         internal static List<string> SaveExportFile(SqlCeDataReader drOrder, SqlCeDataReader drOrderItem, SqlCeDataReader drPayment)
         {
-            int ordinal;
-            List<string> list = new List<string>();
+            List<string> statements = new List<string>();
             StringBuilder builder = new StringBuilder();
             string path = cEXPORTDIR + Path.DirectorySeparatorChar;
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);
             }
-            string str2 = path + "Order_" + FileDateTimeStamp + ".txt";
-            string str3 = path + "OrderItem_" + FileDateTimeStamp + ".txt";
-            string str4 = path + "Cash_" + FileDateTimeStamp + ".txt";
+            string orderFileName = path + "Order_" + FileDateTimeStamp + cTXTFILEEXT;
+            string orderItemFileName = path + "OrderItem_" + FileDateTimeStamp + cTXTFILEEXT;
+            string cashFileName = path + "Cash_" + FileDateTimeStamp + cTXTFILEEXT;
             // Old files with the same stamp are removed so a repeated export does not leave rows
             // from an earlier run.
-            if (File.Exists(str2))
+            if (File.Exists(orderFileName))
             {
-                File.Delete(str2);
+                File.Delete(orderFileName);
             }
-            if (File.Exists(str3))
+            if (File.Exists(orderItemFileName))
             {
-                File.Delete(str3);
+                File.Delete(orderItemFileName);
             }
-            if (File.Exists(str4))
+            if (File.Exists(cashFileName))
             {
-                File.Delete(str4);
+                File.Delete(cashFileName);
             }
             // Each file is written only when its reader has at least one row, so an empty set
             // gives no file and no header.
             if (drOrder.Read())
             {
                 StreamWriter writer = null;
-                ordinal = drOrder.GetOrdinal("Id");
-                int num2 = drOrder.GetOrdinal("NDoc");
-                int num3 = drOrder.GetOrdinal("DateDoc");
-                int num4 = drOrder.GetOrdinal("DateDelivery");
-                int num5 = drOrder.GetOrdinal("IdCustomer");
-                int num6 = drOrder.GetOrdinal("IdTypePayment");
-                int num7 = drOrder.GetOrdinal("RowCount");
-                int num8 = drOrder.GetOrdinal("Summa");
-                int num9 = drOrder.GetOrdinal("Prim");
-                int num10 = drOrder.GetOrdinal("IdDeliveryAddress");
+                int ordinalId = drOrder.GetOrdinal("Id");
+                int ordinalNDoc = drOrder.GetOrdinal("NDoc");
+                int ordinalDateDoc = drOrder.GetOrdinal("DateDoc");
+                int ordinalDateDelivery = drOrder.GetOrdinal("DateDelivery");
+                int ordinalIdCustomer = drOrder.GetOrdinal("IdCustomer");
+                int ordinalIdTypePayment = drOrder.GetOrdinal("IdTypePayment");
+                int ordinalRowCount = drOrder.GetOrdinal("RowCount");
+                int ordinalSumma = drOrder.GetOrdinal("Summa");
+                int ordinalPrim = drOrder.GetOrdinal("Prim");
+                int ordinalIdDeliveryAddress = drOrder.GetOrdinal("IdDeliveryAddress");
                 try
                 {
-                    writer = new StreamWriter(str2, false, Encoding.GetEncoding(0x4e3));
+                    writer = new StreamWriter(orderFileName, false, Encoding.GetEncoding(1251));
                     writer.WriteLine("IDBASE;ID;NDOC;DATEDOC;DATEDELIVERY;IDCUSTOMER;IDPAYMENT;PERCENTDISCOUNT;NPRICE;ROWCOUNT;IDCURRENCY;SUMMACURRENCY;SUMMA;PRIM;IDDELIVERYADDRESS;");
                     do
                     {
                         builder.Append(GlobalCache.I.NoBase);
                         builder.Append(";");
-                        builder.Append(drOrder.GetInt32(ordinal));
+                        builder.Append(drOrder.GetInt32(ordinalId));
                         builder.Append(";");
-                        builder.Append(drOrder.GetInt32(num2));
+                        builder.Append(drOrder.GetInt32(ordinalNDoc));
                         builder.Append(";");
-                        builder.Append(drOrder.GetDateTime(num3).ToString("dd.MM.yyyy HH:mm"));
+                        builder.Append(drOrder.GetDateTime(ordinalDateDoc).ToString("dd.MM.yyyy HH:mm"));
                         builder.Append(";");
-                        builder.Append(drOrder.GetDateTime(num4).ToString("dd.MM.yyyy"));
+                        builder.Append(drOrder.GetDateTime(ordinalDateDelivery).ToString("dd.MM.yyyy"));
                         builder.Append(";");
-                        builder.Append(drOrder.GetInt32(num5));
+                        builder.Append(drOrder.GetInt32(ordinalIdCustomer));
                         builder.Append(";");
-                        builder.Append(drOrder.GetInt32(num6));
+                        builder.Append(drOrder.GetInt32(ordinalIdTypePayment));
                         // Fixed zeros fill PERCENTDISCOUNT and NPRICE; the later "0;0;" fills
                         // IDCURRENCY and SUMMACURRENCY, keeping the columns lined up with the
                         // header.
                         builder.Append(";0;0;");
-                        builder.Append(drOrder.GetInt32(num7));
+                        builder.Append(drOrder.GetInt32(ordinalRowCount));
                         builder.Append(";");
                         builder.Append("0;0;");
-                        builder.Append(drOrder.GetDecimal(num8));
+                        builder.Append(drOrder.GetDecimal(ordinalSumma));
                         builder.Append(";");
-                        builder.Append(drOrder.GetString(num9));
+                        builder.Append(drOrder.GetString(ordinalPrim));
                         builder.Append(";");
-                        builder.Append(drOrder.GetInt32(num10));
+                        builder.Append(drOrder.GetInt32(ordinalIdDeliveryAddress));
                         builder.Append(";");
                         writer.WriteLine(builder.ToString());
                         builder.Length = 0;
-                        list.Add("UPDATE [Order] SET Status = 1 WHERE Id = " + drOrder.GetInt32(ordinal).ToString() + ";");
+                        statements.Add("UPDATE [Order] SET Status = 1 WHERE Id = " + drOrder.GetInt32(ordinalId).ToString() + ";");
                     }
                     while (drOrder.Read());
                 }
@@ -465,101 +464,101 @@ namespace SollaVan.Data
             }
             if (drOrderItem.Read())
             {
-                StreamWriter writer2 = null;
-                ordinal = drOrderItem.GetOrdinal("IdOrder");
-                int num11 = drOrderItem.GetOrdinal("IdProduct");
-                int num12 = drOrderItem.GetOrdinal("Quantity");
-                int num13 = drOrderItem.GetOrdinal("Price");
+                StreamWriter writer = null;
+                int ordinalIdOrder = drOrderItem.GetOrdinal("IdOrder");
+                int ordinalIdProduct = drOrderItem.GetOrdinal("IdProduct");
+                int ordinalQuantity = drOrderItem.GetOrdinal("Quantity");
+                int ordinalPrice = drOrderItem.GetOrdinal("Price");
                 try
                 {
-                    writer2 = new StreamWriter(str3, false, Encoding.GetEncoding(0x4e3));
-                    writer2.WriteLine("IDORDER;IDPRODUCT;QUANTITY;PRICE;");
+                    writer = new StreamWriter(orderItemFileName, false, Encoding.GetEncoding(1251));
+                    writer.WriteLine("IDORDER;IDPRODUCT;QUANTITY;PRICE;");
                     do
                     {
-                        builder.Append(drOrderItem.GetInt32(ordinal));
+                        builder.Append(drOrderItem.GetInt32(ordinalIdOrder));
                         builder.Append(";");
-                        builder.Append(drOrderItem.GetInt32(num11));
+                        builder.Append(drOrderItem.GetInt32(ordinalIdProduct));
                         builder.Append(";");
-                        builder.Append(drOrderItem.GetDecimal(num12));
+                        builder.Append(drOrderItem.GetDecimal(ordinalQuantity));
                         builder.Append(";");
-                        builder.Append(drOrderItem.GetDecimal(num13));
+                        builder.Append(drOrderItem.GetDecimal(ordinalPrice));
                         builder.Append(";");
-                        writer2.WriteLine(builder.ToString());
+                        writer.WriteLine(builder.ToString());
                         builder.Length = 0;
                     }
                     while (drOrderItem.Read());
                 }
                 finally
                 {
-                    writer2.Close();
+                    writer.Close();
                 }
             }
             if (drPayment.Read())
             {
-                StreamWriter writer3 = null;
-                ordinal = drPayment.GetOrdinal("Id");
-                int num14 = drPayment.GetOrdinal("Doc_Id");
-                int num15 = drPayment.GetOrdinal("Doc_IdOwner");
-                int num16 = drPayment.GetOrdinal("Doc_IdInOwner");
-                int num17 = drPayment.GetOrdinal("NDoc");
-                int num18 = drPayment.GetOrdinal("DateDoc");
-                int num19 = drPayment.GetOrdinal("IdCustomer");
-                int num20 = drPayment.GetOrdinal("Summa");
-                int num21 = drPayment.GetOrdinal("IdSubject");
-                int num22 = drPayment.GetOrdinal("PaySlip");
+                StreamWriter writer = null;
+                int ordinalId = drPayment.GetOrdinal("Id");
+                int ordinalDocId = drPayment.GetOrdinal("Doc_Id");
+                int ordinalDocIdOwner = drPayment.GetOrdinal("Doc_IdOwner");
+                int ordinalDocIdInOwner = drPayment.GetOrdinal("Doc_IdInOwner");
+                int ordinalNDoc = drPayment.GetOrdinal("NDoc");
+                int ordinalDateDoc = drPayment.GetOrdinal("DateDoc");
+                int ordinalIdCustomer = drPayment.GetOrdinal("IdCustomer");
+                int ordinalSumma = drPayment.GetOrdinal("Summa");
+                int ordinalIdSubject = drPayment.GetOrdinal("IdSubject");
+                int ordinalPaySlip = drPayment.GetOrdinal("PaySlip");
                 try
                 {
-                    writer3 = new StreamWriter(str4, false, Encoding.GetEncoding(0x4e3));
-                    writer3.WriteLine("IDBASE;ID;DOC_ID;DOC_IDOWNER;DOC_IDINOWNER;NDOC;DATEDOC;IDCUSTOMER;IDDELIVERYADDRESS;IDCURRENCY;SUMMACURRENCY;SUMMA;IDSUBJECT;PAYSLIP;");
+                    writer = new StreamWriter(cashFileName, false, Encoding.GetEncoding(1251));
+                    writer.WriteLine("IDBASE;ID;DOC_ID;DOC_IDOWNER;DOC_IDINOWNER;NDOC;DATEDOC;IDCUSTOMER;IDDELIVERYADDRESS;IDCURRENCY;SUMMACURRENCY;SUMMA;IDSUBJECT;PAYSLIP;");
                     do
                     {
                         builder.Append(GlobalCache.I.NoBase);
                         builder.Append(";");
-                        builder.Append(drPayment.GetInt32(ordinal));
+                        builder.Append(drPayment.GetInt32(ordinalId));
                         builder.Append(";");
-                        builder.Append(drPayment.GetInt32(num14));
+                        builder.Append(drPayment.GetInt32(ordinalDocId));
                         builder.Append(";");
-                        builder.Append(drPayment.GetInt32(num15));
+                        builder.Append(drPayment.GetInt32(ordinalDocIdOwner));
                         builder.Append(";");
-                        builder.Append(drPayment.GetInt32(num16));
+                        builder.Append(drPayment.GetInt32(ordinalDocIdInOwner));
                         builder.Append(";");
-                        builder.Append(drPayment.GetInt32(num17));
+                        builder.Append(drPayment.GetInt32(ordinalNDoc));
                         builder.Append(";");
-                        builder.Append(drPayment.GetDateTime(num18).ToString("dd.MM.yyyy HH:mm"));
+                        builder.Append(drPayment.GetDateTime(ordinalDateDoc).ToString("dd.MM.yyyy HH:mm"));
                         builder.Append(";");
-                        builder.Append(drPayment.GetInt32(num19));
+                        builder.Append(drPayment.GetInt32(ordinalIdCustomer));
                         builder.Append(";");
                         // Zeros fill IDDELIVERYADDRESS, IDCURRENCY and SUMMACURRENCY to match the
                         // header.
                         builder.Append("0;0;0;");
-                        builder.Append(drPayment.GetDecimal(num20));
+                        builder.Append(drPayment.GetDecimal(ordinalSumma));
                         builder.Append(";");
-                        builder.Append(drPayment.GetInt32(num21));
+                        builder.Append(drPayment.GetInt32(ordinalIdSubject));
                         builder.Append(";");
-                        builder.Append(drPayment.GetString(num22));
+                        builder.Append(drPayment.GetString(ordinalPaySlip));
                         builder.Append(";");
-                        writer3.WriteLine(builder.ToString());
+                        writer.WriteLine(builder.ToString());
                         builder.Length = 0;
-                        StringBuilder builder2 = new StringBuilder("UPDATE Cash SET Status = ");
-                        builder2.Append(1);
-                        builder2.Append(" WHERE Id = ");
-                        builder2.Append(drPayment.GetInt32(ordinal));
-                        builder2.Append(";");
-                        list.Add(builder2.ToString());
+                        StringBuilder statusUpdate = new StringBuilder("UPDATE Cash SET Status = ");
+                        statusUpdate.Append((int)ExportStatus.Exported);
+                        statusUpdate.Append(" WHERE Id = ");
+                        statusUpdate.Append(drPayment.GetInt32(ordinalId));
+                        statusUpdate.Append(";");
+                        statements.Add(statusUpdate.ToString());
                     }
                     while (drPayment.Read());
                 }
                 finally
                 {
-                    writer3.Close();
+                    writer.Close();
                 }
             }
             // Only orders and payments fill the list, so order lines alone do not trigger the zip.
-            if (list.Count > 0)
+            if (statements.Count > 0)
             {
                 ZipAllFiles();
             }
-            return list;
+            return statements;
         }
 
         /// <summary>
