@@ -60,28 +60,27 @@ namespace SollaVan.Data
 
         internal static int GetCountImportFiles()
         {
-            int num = 0;
             string path = cIMPORTDIR;
-            DirectoryInfo info = new DirectoryInfo(path);
-            DirectoryInfo info2 = new DirectoryInfo(GlobalCache.I.AppPath);
+            DirectoryInfo importDir = new DirectoryInfo(path);
+            DirectoryInfo appDir = new DirectoryInfo(GlobalCache.I.AppPath);
             // Counts packages waiting both beside the application and in the import folder; only
             // .zip and .sql files count.
-            FileSystemInfo[] infoArray = info2.GetFileSystemInfos(cZIPFILEMASK);
-            FileSystemInfo[] infoArray2 = info2.GetFileSystemInfos(cSQLFILEMASK);
-            num = infoArray.Length + infoArray2.Length;
+            FileSystemInfo[] appZipFiles = appDir.GetFileSystemInfos(cZIPFILEMASK);
+            FileSystemInfo[] appSqlFiles = appDir.GetFileSystemInfos(cSQLFILEMASK);
+            int count = appZipFiles.Length + appSqlFiles.Length;
             // When the import folder is missing it is created and only the files in the
             // application folder are counted.
-            if (info.Exists)
+            if (importDir.Exists)
             {
                 // The description file is removed on every count so it never stays next to the
                 // packages.
-                if (File.Exists(path + @"\ReadMe.txt"))
+                if (File.Exists(path + @"\" + cDESCRIPTIONTXT))
                 {
-                    File.Delete(path + @"\ReadMe.txt");
+                    File.Delete(path + @"\" + cDESCRIPTIONTXT);
                 }
-                FileSystemInfo[] infoArray3 = info.GetFileSystemInfos(cZIPFILEMASK);
-                FileSystemInfo[] infoArray4 = info.GetFileSystemInfos(cSQLFILEMASK);
-                return (num + (infoArray3.Length + infoArray4.Length));
+                FileSystemInfo[] importZipFiles = importDir.GetFileSystemInfos(cZIPFILEMASK);
+                FileSystemInfo[] importSqlFiles = importDir.GetFileSystemInfos(cSQLFILEMASK);
+                return count + importZipFiles.Length + importSqlFiles.Length;
             }
             try
             {
@@ -90,7 +89,7 @@ namespace SollaVan.Data
             catch
             {
             }
-            return num;
+            return count;
         }
 
         /// <summary>
@@ -174,44 +173,44 @@ namespace SollaVan.Data
         /// from the import folder. Returns true only for an update script; the plain .sql branch
         /// fills the lists but still returns false.
         /// </summary>
-        internal static bool LoadFromImportFile(List<string> line, List<string> messages)
+        internal static bool LoadFromImportFile(List<string> lines, List<string> messages)
         {
-            DirectoryInfo info = new DirectoryInfo(GlobalCache.I.AppPath);
-            DirectoryInfo info2 = new DirectoryInfo(cIMPORTDIR);
-            FileSystemInfo[] infoArray = info.GetFileSystemInfos(cUPDATEFILEMASK);
-            if (infoArray.Length == 0)
+            DirectoryInfo appDir = new DirectoryInfo(GlobalCache.I.AppPath);
+            DirectoryInfo importDir = new DirectoryInfo(cIMPORTDIR);
+            FileSystemInfo[] files = appDir.GetFileSystemInfos(cUPDATEFILEMASK);
+            if (files.Length == 0)
             {
-                infoArray = info2.GetFileSystemInfos(cUPDATEFILEMASK);
+                files = importDir.GetFileSystemInfos(cUPDATEFILEMASK);
             }
-            if (infoArray.Length > 0)
+            if (files.Length > 0)
             {
                 // Of all matches the one whose name sorts first, ignoring case, is taken, so
                 // packages named with a growing stamp are applied oldest first. For example
                 // "update_01.sql" wins over "update_02.sql".
-                LastBrowseFile.FullName = infoArray[0].FullName;
-                LastBrowseFile.Name = infoArray[0].Name;
-                foreach (FileSystemInfo info3 in infoArray)
+                LastBrowseFile.FullName = files[0].FullName;
+                LastBrowseFile.Name = files[0].Name;
+                foreach (FileSystemInfo file in files)
                 {
-                    if (string.Compare(info3.Name, LastBrowseFile.Name, true) < 0)
+                    if (string.Compare(file.Name, LastBrowseFile.Name, true) < 0)
                     {
-                        LastBrowseFile.FullName = info3.FullName;
-                        LastBrowseFile.Name = info3.Name;
+                        LastBrowseFile.FullName = file.FullName;
+                        LastBrowseFile.Name = file.Name;
                     }
                 }
-                string str = "";
+                string line;
                 StreamReader reader = null;
                 try
                 {
-                    // Code page 0x4e3 (1251) is used for both reading and writing the exchange
+                    // Code page 1251 is used for both reading and writing the exchange
                     // files, so both sides must agree on it.
-                    reader = new StreamReader(LastBrowseFile.FullName, Encoding.GetEncoding(0x4e3));
-                    while ((str = reader.ReadLine()) != null)
+                    reader = new StreamReader(LastBrowseFile.FullName, Encoding.GetEncoding(1251));
+                    while ((line = reader.ReadLine()) != null)
                     {
                         // Empty lines and lines starting with REM, after trimming and ignoring
                         // case, are dropped; every other line is passed on unchanged.
-                        if ((str != "") && !str.Trim().ToUpper().StartsWith("REM"))
+                        if ((line != "") && !line.Trim().ToUpper().StartsWith("REM"))
                         {
-                            line.Add(str);
+                            lines.Add(line);
                         }
                     }
                 }
@@ -221,42 +220,42 @@ namespace SollaVan.Data
                 }
                 return true;
             }
-            infoArray = info2.GetFileSystemInfos(cSQLFILEMASK);
-            if (infoArray.Length > 0)
+            files = importDir.GetFileSystemInfos(cSQLFILEMASK);
+            if (files.Length > 0)
             {
-                LastBrowseFile.FullName = infoArray[0].FullName;
-                LastBrowseFile.Name = infoArray[0].Name;
-                foreach (FileSystemInfo info5 in infoArray)
+                LastBrowseFile.FullName = files[0].FullName;
+                LastBrowseFile.Name = files[0].Name;
+                foreach (FileSystemInfo file in files)
                 {
-                    if (string.Compare(info5.Name, LastBrowseFile.Name, true) < 0)
+                    if (string.Compare(file.Name, LastBrowseFile.Name, true) < 0)
                     {
-                        LastBrowseFile.FullName = info5.FullName;
-                        LastBrowseFile.Name = info5.Name;
+                        LastBrowseFile.FullName = file.FullName;
+                        LastBrowseFile.Name = file.Name;
                     }
                 }
-                string str2 = "";
-                StreamReader reader2 = null;
+                string line;
+                StreamReader reader = null;
                 try
                 {
-                    reader2 = new StreamReader(LastBrowseFile.FullName, Encoding.GetEncoding(0x4e3));
-                    while ((str2 = reader2.ReadLine()) != null)
+                    reader = new StreamReader(LastBrowseFile.FullName, Encoding.GetEncoding(1251));
+                    while ((line = reader.ReadLine()) != null)
                     {
                         // Lines starting with MSG, after leading blanks, become messages with the
                         // three-letter prefix cut off, for example "MSG Hello" gives " Hello".
                         // They never reach the line list.
-                        if (str2.TrimStart(new char[0]).ToUpper().StartsWith("MSG"))
+                        if (line.TrimStart().ToUpper().StartsWith("MSG"))
                         {
-                            messages.Add(str2.TrimStart(new char[0]).Substring("MSG".Length));
+                            messages.Add(line.TrimStart().Substring("MSG".Length));
                         }
-                        else if ((str2 != "") && !str2.Trim().ToUpper().StartsWith("REM"))
+                        else if ((line != "") && !line.Trim().ToUpper().StartsWith("REM"))
                         {
-                            line.Add(str2);
+                            lines.Add(line);
                         }
                     }
                 }
                 finally
                 {
-                    reader2.Close();
+                    reader.Close();
                 }
             }
             return false;
