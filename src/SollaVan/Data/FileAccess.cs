@@ -278,8 +278,8 @@ namespace SollaVan.Data
                 GlobalMemoryStatus(memory);
                 // The memory sizes are turned from bytes into kilobytes, for example 67108864
                 // bytes gives 65536.
-                dwTotalPhys = memory.dwTotalPhys / 0x400;
-                uint dwAvailPhys = memory.dwAvailPhys / 0x400;
+                dwTotalPhys = memory.dwTotalPhys / 1024;
+                uint dwAvailPhys = memory.dwAvailPhys / 1024;
                 // Both logs are opened in append mode as ASCII, so characters outside ASCII in
                 // messages are lost.
                 sw = new StreamWriter(GlobalCache.I.AppPath + "AppStateLog.txt", true, Encoding.ASCII);
@@ -567,7 +567,7 @@ namespace SollaVan.Data
         /// </summary>
         public static void SaveAppSetting(string appSettingName, string appSettingValue, bool IsUser)
         {
-            bool flag = false;
+            bool keyFound = false;
             XmlDocument _settings = new XmlDocument();
             _settings.XmlResolver = null;
             string configFile = IsUser ? GlobalCache.I.ConfigFileUser : GlobalCache.I.ConfigFile;
@@ -581,7 +581,7 @@ namespace SollaVan.Data
                     if ((node.Attributes != null) && (string.Compare(appSettingName, node.Attributes["key"].Value) == 0))
                     {
                         node.Attributes["value"].Value = appSettingValue;
-                        flag = true;
+                        keyFound = true;
                         break;
                     }
                 }
@@ -590,7 +590,7 @@ namespace SollaVan.Data
             {
                 CreateEmptyConfigFile(configFile, _settings);
             }
-            if (!flag)
+            if (!keyFound)
             {
                 AddAppSettings(_settings, appSettingName, appSettingValue);
             }
@@ -629,13 +629,13 @@ namespace SollaVan.Data
             }
             ZipInputStream stream = null;
             ZipEntry nextEntry = null;
-            byte[] buffer = new byte[0x800];
-            FileStream baseStream = null;
+            byte[] buffer = new byte[2048];
+            FileStream entryFile = null;
             BinaryWriter writer = null;
             int size = 0;
             string fileName = string.Empty;
-            int num3 = 0;
-            string[] files = Directory.GetFiles(cIMPORTDIR, "*.zip");
+            int firstIndex = 0;
+            string[] files = Directory.GetFiles(cIMPORTDIR, cZIPFILEMASK);
             try
             {
                 // Each pass picks the unused name that sorts first, ignoring case, so archives
@@ -648,7 +648,7 @@ namespace SollaVan.Data
                     {
                         if ((fileName = files[index]) != string.Empty)
                         {
-                            num3 = index;
+                            firstIndex = index;
                             break;
                         }
                     }
@@ -657,7 +657,7 @@ namespace SollaVan.Data
                         if ((files[j] != string.Empty) && (string.Compare(files[j], fileName, true) < 0))
                         {
                             fileName = files[j];
-                            num3 = j;
+                            firstIndex = j;
                         }
                     }
                     try
@@ -672,8 +672,8 @@ namespace SollaVan.Data
                                     // Entry paths are dropped and only the file name is kept, so
                                     // every file lands flat in the import folder and replaces any
                                     // file of the same name.
-                                    baseStream = new FileStream(Path.Combine(directoryName, Path.GetFileName(nextEntry.Name)), FileMode.Create);
-                                    writer = new BinaryWriter(baseStream, Encoding.ASCII);
+                                    entryFile = new FileStream(Path.Combine(directoryName, Path.GetFileName(nextEntry.Name)), FileMode.Create);
+                                    writer = new BinaryWriter(entryFile, Encoding.ASCII);
                                     // The declared size only decides whether reading starts; the
                                     // loop then reads until the stream returns 0. An entry with
                                     // size 0 is written empty; one of unknown size (-1, as streaming
@@ -689,7 +689,7 @@ namespace SollaVan.Data
                                 finally
                                 {
                                     writer.Close();
-                                    baseStream.Close();
+                                    entryFile.Close();
                                 }
                             }
                         }
@@ -700,7 +700,7 @@ namespace SollaVan.Data
                     }
                     // The archive is deleted only after all its entries have been written.
                     File.Delete(fileName);
-                    files[num3] = string.Empty;
+                    files[firstIndex] = string.Empty;
                 }
                 return 0;
             }
@@ -709,9 +709,9 @@ namespace SollaVan.Data
                 Error.Message = exception.Message;
                 return -3;
             }
-            catch (SharpZipBaseException exception2)
+            catch (SharpZipBaseException exception)
             {
-                Error.Message = exception2.Message;
+                Error.Message = exception.Message;
                 return -3;
             }
         }
@@ -722,8 +722,8 @@ namespace SollaVan.Data
         /// </summary>
         internal static bool ZipAllFiles()
         {
-            string fileName = Path.Combine(cEXPORTDIR, "Exp" + FileDateTimeStamp + ".zip");
-            string[] files = Directory.GetFiles(cEXPORTDIR, "*" + FileDateTimeStamp + ".txt");
+            string fileName = Path.Combine(cEXPORTDIR, "Exp" + FileDateTimeStamp + cZIPFILEEXT);
+            string[] files = Directory.GetFiles(cEXPORTDIR, "*" + FileDateTimeStamp + cTXTFILEEXT);
             if (files.Length > 0)
             {
                 try
@@ -731,19 +731,19 @@ namespace SollaVan.Data
                     using (ZipOutputStream stream = new ZipOutputStream(File.Create(fileName)))
                     {
                         stream.SetLevel(9);
-                        byte[] buffer = new byte[0x1000];
-                        foreach (string str2 in files)
+                        byte[] buffer = new byte[4096];
+                        foreach (string file in files)
                         {
-                            ZipEntry entry = new ZipEntry(Path.GetFileName(str2));
-                            entry.DateTime = File.GetCreationTime(str2);
+                            ZipEntry entry = new ZipEntry(Path.GetFileName(file));
+                            entry.DateTime = File.GetCreationTime(file);
                             stream.PutNextEntry(entry);
-                            using (FileStream stream2 = File.OpenRead(str2))
+                            using (FileStream input = File.OpenRead(file))
                             {
                                 int count;
                                 // The last pass writes zero bytes before the loop ends.
                                 do
                                 {
-                                    count = stream2.Read(buffer, 0, buffer.Length);
+                                    count = input.Read(buffer, 0, buffer.Length);
                                     stream.Write(buffer, 0, count);
                                 }
                                 while (count > 0);
@@ -755,9 +755,9 @@ namespace SollaVan.Data
                         // still counts as made.
                         try
                         {
-                            foreach (string str3 in files)
+                            foreach (string file in files)
                             {
-                                File.Delete(str3);
+                                File.Delete(file);
                             }
                         }
                         catch (IOException)
@@ -790,15 +790,14 @@ namespace SollaVan.Data
         /// Deletes files matching the mask whose creation time is earlier than the given date; the
         /// trailing backslash is trimmed from the log path first.
         /// </summary>
-        internal static void DeleteOldLogs(string mask, DateTime dateActiual)
+        internal static void DeleteOldLogs(string mask, DateTime dateActual)
         {
-            DirectoryInfo info = new DirectoryInfo(GlobalCache.I.LogPath.TrimEnd(new char[] { '\\' }));
-            FileInfo[] infoArray = info.GetFiles(mask);
-            foreach (FileInfo info2 in infoArray)
+            DirectoryInfo logDir = new DirectoryInfo(GlobalCache.I.LogPath.TrimEnd('\\'));
+            foreach (FileInfo file in logDir.GetFiles(mask))
             {
-                if (info2.CreationTime < dateActiual)
+                if (file.CreationTime < dateActual)
                 {
-                    info2.Delete();
+                    file.Delete();
                 }
             }
         }
