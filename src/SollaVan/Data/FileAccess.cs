@@ -283,10 +283,7 @@ namespace SollaVan.Data
                 // Both logs are opened in append mode as ASCII, so characters outside ASCII in
                 // messages are lost.
                 sw = new StreamWriter(GlobalCache.I.AppPath + "AppStateLog.txt", true, Encoding.ASCII);
-                WriteLogString(sw, string.Concat(new object[] { 
-                    "* ", DateTime.Now.ToString(), " | ", GlobalCache.I.DeviceId, " | ", GlobalCache.I.DeviceName, " | ", GlobalCache.I.IpAddress, " | ", GlobalCache.I.OperatingSystem, " | ", GlobalCache.I.OperatingSystemVersion, " | ", GlobalCache.I.NetCFVersion, " | ", GlobalCache.I.AppVersion, " | ", dwAvailPhys.ToString(), 
-                    " | ", dwTotalPhys.ToString()
-                 }));
+                WriteLogString(sw, "* " + DateTime.Now.ToString() + " | " + GlobalCache.I.DeviceId + " | " + GlobalCache.I.DeviceName + " | " + GlobalCache.I.IpAddress + " | " + GlobalCache.I.OperatingSystem + " | " + GlobalCache.I.OperatingSystemVersion + " | " + GlobalCache.I.NetCFVersion + " | " + GlobalCache.I.AppVersion + " | " + dwAvailPhys.ToString() + " | " + dwTotalPhys.ToString());
             }
             finally
             {
@@ -304,7 +301,7 @@ namespace SollaVan.Data
             try
             {
                 sw = new StreamWriter(GlobalCache.I.AppPath + "ErrorLog.txt", true, Encoding.ASCII);
-                WriteLogString(sw, string.Concat(new object[] { "* ", DateTime.Now.ToString(), " | ", ex.Message, " | ", ex.StackTrace }));
+                WriteLogString(sw, "* " + DateTime.Now.ToString() + " | " + ex.Message + " | " + ex.StackTrace);
             }
             finally
             {
