@@ -541,7 +541,7 @@ namespace SollaVan.dsDocumentsResultSets
 		/// <param name="bindingSource">The BindingSource object to be bound</param>
 		public void Bind(BindingSource bindingSource)
 		{
-			bindingSource.DataSource = this.ResultSetView; ;
+			bindingSource.DataSource = this.ResultSetView;
 		}
 
         protected override void Dispose(bool disposing)

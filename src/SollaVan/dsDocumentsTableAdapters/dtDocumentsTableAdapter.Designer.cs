@@ -46,7 +46,7 @@ namespace SollaVan.dsDocumentsTableAdapters {
                 }
                 for (int i = 0; (i < this.CommandCollection.Length); i = (i + 1)) {
                     if ((this.CommandCollection[i] != null)) {
-                        ((global::System.Data.SqlServerCe.SqlCeCommand)(this.CommandCollection[i])).Connection = value;
+                        this.CommandCollection[i].Connection = value;
                     }
                 }
             }
@@ -108,7 +108,7 @@ namespace SollaVan.dsDocumentsTableAdapters {
                 "aOst, Note, IdOwner, IdInOwner, IdSubject FROM Document WHERE (IdCustomer = @idCu" +
                 "stomer)";
             this._commandCollection[0].CommandType = global::System.Data.CommandType.Text;
-            this._commandCollection[0].Parameters.Add(new global::System.Data.SqlServerCe.SqlCeParameter("@idCustomer", global::System.Data.SqlDbType.Int, 4, global::System.Data.ParameterDirection.Input, true, ((byte)(0)), ((byte)(0)), "IdCustomer", global::System.Data.DataRowVersion.Current, null));
+            this._commandCollection[0].Parameters.Add(new global::System.Data.SqlServerCe.SqlCeParameter("@idCustomer", global::System.Data.SqlDbType.Int, 4, global::System.Data.ParameterDirection.Input, true, 0, 0, "IdCustomer", global::System.Data.DataRowVersion.Current, null));
             this._commandCollection[1] = new global::System.Data.SqlServerCe.SqlCeCommand();
             this._commandCollection[1].Connection = this.Connection;
             this._commandCollection[1].CommandText = "SELECT     DateDoc, Id, IdInOwner, IdOwner, IdSubject, NDoc, Note, SrokOpl, DATED" +
@@ -117,8 +117,8 @@ namespace SollaVan.dsDocumentsTableAdapters {
                 "\r\nFROM         Document\r\nWHERE     (IdCustomer = @idCustomer) AND (PayToday" +
                 " = @payToday)";
             this._commandCollection[1].CommandType = global::System.Data.CommandType.Text;
-            this._commandCollection[1].Parameters.Add(new global::System.Data.SqlServerCe.SqlCeParameter("@idCustomer", global::System.Data.SqlDbType.Int, 4, global::System.Data.ParameterDirection.Input, true, ((byte)(0)), ((byte)(0)), "IdCustomer", global::System.Data.DataRowVersion.Current, null));
-            this._commandCollection[1].Parameters.Add(new global::System.Data.SqlServerCe.SqlCeParameter("@payToday", global::System.Data.SqlDbType.TinyInt, 1, global::System.Data.ParameterDirection.Input, true, ((byte)(0)), ((byte)(0)), "PayToday", global::System.Data.DataRowVersion.Current, null));
+            this._commandCollection[1].Parameters.Add(new global::System.Data.SqlServerCe.SqlCeParameter("@idCustomer", global::System.Data.SqlDbType.Int, 4, global::System.Data.ParameterDirection.Input, true, 0, 0, "IdCustomer", global::System.Data.DataRowVersion.Current, null));
+            this._commandCollection[1].Parameters.Add(new global::System.Data.SqlServerCe.SqlCeParameter("@payToday", global::System.Data.SqlDbType.TinyInt, 1, global::System.Data.ParameterDirection.Input, true, 0, 0, "PayToday", global::System.Data.DataRowVersion.Current, null));
             this._commandCollection[2] = new global::System.Data.SqlServerCe.SqlCeCommand();
             this._commandCollection[2].Connection = this.Connection;
             this._commandCollection[2].CommandText = "SELECT Id, DateDoc, NDoc, SrokOpl, DATEDIFF(d, SrokOpl, GETDATE()) AS Expired, Summ" +
@@ -126,15 +126,15 @@ namespace SollaVan.dsDocumentsTableAdapters {
                 "aOst, Note, IdOwner, IdInOwner, IdSubject FROM Document WHERE (IdCustomer = @idCu" +
                 "stomer) AND (SrokOpl <= @dueDate)";
             this._commandCollection[2].CommandType = global::System.Data.CommandType.Text;
-            this._commandCollection[2].Parameters.Add(new global::System.Data.SqlServerCe.SqlCeParameter("@idCustomer", global::System.Data.SqlDbType.Int, 4, global::System.Data.ParameterDirection.Input, true, ((byte)(0)), ((byte)(0)), "IdCustomer", global::System.Data.DataRowVersion.Current, null));
-            this._commandCollection[2].Parameters.Add(new global::System.Data.SqlServerCe.SqlCeParameter("@dueDate", global::System.Data.SqlDbType.DateTime, 8, global::System.Data.ParameterDirection.Input, true, ((byte)(0)), ((byte)(0)), "SrokOpl", global::System.Data.DataRowVersion.Current, null));
+            this._commandCollection[2].Parameters.Add(new global::System.Data.SqlServerCe.SqlCeParameter("@idCustomer", global::System.Data.SqlDbType.Int, 4, global::System.Data.ParameterDirection.Input, true, 0, 0, "IdCustomer", global::System.Data.DataRowVersion.Current, null));
+            this._commandCollection[2].Parameters.Add(new global::System.Data.SqlServerCe.SqlCeParameter("@dueDate", global::System.Data.SqlDbType.DateTime, 8, global::System.Data.ParameterDirection.Input, true, 0, 0, "SrokOpl", global::System.Data.DataRowVersion.Current, null));
         }
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.ComponentModel.DataObjectMethodAttribute(global::System.ComponentModel.DataObjectMethodType.Fill, true)]
         public virtual int Fill(dsDocuments.dtDocumentsDataTable dataTable, System.Nullable<int> idCustomer) {
             this.Adapter.SelectCommand = this.CommandCollection[0];
             if ((idCustomer.HasValue == true)) {
-                this.Adapter.SelectCommand.Parameters[0].Value = ((int)(idCustomer.Value));
+                this.Adapter.SelectCommand.Parameters[0].Value = idCustomer.Value;
             }
             else {
                 this.Adapter.SelectCommand.Parameters[0].Value = global::System.DBNull.Value;
@@ -151,13 +151,13 @@ namespace SollaVan.dsDocumentsTableAdapters {
         public virtual int FillBy(dsDocuments.dtDocumentsDataTable dataTable, System.Nullable<int> idCustomer, System.Nullable<byte> payToday) {
             this.Adapter.SelectCommand = this.CommandCollection[1];
             if ((idCustomer.HasValue == true)) {
-                this.Adapter.SelectCommand.Parameters[0].Value = ((int)(idCustomer.Value));
+                this.Adapter.SelectCommand.Parameters[0].Value = idCustomer.Value;
             }
             else {
                 this.Adapter.SelectCommand.Parameters[0].Value = global::System.DBNull.Value;
             }
             if ((payToday.HasValue == true)) {
-                this.Adapter.SelectCommand.Parameters[1].Value = ((byte)(payToday.Value));
+                this.Adapter.SelectCommand.Parameters[1].Value = payToday.Value;
             }
             else {
                 this.Adapter.SelectCommand.Parameters[1].Value = global::System.DBNull.Value;
@@ -174,13 +174,13 @@ namespace SollaVan.dsDocumentsTableAdapters {
         public virtual int FillByDueDate(dsDocuments.dtDocumentsDataTable dataTable, System.Nullable<int> idCustomer, System.Nullable<System.DateTime> dueDate) {
             this.Adapter.SelectCommand = this.CommandCollection[2];
             if ((idCustomer.HasValue == true)) {
-                this.Adapter.SelectCommand.Parameters[0].Value = ((int)(idCustomer.Value));
+                this.Adapter.SelectCommand.Parameters[0].Value = idCustomer.Value;
             }
             else {
                 this.Adapter.SelectCommand.Parameters[0].Value = global::System.DBNull.Value;
             }
             if ((dueDate.HasValue == true)) {
-                this.Adapter.SelectCommand.Parameters[1].Value = ((System.DateTime)(dueDate.Value));
+                this.Adapter.SelectCommand.Parameters[1].Value = dueDate.Value;
             }
             else {
                 this.Adapter.SelectCommand.Parameters[1].Value = global::System.DBNull.Value;

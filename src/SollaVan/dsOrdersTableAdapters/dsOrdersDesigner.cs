@@ -1,4 +1,3 @@
-using System;
 namespace SollaVan.dsOrdersTableAdapters
 {
     using System;
@@ -80,7 +79,7 @@ namespace SollaVan.dsOrdersTableAdapters
                 {
                     if ((this.CommandCollection[i] != null))
                     {
-                        ((SqlCeCommand)(this.CommandCollection[i])).Connection = value;
+                        this.CommandCollection[i].Connection = value;
                     }
                 }
             }
@@ -180,7 +179,7 @@ FROM            Document INNER JOIN
             this.Adapter.SelectCommand = this.CommandCollection[0];
             if ((today.HasValue == true))
             {
-                this.Adapter.SelectCommand.Parameters[0].Value = ((System.DateTime)(today.Value));
+                this.Adapter.SelectCommand.Parameters[0].Value = today.Value;
             }
             else
             {
@@ -188,7 +187,7 @@ FROM            Document INNER JOIN
             }
             if ((day_of_week.HasValue == true))
             {
-                this.Adapter.SelectCommand.Parameters[1].Value = ((byte)(day_of_week.Value));
+                this.Adapter.SelectCommand.Parameters[1].Value = day_of_week.Value;
             }
             else
             {
@@ -280,7 +279,7 @@ FROM            Document INNER JOIN
                 {
                     if ((this.CommandCollection[i] != null))
                     {
-                        ((SqlCeCommand)(this.CommandCollection[i])).Connection = value;
+                        this.CommandCollection[i].Connection = value;
                     }
                 }
             }
@@ -416,7 +415,7 @@ FROM            Document INNER JOIN
                 {
                     if ((this.CommandCollection[i] != null))
                     {
-                        ((SqlCeCommand)(this.CommandCollection[i])).Connection = value;
+                        this.CommandCollection[i].Connection = value;
                     }
                 }
             }
