@@ -119,11 +119,9 @@ namespace SollaVan.Data
                     {
                         return node.Attributes["value"].Value;
                     }
-                    continue;
                 }
                 catch
                 {
-                    continue;
                 }
             }
             if ((ValueIfNotFound == "ShowExceptionIfNotFound") || (ValueIfNotFound == "ThrowExceptionIfNotFound"))
@@ -681,7 +679,6 @@ namespace SollaVan.Data
                                         size = stream.Read(buffer, 0, buffer.Length);
                                         writer.Write(buffer, 0, size);
                                     }
-                                    continue;
                                 }
                                 finally
                                 {
