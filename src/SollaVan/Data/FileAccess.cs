@@ -817,9 +817,9 @@ namespace SollaVan.Data
             }
         }
 
-        internal static void WriteLogString(StreamWriter sw, string p)
+        internal static void WriteLogString(StreamWriter sw, string line)
         {
-            sw.WriteLine(p);
+            sw.WriteLine(line);
         }
 
         /// <summary>
