@@ -118,7 +118,7 @@ namespace SollaVan.Data
             }
             
             int recordCounter = 0;
-            // The comment above says these tables are rebuilt on every exchange. That is why no
+            // The comment below says these tables are rebuilt on every exchange. That is why no
             // transaction is used and why one bad line is skipped without ending the load.
             if (IsSystemSQL)  //эти таблицы в БД пересоздаются при каждом обмене, поэтому для скорости обойдемся без транзакций
             {
