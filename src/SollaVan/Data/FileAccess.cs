@@ -60,28 +60,27 @@ namespace SollaVan.Data
 
         internal static int GetCountImportFiles()
         {
-            int num = 0;
             string path = cIMPORTDIR;
-            DirectoryInfo info = new DirectoryInfo(path);
-            DirectoryInfo info2 = new DirectoryInfo(GlobalCache.I.AppPath);
+            DirectoryInfo importDir = new DirectoryInfo(path);
+            DirectoryInfo appDir = new DirectoryInfo(GlobalCache.I.AppPath);
             // Counts packages waiting both beside the application and in the import folder; only
             // .zip and .sql files count.
-            FileSystemInfo[] infoArray = info2.GetFileSystemInfos(cZIPFILEMASK);
-            FileSystemInfo[] infoArray2 = info2.GetFileSystemInfos(cSQLFILEMASK);
-            num = infoArray.Length + infoArray2.Length;
+            FileSystemInfo[] appZipFiles = appDir.GetFileSystemInfos(cZIPFILEMASK);
+            FileSystemInfo[] appSqlFiles = appDir.GetFileSystemInfos(cSQLFILEMASK);
+            int count = appZipFiles.Length + appSqlFiles.Length;
             // When the import folder is missing it is created and only the files in the
             // application folder are counted.
-            if (info.Exists)
+            if (importDir.Exists)
             {
                 // The description file is removed on every count so it never stays next to the
                 // packages.
-                if (File.Exists(path + @"\ReadMe.txt"))
+                if (File.Exists(path + @"\" + cDESCRIPTIONTXT))
                 {
-                    File.Delete(path + @"\ReadMe.txt");
+                    File.Delete(path + @"\" + cDESCRIPTIONTXT);
                 }
-                FileSystemInfo[] infoArray3 = info.GetFileSystemInfos(cZIPFILEMASK);
-                FileSystemInfo[] infoArray4 = info.GetFileSystemInfos(cSQLFILEMASK);
-                return (num + (infoArray3.Length + infoArray4.Length));
+                FileSystemInfo[] importZipFiles = importDir.GetFileSystemInfos(cZIPFILEMASK);
+                FileSystemInfo[] importSqlFiles = importDir.GetFileSystemInfos(cSQLFILEMASK);
+                return count + importZipFiles.Length + importSqlFiles.Length;
             }
             try
             {
@@ -90,7 +89,7 @@ namespace SollaVan.Data
             catch
             {
             }
-            return num;
+            return count;
         }
 
         /// <summary>
@@ -120,11 +119,9 @@ namespace SollaVan.Data
                     {
                         return node.Attributes["value"].Value;
                     }
-                    continue;
                 }
                 catch
                 {
-                    continue;
                 }
             }
             if ((ValueIfNotFound == "ShowExceptionIfNotFound") || (ValueIfNotFound == "ThrowExceptionIfNotFound"))
@@ -174,44 +171,44 @@ namespace SollaVan.Data
         /// from the import folder. Returns true only for an update script; the plain .sql branch
         /// fills the lists but still returns false.
         /// </summary>
-        internal static bool LoadFromImportFile(List<string> line, List<string> messages)
+        internal static bool LoadFromImportFile(List<string> lines, List<string> messages)
         {
-            DirectoryInfo info = new DirectoryInfo(GlobalCache.I.AppPath);
-            DirectoryInfo info2 = new DirectoryInfo(cIMPORTDIR);
-            FileSystemInfo[] infoArray = info.GetFileSystemInfos(cUPDATEFILEMASK);
-            if (infoArray.Length == 0)
+            DirectoryInfo appDir = new DirectoryInfo(GlobalCache.I.AppPath);
+            DirectoryInfo importDir = new DirectoryInfo(cIMPORTDIR);
+            FileSystemInfo[] files = appDir.GetFileSystemInfos(cUPDATEFILEMASK);
+            if (files.Length == 0)
             {
-                infoArray = info2.GetFileSystemInfos(cUPDATEFILEMASK);
+                files = importDir.GetFileSystemInfos(cUPDATEFILEMASK);
             }
-            if (infoArray.Length > 0)
+            if (files.Length > 0)
             {
                 // Of all matches the one whose name sorts first, ignoring case, is taken, so
                 // packages named with a growing stamp are applied oldest first. For example
                 // "update_01.sql" wins over "update_02.sql".
-                LastBrowseFile.FullName = infoArray[0].FullName;
-                LastBrowseFile.Name = infoArray[0].Name;
-                foreach (FileSystemInfo info3 in infoArray)
+                LastBrowseFile.FullName = files[0].FullName;
+                LastBrowseFile.Name = files[0].Name;
+                foreach (FileSystemInfo file in files)
                 {
-                    if (string.Compare(info3.Name, LastBrowseFile.Name, true) < 0)
+                    if (string.Compare(file.Name, LastBrowseFile.Name, true) < 0)
                     {
-                        LastBrowseFile.FullName = info3.FullName;
-                        LastBrowseFile.Name = info3.Name;
+                        LastBrowseFile.FullName = file.FullName;
+                        LastBrowseFile.Name = file.Name;
                     }
                 }
-                string str = "";
+                string line;
                 StreamReader reader = null;
                 try
                 {
-                    // Code page 0x4e3 (1251) is used for both reading and writing the exchange
+                    // Code page 1251 is used for both reading and writing the exchange
                     // files, so both sides must agree on it.
-                    reader = new StreamReader(LastBrowseFile.FullName, Encoding.GetEncoding(0x4e3));
-                    while ((str = reader.ReadLine()) != null)
+                    reader = new StreamReader(LastBrowseFile.FullName, Encoding.GetEncoding(1251));
+                    while ((line = reader.ReadLine()) != null)
                     {
                         // Empty lines and lines starting with REM, after trimming and ignoring
                         // case, are dropped; every other line is passed on unchanged.
-                        if ((str != "") && !str.Trim().ToUpper().StartsWith("REM"))
+                        if ((line != "") && !line.Trim().ToUpper().StartsWith("REM"))
                         {
-                            line.Add(str);
+                            lines.Add(line);
                         }
                     }
                 }
@@ -221,42 +218,42 @@ namespace SollaVan.Data
                 }
                 return true;
             }
-            infoArray = info2.GetFileSystemInfos(cSQLFILEMASK);
-            if (infoArray.Length > 0)
+            files = importDir.GetFileSystemInfos(cSQLFILEMASK);
+            if (files.Length > 0)
             {
-                LastBrowseFile.FullName = infoArray[0].FullName;
-                LastBrowseFile.Name = infoArray[0].Name;
-                foreach (FileSystemInfo info5 in infoArray)
+                LastBrowseFile.FullName = files[0].FullName;
+                LastBrowseFile.Name = files[0].Name;
+                foreach (FileSystemInfo file in files)
                 {
-                    if (string.Compare(info5.Name, LastBrowseFile.Name, true) < 0)
+                    if (string.Compare(file.Name, LastBrowseFile.Name, true) < 0)
                     {
-                        LastBrowseFile.FullName = info5.FullName;
-                        LastBrowseFile.Name = info5.Name;
+                        LastBrowseFile.FullName = file.FullName;
+                        LastBrowseFile.Name = file.Name;
                     }
                 }
-                string str2 = "";
-                StreamReader reader2 = null;
+                string line;
+                StreamReader reader = null;
                 try
                 {
-                    reader2 = new StreamReader(LastBrowseFile.FullName, Encoding.GetEncoding(0x4e3));
-                    while ((str2 = reader2.ReadLine()) != null)
+                    reader = new StreamReader(LastBrowseFile.FullName, Encoding.GetEncoding(1251));
+                    while ((line = reader.ReadLine()) != null)
                     {
                         // Lines starting with MSG, after leading blanks, become messages with the
                         // three-letter prefix cut off, for example "MSG Hello" gives " Hello".
                         // They never reach the line list.
-                        if (str2.TrimStart(new char[0]).ToUpper().StartsWith("MSG"))
+                        if (line.TrimStart().ToUpper().StartsWith("MSG"))
                         {
-                            messages.Add(str2.TrimStart(new char[0]).Substring("MSG".Length));
+                            messages.Add(line.TrimStart().Substring("MSG".Length));
                         }
-                        else if ((str2 != "") && !str2.Trim().ToUpper().StartsWith("REM"))
+                        else if ((line != "") && !line.Trim().ToUpper().StartsWith("REM"))
                         {
-                            line.Add(str2);
+                            lines.Add(line);
                         }
                     }
                 }
                 finally
                 {
-                    reader2.Close();
+                    reader.Close();
                 }
             }
             return false;
@@ -279,15 +276,12 @@ namespace SollaVan.Data
                 GlobalMemoryStatus(memory);
                 // The memory sizes are turned from bytes into kilobytes, for example 67108864
                 // bytes gives 65536.
-                dwTotalPhys = memory.dwTotalPhys / 0x400;
-                uint dwAvailPhys = memory.dwAvailPhys / 0x400;
+                dwTotalPhys = memory.dwTotalPhys / 1024;
+                uint dwAvailPhys = memory.dwAvailPhys / 1024;
                 // Both logs are opened in append mode as ASCII, so characters outside ASCII in
                 // messages are lost.
                 sw = new StreamWriter(GlobalCache.I.AppPath + "AppStateLog.txt", true, Encoding.ASCII);
-                WriteLogString(sw, string.Concat(new object[] { 
-                    "* ", DateTime.Now.ToString(), " | ", GlobalCache.I.DeviceId, " | ", GlobalCache.I.DeviceName, " | ", GlobalCache.I.IpAddress, " | ", GlobalCache.I.OperatingSystem, " | ", GlobalCache.I.OperatingSystemVersion, " | ", GlobalCache.I.NetCFVersion, " | ", GlobalCache.I.AppVersion, " | ", dwAvailPhys.ToString(), 
-                    " | ", dwTotalPhys.ToString()
-                 }));
+                WriteLogString(sw, "* " + DateTime.Now.ToString() + " | " + GlobalCache.I.DeviceId + " | " + GlobalCache.I.DeviceName + " | " + GlobalCache.I.IpAddress + " | " + GlobalCache.I.OperatingSystem + " | " + GlobalCache.I.OperatingSystemVersion + " | " + GlobalCache.I.NetCFVersion + " | " + GlobalCache.I.AppVersion + " | " + dwAvailPhys.ToString() + " | " + dwTotalPhys.ToString());
             }
             finally
             {
@@ -305,7 +299,7 @@ namespace SollaVan.Data
             try
             {
                 sw = new StreamWriter(GlobalCache.I.AppPath + "ErrorLog.txt", true, Encoding.ASCII);
-                WriteLogString(sw, string.Concat(new object[] { "* ", DateTime.Now.ToString(), " | ", ex.Message, " | ", ex.StackTrace }));
+                WriteLogString(sw, "* " + DateTime.Now.ToString() + " | " + ex.Message + " | " + ex.StackTrace);
             }
             finally
             {
@@ -380,81 +374,80 @@ namespace SollaVan.Data
         /// </summary>
         internal static List<string> SaveExportFile(SqlCeDataReader drOrder, SqlCeDataReader drOrderItem, SqlCeDataReader drPayment)
         {
-            int ordinal;
-            List<string> list = new List<string>();
+            List<string> statements = new List<string>();
             StringBuilder builder = new StringBuilder();
             string path = cEXPORTDIR + Path.DirectorySeparatorChar;
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);
             }
-            string str2 = path + "Order_" + FileDateTimeStamp + ".txt";
-            string str3 = path + "OrderItem_" + FileDateTimeStamp + ".txt";
-            string str4 = path + "Cash_" + FileDateTimeStamp + ".txt";
+            string orderFileName = path + "Order_" + FileDateTimeStamp + cTXTFILEEXT;
+            string orderItemFileName = path + "OrderItem_" + FileDateTimeStamp + cTXTFILEEXT;
+            string cashFileName = path + "Cash_" + FileDateTimeStamp + cTXTFILEEXT;
             // Old files with the same stamp are removed so a repeated export does not leave rows
             // from an earlier run.
-            if (File.Exists(str2))
+            if (File.Exists(orderFileName))
             {
-                File.Delete(str2);
+                File.Delete(orderFileName);
             }
-            if (File.Exists(str3))
+            if (File.Exists(orderItemFileName))
             {
-                File.Delete(str3);
+                File.Delete(orderItemFileName);
             }
-            if (File.Exists(str4))
+            if (File.Exists(cashFileName))
             {
-                File.Delete(str4);
+                File.Delete(cashFileName);
             }
             // Each file is written only when its reader has at least one row, so an empty set
             // gives no file and no header.
             if (drOrder.Read())
             {
                 StreamWriter writer = null;
-                ordinal = drOrder.GetOrdinal("Id");
-                int num2 = drOrder.GetOrdinal("NDoc");
-                int num3 = drOrder.GetOrdinal("DateDoc");
-                int num4 = drOrder.GetOrdinal("DateDelivery");
-                int num5 = drOrder.GetOrdinal("IdCustomer");
-                int num6 = drOrder.GetOrdinal("IdTypePayment");
-                int num7 = drOrder.GetOrdinal("RowCount");
-                int num8 = drOrder.GetOrdinal("Summa");
-                int num9 = drOrder.GetOrdinal("Prim");
-                int num10 = drOrder.GetOrdinal("IdDeliveryAddress");
+                int ordinalId = drOrder.GetOrdinal("Id");
+                int ordinalNDoc = drOrder.GetOrdinal("NDoc");
+                int ordinalDateDoc = drOrder.GetOrdinal("DateDoc");
+                int ordinalDateDelivery = drOrder.GetOrdinal("DateDelivery");
+                int ordinalIdCustomer = drOrder.GetOrdinal("IdCustomer");
+                int ordinalIdTypePayment = drOrder.GetOrdinal("IdTypePayment");
+                int ordinalRowCount = drOrder.GetOrdinal("RowCount");
+                int ordinalSumma = drOrder.GetOrdinal("Summa");
+                int ordinalPrim = drOrder.GetOrdinal("Prim");
+                int ordinalIdDeliveryAddress = drOrder.GetOrdinal("IdDeliveryAddress");
                 try
                 {
-                    writer = new StreamWriter(str2, false, Encoding.GetEncoding(0x4e3));
+                    writer = new StreamWriter(orderFileName, false, Encoding.GetEncoding(1251));
                     writer.WriteLine("IDBASE;ID;NDOC;DATEDOC;DATEDELIVERY;IDCUSTOMER;IDPAYMENT;PERCENTDISCOUNT;NPRICE;ROWCOUNT;IDCURRENCY;SUMMACURRENCY;SUMMA;PRIM;IDDELIVERYADDRESS;");
                     do
                     {
                         builder.Append(GlobalCache.I.NoBase);
                         builder.Append(";");
-                        builder.Append(drOrder.GetInt32(ordinal));
+                        builder.Append(drOrder.GetInt32(ordinalId));
                         builder.Append(";");
-                        builder.Append(drOrder.GetInt32(num2));
+                        builder.Append(drOrder.GetInt32(ordinalNDoc));
                         builder.Append(";");
-                        builder.Append(drOrder.GetDateTime(num3).ToString("dd.MM.yyyy HH:mm"));
+                        builder.Append(drOrder.GetDateTime(ordinalDateDoc).ToString("dd.MM.yyyy HH:mm"));
                         builder.Append(";");
-                        builder.Append(drOrder.GetDateTime(num4).ToString("dd.MM.yyyy"));
+                        builder.Append(drOrder.GetDateTime(ordinalDateDelivery).ToString("dd.MM.yyyy"));
                         builder.Append(";");
-                        builder.Append(drOrder.GetInt32(num5));
+                        builder.Append(drOrder.GetInt32(ordinalIdCustomer));
                         builder.Append(";");
-                        builder.Append(drOrder.GetInt32(num6));
+                        builder.Append(drOrder.GetInt32(ordinalIdTypePayment));
                         // Fixed zeros fill PERCENTDISCOUNT and NPRICE; the later "0;0;" fills
                         // IDCURRENCY and SUMMACURRENCY, keeping the columns lined up with the
                         // header.
                         builder.Append(";0;0;");
-                        builder.Append(drOrder.GetInt32(num7));
+                        builder.Append(drOrder.GetInt32(ordinalRowCount));
                         builder.Append(";");
                         builder.Append("0;0;");
-                        builder.Append(drOrder.GetDecimal(num8));
+                        builder.Append(drOrder.GetDecimal(ordinalSumma));
                         builder.Append(";");
-                        builder.Append(drOrder.GetString(num9));
+                        builder.Append(drOrder.GetString(ordinalPrim));
                         builder.Append(";");
-                        builder.Append(drOrder.GetInt32(num10));
+                        builder.Append(drOrder.GetInt32(ordinalIdDeliveryAddress));
                         builder.Append(";");
                         writer.WriteLine(builder.ToString());
                         builder.Length = 0;
-                        list.Add("UPDATE [Order] SET Status = 1 WHERE Id = " + drOrder.GetInt32(ordinal).ToString() + ";");
+                        statements.Add("UPDATE [Order] SET Status = 1 WHERE Id = " + drOrder.GetInt32(ordinalId).ToString() + ";");
                     }
                     while (drOrder.Read());
                 }
@@ -465,101 +458,101 @@ namespace SollaVan.Data
             }
             if (drOrderItem.Read())
             {
-                StreamWriter writer2 = null;
-                ordinal = drOrderItem.GetOrdinal("IdOrder");
-                int num11 = drOrderItem.GetOrdinal("IdProduct");
-                int num12 = drOrderItem.GetOrdinal("Quantity");
-                int num13 = drOrderItem.GetOrdinal("Price");
+                StreamWriter writer = null;
+                int ordinalIdOrder = drOrderItem.GetOrdinal("IdOrder");
+                int ordinalIdProduct = drOrderItem.GetOrdinal("IdProduct");
+                int ordinalQuantity = drOrderItem.GetOrdinal("Quantity");
+                int ordinalPrice = drOrderItem.GetOrdinal("Price");
                 try
                 {
-                    writer2 = new StreamWriter(str3, false, Encoding.GetEncoding(0x4e3));
-                    writer2.WriteLine("IDORDER;IDPRODUCT;QUANTITY;PRICE;");
+                    writer = new StreamWriter(orderItemFileName, false, Encoding.GetEncoding(1251));
+                    writer.WriteLine("IDORDER;IDPRODUCT;QUANTITY;PRICE;");
                     do
                     {
-                        builder.Append(drOrderItem.GetInt32(ordinal));
+                        builder.Append(drOrderItem.GetInt32(ordinalIdOrder));
                         builder.Append(";");
-                        builder.Append(drOrderItem.GetInt32(num11));
+                        builder.Append(drOrderItem.GetInt32(ordinalIdProduct));
                         builder.Append(";");
-                        builder.Append(drOrderItem.GetDecimal(num12));
+                        builder.Append(drOrderItem.GetDecimal(ordinalQuantity));
                         builder.Append(";");
-                        builder.Append(drOrderItem.GetDecimal(num13));
+                        builder.Append(drOrderItem.GetDecimal(ordinalPrice));
                         builder.Append(";");
-                        writer2.WriteLine(builder.ToString());
+                        writer.WriteLine(builder.ToString());
                         builder.Length = 0;
                     }
                     while (drOrderItem.Read());
                 }
                 finally
                 {
-                    writer2.Close();
+                    writer.Close();
                 }
             }
             if (drPayment.Read())
             {
-                StreamWriter writer3 = null;
-                ordinal = drPayment.GetOrdinal("Id");
-                int num14 = drPayment.GetOrdinal("Doc_Id");
-                int num15 = drPayment.GetOrdinal("Doc_IdOwner");
-                int num16 = drPayment.GetOrdinal("Doc_IdInOwner");
-                int num17 = drPayment.GetOrdinal("NDoc");
-                int num18 = drPayment.GetOrdinal("DateDoc");
-                int num19 = drPayment.GetOrdinal("IdCustomer");
-                int num20 = drPayment.GetOrdinal("Summa");
-                int num21 = drPayment.GetOrdinal("IdSubject");
-                int num22 = drPayment.GetOrdinal("PaySlip");
+                StreamWriter writer = null;
+                int ordinalId = drPayment.GetOrdinal("Id");
+                int ordinalDocId = drPayment.GetOrdinal("Doc_Id");
+                int ordinalDocIdOwner = drPayment.GetOrdinal("Doc_IdOwner");
+                int ordinalDocIdInOwner = drPayment.GetOrdinal("Doc_IdInOwner");
+                int ordinalNDoc = drPayment.GetOrdinal("NDoc");
+                int ordinalDateDoc = drPayment.GetOrdinal("DateDoc");
+                int ordinalIdCustomer = drPayment.GetOrdinal("IdCustomer");
+                int ordinalSumma = drPayment.GetOrdinal("Summa");
+                int ordinalIdSubject = drPayment.GetOrdinal("IdSubject");
+                int ordinalPaySlip = drPayment.GetOrdinal("PaySlip");
                 try
                 {
-                    writer3 = new StreamWriter(str4, false, Encoding.GetEncoding(0x4e3));
-                    writer3.WriteLine("IDBASE;ID;DOC_ID;DOC_IDOWNER;DOC_IDINOWNER;NDOC;DATEDOC;IDCUSTOMER;IDDELIVERYADDRESS;IDCURRENCY;SUMMACURRENCY;SUMMA;IDSUBJECT;PAYSLIP;");
+                    writer = new StreamWriter(cashFileName, false, Encoding.GetEncoding(1251));
+                    writer.WriteLine("IDBASE;ID;DOC_ID;DOC_IDOWNER;DOC_IDINOWNER;NDOC;DATEDOC;IDCUSTOMER;IDDELIVERYADDRESS;IDCURRENCY;SUMMACURRENCY;SUMMA;IDSUBJECT;PAYSLIP;");
                     do
                     {
                         builder.Append(GlobalCache.I.NoBase);
                         builder.Append(";");
-                        builder.Append(drPayment.GetInt32(ordinal));
+                        builder.Append(drPayment.GetInt32(ordinalId));
                         builder.Append(";");
-                        builder.Append(drPayment.GetInt32(num14));
+                        builder.Append(drPayment.GetInt32(ordinalDocId));
                         builder.Append(";");
-                        builder.Append(drPayment.GetInt32(num15));
+                        builder.Append(drPayment.GetInt32(ordinalDocIdOwner));
                         builder.Append(";");
-                        builder.Append(drPayment.GetInt32(num16));
+                        builder.Append(drPayment.GetInt32(ordinalDocIdInOwner));
                         builder.Append(";");
-                        builder.Append(drPayment.GetInt32(num17));
+                        builder.Append(drPayment.GetInt32(ordinalNDoc));
                         builder.Append(";");
-                        builder.Append(drPayment.GetDateTime(num18).ToString("dd.MM.yyyy HH:mm"));
+                        builder.Append(drPayment.GetDateTime(ordinalDateDoc).ToString("dd.MM.yyyy HH:mm"));
                         builder.Append(";");
-                        builder.Append(drPayment.GetInt32(num19));
+                        builder.Append(drPayment.GetInt32(ordinalIdCustomer));
                         builder.Append(";");
                         // Zeros fill IDDELIVERYADDRESS, IDCURRENCY and SUMMACURRENCY to match the
                         // header.
                         builder.Append("0;0;0;");
-                        builder.Append(drPayment.GetDecimal(num20));
+                        builder.Append(drPayment.GetDecimal(ordinalSumma));
                         builder.Append(";");
-                        builder.Append(drPayment.GetInt32(num21));
+                        builder.Append(drPayment.GetInt32(ordinalIdSubject));
                         builder.Append(";");
-                        builder.Append(drPayment.GetString(num22));
+                        builder.Append(drPayment.GetString(ordinalPaySlip));
                         builder.Append(";");
-                        writer3.WriteLine(builder.ToString());
+                        writer.WriteLine(builder.ToString());
                         builder.Length = 0;
-                        StringBuilder builder2 = new StringBuilder("UPDATE Cash SET Status = ");
-                        builder2.Append(1);
-                        builder2.Append(" WHERE Id = ");
-                        builder2.Append(drPayment.GetInt32(ordinal));
-                        builder2.Append(";");
-                        list.Add(builder2.ToString());
+                        StringBuilder statusUpdate = new StringBuilder("UPDATE Cash SET Status = ");
+                        statusUpdate.Append((int)ExportStatus.Exported);
+                        statusUpdate.Append(" WHERE Id = ");
+                        statusUpdate.Append(drPayment.GetInt32(ordinalId));
+                        statusUpdate.Append(";");
+                        statements.Add(statusUpdate.ToString());
                     }
                     while (drPayment.Read());
                 }
                 finally
                 {
-                    writer3.Close();
+                    writer.Close();
                 }
             }
             // Only orders and payments fill the list, so order lines alone do not trigger the zip.
-            if (list.Count > 0)
+            if (statements.Count > 0)
             {
                 ZipAllFiles();
             }
-            return list;
+            return statements;
         }
 
         /// <summary>
@@ -569,7 +562,7 @@ namespace SollaVan.Data
         /// </summary>
         public static void SaveAppSetting(string appSettingName, string appSettingValue, bool IsUser)
         {
-            bool flag = false;
+            bool keyFound = false;
             XmlDocument _settings = new XmlDocument();
             _settings.XmlResolver = null;
             string configFile = IsUser ? GlobalCache.I.ConfigFileUser : GlobalCache.I.ConfigFile;
@@ -583,7 +576,7 @@ namespace SollaVan.Data
                     if ((node.Attributes != null) && (string.Compare(appSettingName, node.Attributes["key"].Value) == 0))
                     {
                         node.Attributes["value"].Value = appSettingValue;
-                        flag = true;
+                        keyFound = true;
                         break;
                     }
                 }
@@ -592,7 +585,7 @@ namespace SollaVan.Data
             {
                 CreateEmptyConfigFile(configFile, _settings);
             }
-            if (!flag)
+            if (!keyFound)
             {
                 AddAppSettings(_settings, appSettingName, appSettingValue);
             }
@@ -631,13 +624,13 @@ namespace SollaVan.Data
             }
             ZipInputStream stream = null;
             ZipEntry nextEntry = null;
-            byte[] buffer = new byte[0x800];
-            FileStream baseStream = null;
+            byte[] buffer = new byte[2048];
+            FileStream entryFile = null;
             BinaryWriter writer = null;
             int size = 0;
             string fileName = string.Empty;
-            int num3 = 0;
-            string[] files = Directory.GetFiles(cIMPORTDIR, "*.zip");
+            int firstIndex = 0;
+            string[] files = Directory.GetFiles(cIMPORTDIR, cZIPFILEMASK);
             try
             {
                 // Each pass picks the unused name that sorts first, ignoring case, so archives
@@ -650,7 +643,7 @@ namespace SollaVan.Data
                     {
                         if ((fileName = files[index]) != string.Empty)
                         {
-                            num3 = index;
+                            firstIndex = index;
                             break;
                         }
                     }
@@ -659,7 +652,7 @@ namespace SollaVan.Data
                         if ((files[j] != string.Empty) && (string.Compare(files[j], fileName, true) < 0))
                         {
                             fileName = files[j];
-                            num3 = j;
+                            firstIndex = j;
                         }
                     }
                     try
@@ -674,8 +667,8 @@ namespace SollaVan.Data
                                     // Entry paths are dropped and only the file name is kept, so
                                     // every file lands flat in the import folder and replaces any
                                     // file of the same name.
-                                    baseStream = new FileStream(Path.Combine(directoryName, Path.GetFileName(nextEntry.Name)), FileMode.Create);
-                                    writer = new BinaryWriter(baseStream, Encoding.ASCII);
+                                    entryFile = new FileStream(Path.Combine(directoryName, Path.GetFileName(nextEntry.Name)), FileMode.Create);
+                                    writer = new BinaryWriter(entryFile, Encoding.ASCII);
                                     // The declared size only decides whether reading starts; the
                                     // loop then reads until the stream returns 0. An entry with
                                     // size 0 is written empty; one of unknown size (-1, as streaming
@@ -686,12 +679,11 @@ namespace SollaVan.Data
                                         size = stream.Read(buffer, 0, buffer.Length);
                                         writer.Write(buffer, 0, size);
                                     }
-                                    continue;
                                 }
                                 finally
                                 {
                                     writer.Close();
-                                    baseStream.Close();
+                                    entryFile.Close();
                                 }
                             }
                         }
@@ -702,7 +694,7 @@ namespace SollaVan.Data
                     }
                     // The archive is deleted only after all its entries have been written.
                     File.Delete(fileName);
-                    files[num3] = string.Empty;
+                    files[firstIndex] = string.Empty;
                 }
                 return 0;
             }
@@ -711,9 +703,9 @@ namespace SollaVan.Data
                 Error.Message = exception.Message;
                 return -3;
             }
-            catch (SharpZipBaseException exception2)
+            catch (SharpZipBaseException exception)
             {
-                Error.Message = exception2.Message;
+                Error.Message = exception.Message;
                 return -3;
             }
         }
@@ -724,8 +716,8 @@ namespace SollaVan.Data
         /// </summary>
         internal static bool ZipAllFiles()
         {
-            string fileName = Path.Combine(cEXPORTDIR, "Exp" + FileDateTimeStamp + ".zip");
-            string[] files = Directory.GetFiles(cEXPORTDIR, "*" + FileDateTimeStamp + ".txt");
+            string fileName = Path.Combine(cEXPORTDIR, "Exp" + FileDateTimeStamp + cZIPFILEEXT);
+            string[] files = Directory.GetFiles(cEXPORTDIR, "*" + FileDateTimeStamp + cTXTFILEEXT);
             if (files.Length > 0)
             {
                 try
@@ -733,19 +725,19 @@ namespace SollaVan.Data
                     using (ZipOutputStream stream = new ZipOutputStream(File.Create(fileName)))
                     {
                         stream.SetLevel(9);
-                        byte[] buffer = new byte[0x1000];
-                        foreach (string str2 in files)
+                        byte[] buffer = new byte[4096];
+                        foreach (string file in files)
                         {
-                            ZipEntry entry = new ZipEntry(Path.GetFileName(str2));
-                            entry.DateTime = File.GetCreationTime(str2);
+                            ZipEntry entry = new ZipEntry(Path.GetFileName(file));
+                            entry.DateTime = File.GetCreationTime(file);
                             stream.PutNextEntry(entry);
-                            using (FileStream stream2 = File.OpenRead(str2))
+                            using (FileStream input = File.OpenRead(file))
                             {
                                 int count;
                                 // The last pass writes zero bytes before the loop ends.
                                 do
                                 {
-                                    count = stream2.Read(buffer, 0, buffer.Length);
+                                    count = input.Read(buffer, 0, buffer.Length);
                                     stream.Write(buffer, 0, count);
                                 }
                                 while (count > 0);
@@ -757,9 +749,9 @@ namespace SollaVan.Data
                         // still counts as made.
                         try
                         {
-                            foreach (string str3 in files)
+                            foreach (string file in files)
                             {
-                                File.Delete(str3);
+                                File.Delete(file);
                             }
                         }
                         catch (IOException)
@@ -792,15 +784,14 @@ namespace SollaVan.Data
         /// Deletes files matching the mask whose creation time is earlier than the given date; the
         /// trailing backslash is trimmed from the log path first.
         /// </summary>
-        internal static void DeleteOldLogs(string mask, DateTime dateActiual)
+        internal static void DeleteOldLogs(string mask, DateTime dateActual)
         {
-            DirectoryInfo info = new DirectoryInfo(GlobalCache.I.LogPath.TrimEnd(new char[] { '\\' }));
-            FileInfo[] infoArray = info.GetFiles(mask);
-            foreach (FileInfo info2 in infoArray)
+            DirectoryInfo logDir = new DirectoryInfo(GlobalCache.I.LogPath.TrimEnd('\\'));
+            foreach (FileInfo file in logDir.GetFiles(mask))
             {
-                if (info2.CreationTime < dateActiual)
+                if (file.CreationTime < dateActual)
                 {
-                    info2.Delete();
+                    file.Delete();
                 }
             }
         }
@@ -826,9 +817,9 @@ namespace SollaVan.Data
             }
         }
 
-        internal static void WriteLogString(StreamWriter sw, string p)
+        internal static void WriteLogString(StreamWriter sw, string line)
         {
-            sw.WriteLine(p);
+            sw.WriteLine(line);
         }
 
         /// <summary>
