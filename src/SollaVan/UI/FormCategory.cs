@@ -29,7 +29,7 @@ namespace SollaVan.UI
                 tvCategory.Nodes.Add(cALLCATEGORIES);
                 // Tag 0 on the root lets rows whose IdParent is 0 attach directly under "all
                 // categories".
-                tvCategory.Nodes[0].Tag = (int) 0;
+                tvCategory.Nodes[0].Tag = 0;
                 // Rows are attached in table order, so a child whose parent row comes later finds
                 // no node and is not added.
                 foreach (dsProducts.ProductCategoryRow _row in _categoryTable)
@@ -43,26 +43,26 @@ namespace SollaVan.UI
                 NeedRefresh.Category = false;
             }
             tvCategory.Nodes[0].Expand();
-            miSelect.Enabled = (tvCategory.Nodes.Count == 0 ? false : true);
+            miSelect.Enabled = tvCategory.Nodes.Count != 0;
         }
         /// <summary>
         /// Depth-first search that adds the current row under the first node tagged with its parent
         /// id.
         /// </summary>
-        bool SearchNode(TreeNodeCollection _node)
+        bool SearchNode(TreeNodeCollection _nodes)
         {
-            foreach (TreeNode _rawNode in _node)
+            foreach (TreeNode _node in _nodes)
             {
-                if ((int)_rawNode.Tag == _idParent)
+                if ((int)_node.Tag == _idParent)
                 {
-                    TreeNode _n = new TreeNode(_name);
-                    _n.Tag = _id;
-                    _rawNode.Nodes.Add(_n);
+                    TreeNode _newNode = new TreeNode(_name);
+                    _newNode.Tag = _id;
+                    _node.Nodes.Add(_newNode);
                     return true;
                 }
-                else if (_rawNode.Nodes.Count > 0)
+                else if (_node.Nodes.Count > 0)
                 {
-                    SearchNode(_rawNode.Nodes);
+                    SearchNode(_node.Nodes);
                 }
             }
             return false;
@@ -76,7 +76,7 @@ namespace SollaVan.UI
         private void miSelect_Click(object sender, EventArgs e)
         {
             // On OK, Tag holds the pair {id, name}; the root gives id 0.
-            object[] objTag = new object[] { (int)0, "" };
+            object[] objTag = new object[] { 0, "" };
             if (tvCategory.SelectedNode != null)
             {
                 objTag[0] = tvCategory.SelectedNode.Tag;
