@@ -231,7 +231,7 @@ namespace SollaVan.UI
             this.dgcsPrice.Owner = this.gridProducts;
             this.dgcsPrice.HeaderText = Translator.GetString("Price");
             this.dgcsPrice.MappingName = "Price";
-            this.dgcsPrice.Format = "0.00";
+            this.dgcsPrice.Format = GlobalCache.cFORMATMONEY;
             this.dgcsPrice.Alignment = HorizontalAlignment.Right;
             this.dgcsPrice.ReadOnly = true;
             this.dgtsProduct.GridColumnStyles.Add(dgcsPrice);
@@ -295,7 +295,7 @@ namespace SollaVan.UI
             }
             // Example: a 240-pixel grid with default widths gives price 43, stock 40, ordered 38,
             // so name is 240 - 43 - 40 - 38 - 34 = 85.
-            this.dgcsName.Width = this.gridProducts.Width - this.dgcsPrice.Width - this.dgcsStock.Width - this.dgcsOrdered.Width - 34;
+            this.dgcsName.Width = this.gridProducts.Width - this.dgcsPrice.Width - this.dgcsStock.Width - this.dgcsOrdered.Width - GlobalCache.cSCROLLWIDTH;
             #endregion
         }
         private void Import_ImportDoneEvent(object sender, EventArgs e)
@@ -323,7 +323,7 @@ namespace SollaVan.UI
             this.CurrOrder = _currOrder;
             // With no order the screen is browse-only: tapping does nothing, the Ordered and Price
             // columns get zero width and prices are read with price id 0.
-            this.CanSelect = CurrOrder == null ? false : true;
+            this.CanSelect = CurrOrder != null;
             this.miShowOrdered.Enabled = this.CanSelect;
             SqlCeResultSet rsShown = rsProducts;
             if (CanSelect)
@@ -391,7 +391,7 @@ namespace SollaVan.UI
             // Name gets the leftover width after Price, Stock, Ordered and Code plus 34 pixels of
             // margin; a hidden column has width 0. Example: grid 240, price 43, stock 40, the
             // others hidden gives name 240 - 117 = 123.
-            this.dgcsName.Width = this.gridProducts.Width - (dgcsPrice.Width + dgcsStock.Width + dgcsOrdered.Width + dgcsCode.Width + 34);
+            this.dgcsName.Width = this.gridProducts.Width - (dgcsPrice.Width + dgcsStock.Width + dgcsOrdered.Width + dgcsCode.Width + GlobalCache.cSCROLLWIDTH);
         }
         private void tbQuickSearch_TextChanged(object sender, EventArgs e)
         {
@@ -513,26 +513,26 @@ namespace SollaVan.UI
                 {
                     // The category form returns its choice in Tag as { id, name }; id 0 means all
                     // categories and removes the category condition.
-                    object[] objs = (object[])this.formCategory.Tag;
-                    if ((int)objs[0] == 0)
+                    object[] category = (object[])this.formCategory.Tag;
+                    if ((int)category[0] == 0)
                     {
                         this.SqlWhereString[1] = string.Empty;
                     }
                     else
                     {
-                        this.SqlWhereString[1] = "IdCategory = " + objs[0].ToString();
+                        this.SqlWhereString[1] = "IdCategory = " + category[0].ToString();
                     }
 
                     // Names longer than 19 characters are cut to 18 and ellipsized to fit the
                     // button. Example: a 25-character name shows as its first 18 characters,
                     // trimmed, plus "...".
-                    if (objs[1].ToString().Length > 19)
+                    if (category[1].ToString().Length > 19)
                     {
-                        this.btnCategory.Text = objs[1].ToString().Substring(0, cLENGTHFILTERTEXT).Trim() + "...";
+                        this.btnCategory.Text = category[1].ToString().Substring(0, cLENGTHFILTERTEXT).Trim() + "...";
                     }
                     else
                     {
-                        this.btnCategory.Text = objs[1].ToString();
+                        this.btnCategory.Text = category[1].ToString();
                     }
 
                     CreateProductsResultSet();
@@ -549,7 +549,7 @@ namespace SollaVan.UI
             if (this.CurrentOrderDetails.Empty()) return;
             // A zero price also covers a null Price column, which the CurrentChanged handler maps
             // to 0; such products cannot be ordered.
-            if (CurrentOrderDetails.RowPrice == (decimal)0.0)
+            if (CurrentOrderDetails.RowPrice == 0)
             {
                 MessageBox.Show(Translator.GetString("ProductWithoutPrice"),
                                 Translator.GetString("Error"),
@@ -585,7 +585,7 @@ namespace SollaVan.UI
                 {   //добавляем новый элемент заказа
                     // Entering zero for a new product adds nothing; for an existing line zero
                     // removes it.
-                    if (newQuantity != (decimal)0)
+                    if (newQuantity != 0)
                     {
                         CurrentOrderDetails.Quantity = newQuantity;
                         Services.SafeStock(CurrentOrderDetails.Product.idProduct, CurrentStock, null);
@@ -678,10 +678,10 @@ namespace SollaVan.UI
         {
             handleGridClick(2);
         }
-        private void handleGridClick(int onedouble)
+        private void handleGridClick(int clickCount)
         {
             if (!CanSelect) return;
-            if (onedouble == 1)
+            if (clickCount == 1)
             {
                 // A single tap on the Name column only selects the row; elsewhere, or on double
                 // tap, the quantity dialog opens.
