@@ -41,7 +41,7 @@ namespace SollaVan.UI
             dgtbSaldo.HeaderText = DM_Business.Translator.GetString("Saldo");
             dgtbSaldo.MappingName = "CurrentSaldo";
             dgtbSaldo.Alignment = HorizontalAlignment.Right;
-            dgtbSaldo.Format = "0.00";
+            dgtbSaldo.Format = DM_Business.GlobalCache.cFORMATMONEY;
             dgtbSaldo.ReadOnly = true;
             dgtsCustomer.GridColumnStyles.Add(dgtbSaldo);
 
@@ -52,7 +52,7 @@ namespace SollaVan.UI
             // The balance column takes about a quarter of the grid; the name gets the rest minus
             // 34 pixels. Example: width 240 gives 57 and 149.
             dgtbSaldo.Width = (int)(gridCust.Width * 0.24);
-            dgtbName.Width = gridCust.Width - dgtbSaldo.Width - 34;
+            dgtbName.Width = gridCust.Width - dgtbSaldo.Width - DM_Business.GlobalCache.cSCROLLWIDTH;
 
         }
 
@@ -209,12 +209,12 @@ namespace SollaVan.UI
 
             // The text goes to the query as a parameter, so quotes stay as typed; * becomes the
             // SQL % wildcard. Example: O'Br* becomes O'Br%.
-            string str = this.tbQuickSearch.Text;
-            str = str.Replace("*", "%");
+            string likeText = this.tbQuickSearch.Text;
+            likeText = likeText.Replace("*", "%");
 
-            if (str != string.Empty)
+            if (likeText != string.Empty)
             {
-                SqlLikeString = str;
+                SqlLikeString = likeText;
             }
             else
             {
