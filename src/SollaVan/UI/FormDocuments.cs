@@ -86,12 +86,9 @@ namespace SollaVan.UI
                 get { return _dueDate; }
                 set
                 {
-                    System.DateTime? oldValue = _dueDate;
-                    System.DateTime? newValue = value;
-                    // Nullable dates are compared by hand: a change between null and a value, or
-                    // between two different dates, counts as a change. Setting the same value does
-                    // not force a reload.
-                    if (oldValue.HasValue != newValue.HasValue || (oldValue.HasValue && oldValue.GetValueOrDefault() != newValue.GetValueOrDefault()))
+                    // A change between null and a value, or between two different dates, counts
+                    // as a change. Setting the same value does not force a reload.
+                    if (_dueDate != value)
                     {
                         _filterIsApply = false;
                         _dueDate = value;
@@ -459,7 +456,7 @@ namespace SollaVan.UI
             // load already uses it.
             this.filter.DueDate = dueDate;
             this.readOnly = ReadOnly;
-            miAction.Enabled = (this.readOnly ? false : true);
+            miAction.Enabled = !this.readOnly;
             // Mono's DataGrid sets no current cell before its window exists.
             this.gridDocuments.Handle.ToString();
 
@@ -848,9 +845,8 @@ namespace SollaVan.UI
             if (Business.GlobalCache.I.FormFilterDebtor.DialogResult == System.Windows.Forms.DialogResult.OK)
             {
                 System.DateTime? newDate = (System.DateTime?)(Business.GlobalCache.I.FormFilterDebtor.Tag);
-                System.DateTime? oldDate = filter.DueDate;
                 // сравнение с учетом nullable
-                if (newDate.HasValue != oldDate.HasValue || (newDate.HasValue && (newDate.GetValueOrDefault() != oldDate.GetValueOrDefault())))
+                if (newDate != filter.DueDate)
                 {
                     // фильтр меняем только в том случае,
                     // если значения не совпадают
