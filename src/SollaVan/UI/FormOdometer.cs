@@ -35,16 +35,16 @@ namespace SollaVan.UI
 		}
 
 		/// <summary>
-		/// Text that is not a number or exceeds Int32 leaves l at 0, so it is rejected by the check
-		/// below.
+		/// Text that is not a number or exceeds Int32 leaves counter at 0, so it is rejected by
+		/// the check below.
 		/// </summary>
 		private void miOk_Click(Object sender, EventArgs e)
 		{
-			int l = 0;
+			int counter = 0;
 			
 			try
 			{
-				l = System.Convert.ToInt32(this.tbOdometer.Text);
+				counter = System.Convert.ToInt32(this.tbOdometer.Text);
 			}
 			catch (FormatException)
 			{
@@ -54,14 +54,14 @@ namespace SollaVan.UI
 			{
 			}
 
-			if (l < 1)
+			if (counter < 1)
 			{
 				MessageBox.Show("Недопустимое значение", Strings.CheckValues , MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
 				return;
 			}
 
 			// A smaller reading is kept only if the user confirms; Cancel is the default button.
-			if (l < GlobalCache.I.OdometerCounter)
+			if (counter < GlobalCache.I.OdometerCounter)
 			{
 				String sMsg = "Новое значение меньше текущего (" + GlobalCache.I.OdometerCounter.ToString() + ")";
 
@@ -72,10 +72,10 @@ namespace SollaVan.UI
 			}
 
 			// Settings are written only when the value actually changed.
-			if (l != GlobalCache.I.OdometerCounter)
+			if (counter != GlobalCache.I.OdometerCounter)
 			{
-				GlobalCache.I.OdometerCounter = l;
-				Services.SaveAppOptions("CurrentOdometer", l.ToString(), true);
+				GlobalCache.I.OdometerCounter = counter;
+				Services.SaveAppOptions("CurrentOdometer", counter.ToString(), true);
 			}
 
 			this.DialogResult = DialogResult.OK;

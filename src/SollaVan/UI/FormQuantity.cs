@@ -76,7 +76,7 @@ namespace SollaVan.UI
 			Summa = summa - kol * Price;
 			// Only a row that already had a quantity is deleted on zero; a new row asks whether to
 			// continue without a quantity.
-			showDeleteIfZero = kol == 0 ? false : true;
+			showDeleteIfZero = kol != 0;
 			
 
 			if (GlobalCache.I.IntegerQuantity) // Если установлен интегерный ввод кол-ва
