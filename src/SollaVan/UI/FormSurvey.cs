@@ -730,11 +730,11 @@ namespace SollaVan.UI
 
             // Ответ (AnswerType = StringAnsw)
             if (question.AnswerType == AnswerType.StringAnsw)
-                answer = tbAnswer.Text.ToString();
+                answer = tbAnswer.Text;
             // Ответ (AnswerType = NumberAnsw)
             if (question.AnswerType == AnswerType.NumberAnsw)
             {
-                answer = tbAnswer.Text.ToString();
+                answer = tbAnswer.Text;
                 // A value that does not parse is not rejected: both exceptions are swallowed and
                 // the raw text is still returned and saved below.
                 try
