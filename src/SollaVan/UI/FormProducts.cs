@@ -26,7 +26,7 @@ namespace SollaVan.UI
         private Order CurrOrder;
         private static int LastIdCustomer = 0;
         private bool NeedRefreshProducts = true;
-        private bool CanSelect = false;
+        private bool CanSelectProducts = false;
         private DialogResult DialogRes;
         private const int cNUMBERCOLUMNNAME = 1;
         private bool quickSearchMoved = false;
@@ -323,10 +323,10 @@ namespace SollaVan.UI
             this.CurrOrder = _currOrder;
             // With no order the screen is browse-only: tapping does nothing, the Ordered and Price
             // columns get zero width and prices are read with price id 0.
-            this.CanSelect = CurrOrder != null;
-            this.miShowOrdered.Enabled = this.CanSelect;
+            this.CanSelectProducts = CurrOrder != null;
+            this.miShowOrdered.Enabled = this.CanSelectProducts;
             SqlCeResultSet rsShown = rsProducts;
-            if (CanSelect)
+            if (CanSelectProducts)
             {
                 // Two refresh flags gate rebuilding: NeedRefresh.Products here for order mode, and
                 // the instance field NeedRefreshProducts in the browse-only branch.
@@ -378,7 +378,7 @@ namespace SollaVan.UI
         private void ChangeColumnVisible()
         {
             this.dgcsStock.Width = this.miShowStock.Checked ? GlobalCache.I.ColumnStockWidth : 0;
-            if (CanSelect)
+            if (CanSelectProducts)
             {
                 this.dgcsOrdered.Width = this.miShowOrdered.Checked ? GlobalCache.I.ColumnOrderedWidth : 0;
             }
@@ -386,7 +386,7 @@ namespace SollaVan.UI
             {
                 this.dgcsOrdered.Width = 0;
             }
-            this.dgcsPrice.Width = CanSelect ? GlobalCache.I.ColumnPriceWidth : 0;
+            this.dgcsPrice.Width = CanSelectProducts ? GlobalCache.I.ColumnPriceWidth : 0;
             this.dgcsCode.Width = this.miShowProductCode.Checked ? GlobalCache.I.ColumnCodeWidth : 0;
             // Name gets the leftover width after Price, Stock, Ordered and Code plus 34 pixels of
             // margin; a hidden column has width 0. Example: grid 240, price 43, stock 40, the
@@ -646,7 +646,7 @@ namespace SollaVan.UI
                 NeedRefresh.Products = true;
             }
             SqlCeResultSet rsShown = rsProducts;
-            if (this.CanSelect)
+            if (this.CanSelectProducts)
             {
                 rsProducts = Services.GetProductsResultSet(CurrOrder.IdPrice, SqlWhereString);
             }
@@ -680,7 +680,7 @@ namespace SollaVan.UI
         }
         private void handleGridClick(int clickCount)
         {
-            if (!CanSelect) return;
+            if (!CanSelectProducts) return;
             if (clickCount == 1)
             {
                 // A single tap on the Name column only selects the row; elsewhere, or on double
@@ -742,7 +742,7 @@ namespace SollaVan.UI
                 this.labelProductInfo.Text = lFullName;
             }
 
-            if (CanSelect)
+            if (CanSelectProducts)
             {
                 this.CurrentOrderDetails.Clear();
                 this.CurrentOrderDetails.Product.FullName = lFullName;
