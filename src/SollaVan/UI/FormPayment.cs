@@ -652,7 +652,7 @@ namespace SollaVan.UI
                 GlobalCache.I.customerPoint.IdCustomer = payment.Customer.Id;
             }
             else
-                linkCustomer.Text = "Клиент";
+                linkCustomer.Text = GlobalCache.cCUSTOMERTEXT;
 
             if (ApplicationMode.UseSurveys && !ApplicationMode.UseRoute)
             {
