@@ -34,7 +34,7 @@ namespace SollaVan.Tests
                 Select(reestr, 7001);
                 Answer(() => Click(reestr, "miOpen"), Later(f =>
                 {
-                    seen.Add(f.Text + "|" + F<Label>(f, "labelСustomer").Text + "|" + F<Label>(f, "labelAddress").Text + "|"
+                    seen.Add(f.Text + "|" + F<Label>(f, "labelCustomer").Text + "|" + F<Label>(f, "labelAddress").Text + "|"
                         + F<Button>(f, "btnMakeOrder").Visible + "|" + F<Button>(f, "btnMakePayment").Text);
                     Ui.Click(f, "btnMakePayment_Click");
                     seen.Add(F<Button>(f, "btnMakePayment").Text + "|" + F<BindingSource>(f, "bsRoutePointPayment").Count);

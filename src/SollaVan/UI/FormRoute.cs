@@ -28,7 +28,7 @@ namespace SollaVan.UI
         private System.Windows.Forms.Label labelOdometerCaption;
         private System.Windows.Forms.Label labelAddress;
         private System.Windows.Forms.Label label3;
-        private System.Windows.Forms.Label labelСustomer;
+        private System.Windows.Forms.Label labelCustomer;
         private System.Windows.Forms.TabPage tabPageOrder;
         private System.Windows.Forms.Button btnOrderDelete;
         private System.Windows.Forms.Button btnOrderEdit;
@@ -74,7 +74,7 @@ namespace SollaVan.UI
             this.labelOdometerCaption = new System.Windows.Forms.Label();
             this.labelAddress = new System.Windows.Forms.Label();
             this.label3 = new System.Windows.Forms.Label();
-            this.labelСustomer = new System.Windows.Forms.Label();
+            this.labelCustomer = new System.Windows.Forms.Label();
             this.cbWorkDone = new System.Windows.Forms.CheckBox();
             this.tabPageOrder = new System.Windows.Forms.TabPage();
             this.btnOrderDelete = new System.Windows.Forms.Button();
@@ -133,7 +133,7 @@ namespace SollaVan.UI
             this.tabPageCommon.Controls.Add(this.labelOdometerCaption);
             this.tabPageCommon.Controls.Add(this.labelAddress);
             this.tabPageCommon.Controls.Add(this.label3);
-            this.tabPageCommon.Controls.Add(this.labelСustomer);
+            this.tabPageCommon.Controls.Add(this.labelCustomer);
             this.tabPageCommon.Controls.Add(this.cbWorkDone);
             this.tabPageCommon.Location = new System.Drawing.Point(0, 0);
             this.tabPageCommon.Name = "tabPageCommon";
@@ -246,12 +246,12 @@ namespace SollaVan.UI
             this.label3.Size = new System.Drawing.Size(213, 20);
             this.label3.Text = "Адрес:";
             // 
-            // labelСustomer
+            // labelCustomer
             // 
-            this.labelСustomer.Location = new System.Drawing.Point(7, 4);
-            this.labelСustomer.Name = "labelСustomer";
-            this.labelСustomer.Size = new System.Drawing.Size(224, 20);
-            this.labelСustomer.Text = "Клиент";
+            this.labelCustomer.Location = new System.Drawing.Point(7, 4);
+            this.labelCustomer.Name = "labelCustomer";
+            this.labelCustomer.Size = new System.Drawing.Size(224, 20);
+            this.labelCustomer.Text = "Клиент";
             // 
             // cbWorkDone
             // 
@@ -512,7 +512,7 @@ namespace SollaVan.UI
             comboRejection.SelectedValue = pointAction.ResultVisit;
 
             // Клиент\Адрес
-            labelСustomer.Text = customer.Name;
+            labelCustomer.Text = customer.Name;
 
             // Текст для кнопки долгов
             btnMakePlatByDoc.Text = Strings.Debitorka;
