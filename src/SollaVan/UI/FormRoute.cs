@@ -484,12 +484,12 @@ namespace SollaVan.UI
         }
 
         //-----------------------------------------------------
-        public void FormRoutesLoad(Int32 IdRoutePointAttribute, DocActions _action)
+        public void FormRoutesLoad(Int32 idRoutePoint, DocActions action)
         {
-            if (_action == DocActions.Read)
+            if (action == DocActions.Read)
                 readOnly = true;
 
-            pointAction = new RoutePointAction(IdRoutePointAttribute);
+            pointAction = new RoutePointAction(idRoutePoint);
             // The customer is loaded from the sales point of the route point, so the point has to
             // load first.
             customer = new Customer(pointAction.SalesPoint.IdCustomer);
@@ -592,7 +592,7 @@ namespace SollaVan.UI
                 if (closed || readOnly)
                     btnMakeOrder.Enabled = false;
                 else
-                    btnMakeOrder.Enabled = (pointAction.CountOrders > 1) ? false : true;
+                    btnMakeOrder.Enabled = pointAction.CountOrders <= 1;
 
             // Кнопка платежа
             if (!pointAction.MakePayment)
@@ -601,7 +601,7 @@ namespace SollaVan.UI
                 if (closed || readOnly)
                     btnMakePayment.Enabled = false;
                 else
-                    btnMakePayment.Enabled = (pointAction.CountCash > 1) ? false : true;
+                    btnMakePayment.Enabled = pointAction.CountCash <= 1;
 
             if (closed)
             {
@@ -611,7 +611,7 @@ namespace SollaVan.UI
             {
                 // The documents button stays enabled in read-only mode. The documents form gets
                 // the readOnly flag itself.
-                btnMakePlatByDoc.Enabled = pointAction.MakePlatByDoc ? true : false;
+                btnMakePlatByDoc.Enabled = pointAction.MakePlatByDoc;
             }
             #endregion
 
@@ -652,9 +652,9 @@ namespace SollaVan.UI
             }
 
             //---
-            comboRejection.Enabled = (closed || readOnly) ? false : true;
+            comboRejection.Enabled = !(closed || readOnly);
             // The work-done box stays enabled on a closed stop, so the stop can be reopened.
-            cbWorkDone.Enabled = readOnly ? false : true;
+            cbWorkDone.Enabled = !readOnly;
             ResumeLayout();
 
             if (readOnly) updated = true;
@@ -700,10 +700,10 @@ namespace SollaVan.UI
         private void btnMakePlatByDoc_Click(object sender, EventArgs e)
         {
 
-            FormDocuments f1 = new FormDocuments();
-            f1.FormDocuments_Load(pointAction.SalesPoint.IdCustomer, customer.Name, null, readOnly);
-            f1.ShowDialog();
-            f1.Dispose();
+            FormDocuments formDocuments = new FormDocuments();
+            formDocuments.FormDocuments_Load(pointAction.SalesPoint.IdCustomer, customer.Name, null, readOnly);
+            formDocuments.ShowDialog();
+            formDocuments.Dispose();
             // The route list is marked for refresh even on Cancel, because documents may have
             // changed in the dialog.
             NeedRefresh.ReestrRoutes = true;
@@ -1083,18 +1083,17 @@ namespace SollaVan.UI
             InProgress = true;
             NotEnabledInOrderPage();
 
-            int position;
             // If there is no current row, the method returns while InProgress is still true and
             // the buttons are still disabled.
-            position = bsRoutePointOrder.Position;
+            int position = bsRoutePointOrder.Position;
             if (position == -1)
                 return;
-            SqlCeUpdatableRecord row = ((SqlCeUpdatableRecord)(((RowView)(bsRoutePointOrder.Current)).UpdatableRecord));
-            position = row.GetInt32(row.GetOrdinal("Id"));
+            SqlCeUpdatableRecord row = ((RowView)bsRoutePointOrder.Current).UpdatableRecord;
+            int orderId = row.GetInt32(row.GetOrdinal("Id"));
             // The default button is No, so an accidental Enter does not delete the order.
             if (MessageBox.Show("Удалить заказ?", Strings.Zenritor, MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
             {
-                Order order = new Order(position, DocActions.Undefine);
+                Order order = new Order(orderId, DocActions.Undefine);
                 order.Delete();
                 RestoreEnabledInOrderPage();
                 NeedRefresh.ReestrRoutes = true;
@@ -1137,7 +1136,7 @@ namespace SollaVan.UI
                     InProgress = false;
                     return;
                 }
-                SqlCeUpdatableRecord row = ((SqlCeUpdatableRecord)(((RowView)(bsRoutePointOrder.Current)).UpdatableRecord));
+                SqlCeUpdatableRecord row = ((RowView)bsRoutePointOrder.Current).UpdatableRecord;
                 orderId = row.GetInt32(row.GetOrdinal("Id"));
             }
 
@@ -1218,16 +1217,15 @@ namespace SollaVan.UI
             InProgress = true;
             NotEnabledInPaymentPage();
 
-            int position;
-            position = bsRoutePointPayment.Position;
+            int position = bsRoutePointPayment.Position;
             if (position == -1)
                 return;
 
-            SqlCeUpdatableRecord row = ((SqlCeUpdatableRecord)(((RowView)(bsRoutePointPayment.Current)).UpdatableRecord));
-            position = row.GetInt32(row.GetOrdinal("Id"));
+            SqlCeUpdatableRecord row = ((RowView)bsRoutePointPayment.Current).UpdatableRecord;
+            int paymentId = row.GetInt32(row.GetOrdinal("Id"));
             if (MessageBox.Show("Удалить платеж?", Strings.Zenritor, MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
             {
-                Payment payment = new Payment(position);
+                Payment payment = new Payment(paymentId);
                 payment.Delete();
                 NeedRefresh.ReestrRoutes = true;
                 RebuildResultSetPayment();
@@ -1266,7 +1264,7 @@ namespace SollaVan.UI
                     InProgress = false;
                     return;
                 }
-                SqlCeUpdatableRecord row = ((SqlCeUpdatableRecord)(((RowView)(bsRoutePointPayment.Current)).UpdatableRecord));
+                SqlCeUpdatableRecord row = ((RowView)bsRoutePointPayment.Current).UpdatableRecord;
                 paymentId = row.GetInt32(row.GetOrdinal("Id"));
             }
 
