@@ -112,7 +112,7 @@ namespace SollaVan.UI
       this.cColStockWidth = dgtbStock.Width;
 
       BoundsRect = sipOrder.Bounds;
-      _color = panelPrim.BackColor;
+      panelPrimColor = panelPrim.BackColor;
 
       linkCustomerColor = linkCustomer.ForeColor;
 
@@ -132,14 +132,14 @@ namespace SollaVan.UI
     /// A non-null customer or point locks that field for the whole session through UseConstraint.
     /// </summary>
     internal void FormOrder_Load(int idOrder, Customer customer, CustomerPoint customerPoint,
-      DocActions _frmordrstate)
+      DocActions docAction)
     {
-      if (_frmordrstate != DocActions.New && _frmordrstate != DocActions.Edit && _frmordrstate != DocActions.Read && _frmordrstate != DocActions.Copy)
+      if (docAction != DocActions.New && docAction != DocActions.Edit && docAction != DocActions.Read && docAction != DocActions.Copy)
         throw new InvalidOperationException();
-      if (idOrder == 0 && _frmordrstate != DocActions.New)
+      if (idOrder == 0 && docAction != DocActions.New)
         throw new InvalidOperationException();
       this.DialogResult = DialogResult.None;
-      this.FormOrderState = _frmordrstate;
+      this.FormOrderState = docAction;
 
       this.currOrder = new SollaVan.Business.Order(idOrder, this.FormOrderState);
       if (customer != null)
@@ -328,11 +328,11 @@ namespace SollaVan.UI
 
       if (!readOnly)
       {
-        this.miSave.Enabled = currOrder.Customer.Id == 0 ? false : true;
+        this.miSave.Enabled = currOrder.Customer.Id != 0;
         if (currOrder.DetailsCount == 0)
           miSave.Enabled = false;
 
-        this.btnAddProduct.Enabled = currOrder.Customer.Id == 0 ? false : true;
+        this.btnAddProduct.Enabled = currOrder.Customer.Id != 0;
         if (currOrder.Customer.Id == 0)
         {
           btnDeleteProduct.Enabled = false;
@@ -716,13 +716,11 @@ namespace SollaVan.UI
       // DeliveryAddress
       if (!UseConstraint.DeliveryAddress)
       {
-        int idCP = (this.comboDeliveryAddress.SelectedValue == null ? 0 : (int)this.comboDeliveryAddress.SelectedValue);
-        currOrder.IdDeliveryAddress = idCP;
+        currOrder.IdDeliveryAddress = (this.comboDeliveryAddress.SelectedValue == null ? 0 : (int)this.comboDeliveryAddress.SelectedValue);
       }
 
       // Type of payment
-      int idPay = (this.comboTypePayment.SelectedValue == null ? 0 : (int)this.comboTypePayment.SelectedValue);
-      currOrder.IdTypePayment = idPay;
+      currOrder.IdTypePayment = (this.comboTypePayment.SelectedValue == null ? 0 : (int)this.comboTypePayment.SelectedValue);
 
       currOrder.Prim = this.tbPrim.Text;
     }
@@ -1040,7 +1038,7 @@ namespace SollaVan.UI
         {
           panelPrim.Top += BoundsRect.Height;
           PrimMoved = false;
-          panelPrim.BackColor = _color;
+          panelPrim.BackColor = panelPrimColor;
         }
       }
     }
@@ -1151,7 +1149,7 @@ namespace SollaVan.UI
       if (this.readOnly)
         return;
 
-      int idOldPriceName = currOrder.IdPrice;
+      int idOldPrice = currOrder.IdPrice;
 
       if (currOrder.Customer.IdPrice == 0)
       {
@@ -1165,7 +1163,7 @@ namespace SollaVan.UI
         currOrder.IdPrice = currOrder.Customer.IdPrice;
       }
 
-      if (currOrder.IdPrice != idOldPriceName)
+      if (currOrder.IdPrice != idOldPrice)
       {// Изменилась цена
         RecomputeOrderDetails();
         SollaVan.Business.NeedRefresh.Products = true;
@@ -1173,7 +1171,7 @@ namespace SollaVan.UI
     }
 
     private bool PrimMoved = false;
-    private Color _color = new Color();
+    private Color panelPrimColor = new Color();
     private Rectangle BoundsRect = new Rectangle();
     private bool SaveClick = false;
     private Label[] labels = null;
