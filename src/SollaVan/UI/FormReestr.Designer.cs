@@ -232,7 +232,7 @@ namespace SollaVan.UI
             // miProducts
             // 
             resources.ApplyResources(this.miProducts, "miProducts");
-            this.miProducts.Click += new System.EventHandler(this.miItems_Click);
+            this.miProducts.Click += new System.EventHandler(this.miProducts_Click);
             // 
             // menuItemReports
             // 

@@ -259,7 +259,6 @@ namespace SollaVan.UI
 
         #region constants
 
-        const string cSUBJECT = "IdSubject=";
         const string cDOCID = "Doc_Id";
 
         #endregion
@@ -268,7 +267,7 @@ namespace SollaVan.UI
 
         bool InProgress;
         SystemState systemState;
-        FormReestr.ReestrState reestrState = new ReestrState();
+        ReestrState reestrState = new ReestrState();
         SqlCeResultSet rsPlatByDoc;
         object currentRow;
         FormOrder formOrder;
@@ -606,7 +605,7 @@ namespace SollaVan.UI
                         // happening twice.
                         dgcsCust.Width += (dgcsDateOrder.Width + 1);
                     }
-                    Services.RecomputeColumnWidth(dgcsCust, null, dsOrdersBindingSource.DataMember.ToString());
+                    Services.RecomputeColumnWidth(dgcsCust, null, dsOrdersBindingSource.DataMember);
                     gridReestr.DataSource = dsOrdersBindingSource;
                     break;
                 case ReestrType.Payments:
@@ -623,7 +622,7 @@ namespace SollaVan.UI
                         dgcsDatePayment.MappingName = string.Empty;
                         dgcsCustPayment.Width += (dgcsDatePayment.Width + 1);
                     }
-                    Services.RecomputeColumnWidth(dgcsCustPayment, null, dsPaymentsBindingSource.DataMember.ToString());
+                    Services.RecomputeColumnWidth(dgcsCustPayment, null, dsPaymentsBindingSource.DataMember);
                     gridReestr.DataSource = dsPaymentsBindingSource;
                     break;
                 case ReestrType.ArcOrders:
@@ -638,7 +637,7 @@ namespace SollaVan.UI
                         dgcsCust.Width -= (dgcsDateOrder.Width + 1);
                         dgcsDateOrder.MappingName = "DateDoc";
                     }
-                    Services.RecomputeColumnWidth(dgcsCust, null, dsOrdersBindingSource.DataMember.ToString());
+                    Services.RecomputeColumnWidth(dgcsCust, null, dsOrdersBindingSource.DataMember);
                     gridReestr.DataSource = dsOrdersBindingSource;
                     break;
                 case ReestrType.ArcPayments:
@@ -653,7 +652,7 @@ namespace SollaVan.UI
                         dgcsCustPayment.Width -= (dgcsDatePayment.Width + 1);
                         dgcsDatePayment.MappingName = "DateDoc";
                     }
-                    Services.RecomputeColumnWidth(dgcsCustPayment, null, dsPaymentsBindingSource.DataMember.ToString());
+                    Services.RecomputeColumnWidth(dgcsCustPayment, null, dsPaymentsBindingSource.DataMember);
                     gridReestr.DataSource = dsPaymentsBindingSource;
                     break;
                 case ReestrType.PlatByDoc:
@@ -702,7 +701,7 @@ namespace SollaVan.UI
                     {
                         // The day of week is passed as a byte, 0 for Sunday through 6 for
                         // Saturday.
-                        taRoutes.FillRoutes(dsOrders.dtRoute, DateTime.Today, (byte)(int)DateTime.Now.DayOfWeek);
+                        taRoutes.FillRoutes(dsOrders.dtRoute, DateTime.Today, (byte)DateTime.Now.DayOfWeek);
                         NeedRefresh.ReestrRoutes = false;
                     }
                     if (dgcsPbdSaldo.MappingName != string.Empty)
@@ -720,7 +719,7 @@ namespace SollaVan.UI
                         dgcsPbdAddress.MappingName = "Address";
                         dgcsPbdCustomer.Width -= (dgcsPbdAddress.Width + 1);
                     }
-                    Services.RecomputeColumnWidth(dgcsPbdCustomer, null, dsRoutesBindingSource.DataMember.ToString());
+                    Services.RecomputeColumnWidth(dgcsPbdCustomer, null, dsRoutesBindingSource.DataMember);
                     gridReestr.DataSource = dsRoutesBindingSource;
                     break;
             }
@@ -1386,22 +1385,21 @@ namespace SollaVan.UI
         {
             if (reestrState.View != ReestrType.RoutePoints)
                 return;
-            dsOrders.dtRouteRow drv_row = GetSelectedGridRowRoute();
-            if (drv_row == null)
+            dsOrders.dtRouteRow selectedRoute = GetSelectedGridRowRoute();
+            if (selectedRoute == null)
                 return;
 
             DocActions routeAction = DocActions.Undefine;
 
             if (ApplicationMode.ExactRouteExecution) // в этом режиме права на изменение маршрутной точки зависят от предыдущих операций, которые нужно проверить
             {
-                bool CanWork = CanWorkHere();
-                if (!CanWork) // если у нас нет прав на изменение, то мы все равно можем просмотреть точку. Но точку действия не видим.
+                if (!CanWorkHere()) // если у нас нет прав на изменение, то мы все равно можем просмотреть точку. Но точку действия не видим.
                     routeAction = DocActions.Read;
             }
 
             Cursor.Current = Cursors.WaitCursor;
             formRoute = new FormRoute();
-            formRoute.FormRoutesLoad(drv_row.Id, routeAction);
+            formRoute.FormRoutesLoad(selectedRoute.Id, routeAction);
             formRoute.ShowDialog();
             formRoute.Dispose();
             UpdateForm(null);
@@ -1416,11 +1414,11 @@ namespace SollaVan.UI
         {
             bool Ok = false;
             // нужно проверить предыдущую маршрутную точку действия с этим же номером
-            int currentRow = dsRoutesBindingSource.Position;
+            int currentPosition = dsRoutesBindingSource.Position;
             // The binding-source Position is used as an index into the table's Rows. The two match
             // only while dsRoutesBindingSource has no sort and no filter. It is also assumed that
             // a row is selected (Position >= 0).
-            int id_route = ((dsOrders.dtRouteRow)dsOrders.dtRoute.Rows[currentRow]).Id;
+            int id_route = ((dsOrders.dtRouteRow)dsOrders.dtRoute.Rows[currentPosition]).Id;
             RoutePointAction point = new RoutePointAction(id_route, true);
             // previousPoint starts as a copy of the current point. If the loop body never runs,
             // because the current row is the first one, the i == -1 check below decides the result
@@ -1431,9 +1429,8 @@ namespace SollaVan.UI
             if (Nomer == 0)     // это директива, всегда работаем
                 return true;
 
-            Ok = false;
             // находим точку (не директиву) предыдущую с таким же номером
-            int i = dsRoutesBindingSource.Position - 1;
+            int i;
             // Walks back from the row above the current one until it finds a route row whose Nomer
             // differs from the current point's Nomer. If it reaches the top, i ends at -1, which
             // the checks below treat as "no previous point". The walk reads dsOrders.dtRoute.Rows
@@ -1583,7 +1580,7 @@ namespace SollaVan.UI
             formCustomers.ShowDialog();
         }
 
-        private void miItems_Click(object sender, EventArgs e)
+        private void miProducts_Click(object sender, EventArgs e)
         {
             formProducts.Products_Load(null);
             formProducts.ShowDialog();
@@ -1792,7 +1789,7 @@ namespace SollaVan.UI
                 if (fi.FieldType.Equals(t))
                 {
                     testType = (DataGridCustomTextBoxColumn)fi.GetValue(this);
-                    Services.SaveAppOptions(testType.Owner.Name.ToString() + fi.Name, testType.Width.ToString(), true);
+                    Services.SaveAppOptions(testType.Owner.Name + fi.Name, testType.Width.ToString(), true);
                 }
             }
         }
