@@ -34,7 +34,7 @@ namespace SollaVan.UI
     private int cColStockWidth;
     private const int cNUMBERCOLUMNNAME = 0;
 
-    private SollaVan.Business.Order currOrder = null;
+    private Order currOrder = null;
 
     private EditConstraint UseConstraint = new EditConstraint();
 
@@ -141,7 +141,7 @@ namespace SollaVan.UI
       this.DialogResult = DialogResult.None;
       this.FormOrderState = docAction;
 
-      this.currOrder = new SollaVan.Business.Order(idOrder, this.FormOrderState);
+      this.currOrder = new Order(idOrder, this.FormOrderState);
       if (customer != null)
       {
         UseConstraint.Customer = true;
@@ -785,7 +785,7 @@ namespace SollaVan.UI
                   if (ApplicationMode.SurveysObligatory)
                   {
                     cancel = true;
-                    MessageBox.Show("Необходимо заполнить анкету", SollaVan.Resources.Strings.Zenritor,
+                    MessageBox.Show("Необходимо заполнить анкету", Resources.Strings.Zenritor,
                       MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
                   }
                   else
@@ -809,7 +809,7 @@ namespace SollaVan.UI
             e.Cancel = true;
           else
           {
-            SollaVan.Business.NeedRefresh.Products = true;
+            NeedRefresh.Products = true;
             // A failed save has shown its error and keeps the form open with the entered order.
             if (SaveOrder())
               this.DialogResult = DialogResult.OK;
@@ -948,7 +948,7 @@ namespace SollaVan.UI
         return;
 
       if (MessageBox.Show(Translator.GetString("QDeleteRow"),
-        SollaVan.Resources.Strings.Zenritor, MessageBoxButtons.OKCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2)
+        Resources.Strings.Zenritor, MessageBoxButtons.OKCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2)
         != DialogResult.OK)
         return;
 
@@ -957,7 +957,7 @@ namespace SollaVan.UI
       Services.SafeStock(currRow.IdProduct, currRow.Stock, null);
       currOrder.DeleteOrderDetails(currRow);
       Services.SetNewStock(currOrder.CurrentStock, null);
-      SollaVan.Business.NeedRefresh.Products = true;
+      NeedRefresh.Products = true;
 
       UpdateForm();
     }
@@ -990,7 +990,7 @@ namespace SollaVan.UI
         else
           currOrder.SetNewQuantity(retValue);
         Services.SetNewStock(currOrder.CurrentStock, null);
-        SollaVan.Business.NeedRefresh.Products = true;
+        NeedRefresh.Products = true;
 
         UpdateForm();
       }
@@ -1166,7 +1166,7 @@ namespace SollaVan.UI
       if (currOrder.IdPrice != idOldPrice)
       {// Изменилась цена
         RecomputeOrderDetails();
-        SollaVan.Business.NeedRefresh.Products = true;
+        NeedRefresh.Products = true;
       }
     }
 
