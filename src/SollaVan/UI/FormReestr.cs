@@ -351,7 +351,7 @@ namespace SollaVan.UI
             if (GlobalCache.I.PlatformVersionMajor >= 5)
             {
                 systemState = new SystemState(SystemProperty.PhoneCellularNetwork);
-                systemState.Changed += new Microsoft.WindowsMobile.Status.ChangeEventHandler(systemState_Changed);
+                systemState.Changed += new ChangeEventHandler(systemState_Changed);
             }
         }
 
@@ -1126,11 +1126,11 @@ namespace SollaVan.UI
                     miEdit.Enabled = false;
                     miDelete.Enabled = false;
                 }
-                miCopy.Enabled = reestrState.Documents ? GridHasItems : false;
+                miCopy.Enabled = reestrState.Documents && GridHasItems;
             }
 
-            miReestrRoute.Enabled = !(reestrState.View == ReestrType.RoutePoints);
-            miPlatByDoc.Enabled = !(reestrState.View == ReestrType.PlatByDoc);
+            miReestrRoute.Enabled = reestrState.View != ReestrType.RoutePoints;
+            miPlatByDoc.Enabled = reestrState.View != ReestrType.PlatByDoc;
         }
 
         #region main menu
@@ -1712,7 +1712,7 @@ namespace SollaVan.UI
             dsOrders.dtOrdersRow gotRow = null;
             if (dsOrdersBindingSource.Current != null)
             {
-                DataRowView selectedrowView = (System.Data.DataRowView)dsOrdersBindingSource.Current;
+                DataRowView selectedrowView = (DataRowView)dsOrdersBindingSource.Current;
                 gotRow = (dsOrders.dtOrdersRow)selectedrowView.Row;
             }
             return gotRow;
@@ -1723,7 +1723,7 @@ namespace SollaVan.UI
             dsOrders.dtCashRow gotRow = null;
             if (dsPaymentsBindingSource.Current != null)
             {
-                DataRowView selectedrowView = (System.Data.DataRowView)dsPaymentsBindingSource.Current;
+                DataRowView selectedrowView = (DataRowView)dsPaymentsBindingSource.Current;
                 gotRow = (dsOrders.dtCashRow)selectedrowView.Row;
             }
             return gotRow;
@@ -1734,7 +1734,7 @@ namespace SollaVan.UI
             dsOrders.dtRouteRow gotRow = null;
             if (dsRoutesBindingSource.Current != null)
             {
-                DataRowView selectedrowView = (System.Data.DataRowView)dsRoutesBindingSource.Current;
+                DataRowView selectedrowView = (DataRowView)dsRoutesBindingSource.Current;
                 gotRow = (dsOrders.dtRouteRow)selectedrowView.Row;
             }
             return gotRow;
@@ -1960,15 +1960,15 @@ namespace SollaVan.UI
                     Application.DoEvents();
                     switch (FtpServices.GetFiles(statusBarReestr))
                     {
-                        case PrireLor.FtpServices.GetFilesResult.NoErrors:
+                        case FtpServices.GetFilesResult.NoErrors:
                             Services.WriteFTPLog(Services.LogMsgCategory.None, "Файлы получены");
                             result.Received = true;
                             break;
-                        case PrireLor.FtpServices.GetFilesResult.FilesNotFound:
+                        case FtpServices.GetFilesResult.FilesNotFound:
                             Services.WriteFTPLog(Services.LogMsgCategory.Warning, "На сервере не найдены файлы для получения");
                             result.ReceiveNotFound = true;
                             break;
-                        case PrireLor.FtpServices.GetFilesResult.AnyError:
+                        case FtpServices.GetFilesResult.AnyError:
                             Services.WriteFTPLog(Services.LogMsgCategory.Error, "Файлы не приняты");
                             result.ErrorDuringReceive = true;
                             // A failed receive ends the whole exchange only when no send will
@@ -1977,11 +1977,11 @@ namespace SollaVan.UI
                             if (!_doSend)       // если не будет сессии на отправку, то заканчиваем обмен
                                 throw new CommonFTPException("Файлы не приняты");
                             break;
-                        case PrireLor.FtpServices.GetFilesResult.InProgressGlobal:
+                        case FtpServices.GetFilesResult.InProgressGlobal:
                             Services.WriteFTPLog(Services.LogMsgCategory.Info, "На сервере идет обновление файлов (глобальная блокировка)");
                             result.InProgress = true;
                             break;
-                        case PrireLor.FtpServices.GetFilesResult.InProgressLocal:
+                        case FtpServices.GetFilesResult.InProgressLocal:
                             Services.WriteFTPLog(Services.LogMsgCategory.Info, "На сервере идет обновление файлов (локальная блокировка)");
                             result.InProgress = true;
                             break;
