@@ -34,7 +34,7 @@ namespace SollaVan.UI
     private int cColStockWidth;
     private const int cNUMBERCOLUMNNAME = 0;
 
-    private SollaVan.Business.Order currOrder = null;
+    private Order currOrder = null;
 
     private EditConstraint UseConstraint = new EditConstraint();
 
@@ -112,7 +112,7 @@ namespace SollaVan.UI
       this.cColStockWidth = dgtbStock.Width;
 
       BoundsRect = sipOrder.Bounds;
-      _color = panelPrim.BackColor;
+      panelPrimColor = panelPrim.BackColor;
 
       linkCustomerColor = linkCustomer.ForeColor;
 
@@ -132,16 +132,16 @@ namespace SollaVan.UI
     /// A non-null customer or point locks that field for the whole session through UseConstraint.
     /// </summary>
     internal void FormOrder_Load(int idOrder, Customer customer, CustomerPoint customerPoint,
-      DocActions _frmordrstate)
+      DocActions docAction)
     {
-      if (_frmordrstate != DocActions.New && _frmordrstate != DocActions.Edit && _frmordrstate != DocActions.Read && _frmordrstate != DocActions.Copy)
+      if (docAction != DocActions.New && docAction != DocActions.Edit && docAction != DocActions.Read && docAction != DocActions.Copy)
         throw new InvalidOperationException();
-      if (idOrder == 0 && _frmordrstate != DocActions.New)
+      if (idOrder == 0 && docAction != DocActions.New)
         throw new InvalidOperationException();
       this.DialogResult = DialogResult.None;
-      this.FormOrderState = _frmordrstate;
+      this.FormOrderState = docAction;
 
-      this.currOrder = new SollaVan.Business.Order(idOrder, this.FormOrderState);
+      this.currOrder = new Order(idOrder, this.FormOrderState);
       if (customer != null)
       {
         UseConstraint.Customer = true;
@@ -328,11 +328,11 @@ namespace SollaVan.UI
 
       if (!readOnly)
       {
-        this.miSave.Enabled = currOrder.Customer.Id == 0 ? false : true;
+        this.miSave.Enabled = currOrder.Customer.Id != 0;
         if (currOrder.DetailsCount == 0)
           miSave.Enabled = false;
 
-        this.btnAddProduct.Enabled = currOrder.Customer.Id == 0 ? false : true;
+        this.btnAddProduct.Enabled = currOrder.Customer.Id != 0;
         if (currOrder.Customer.Id == 0)
         {
           btnDeleteProduct.Enabled = false;
@@ -716,13 +716,11 @@ namespace SollaVan.UI
       // DeliveryAddress
       if (!UseConstraint.DeliveryAddress)
       {
-        int idCP = (this.comboDeliveryAddress.SelectedValue == null ? 0 : (int)this.comboDeliveryAddress.SelectedValue);
-        currOrder.IdDeliveryAddress = idCP;
+        currOrder.IdDeliveryAddress = (this.comboDeliveryAddress.SelectedValue == null ? 0 : (int)this.comboDeliveryAddress.SelectedValue);
       }
 
       // Type of payment
-      int idPay = (this.comboTypePayment.SelectedValue == null ? 0 : (int)this.comboTypePayment.SelectedValue);
-      currOrder.IdTypePayment = idPay;
+      currOrder.IdTypePayment = (this.comboTypePayment.SelectedValue == null ? 0 : (int)this.comboTypePayment.SelectedValue);
 
       currOrder.Prim = this.tbPrim.Text;
     }
@@ -787,7 +785,7 @@ namespace SollaVan.UI
                   if (ApplicationMode.SurveysObligatory)
                   {
                     cancel = true;
-                    MessageBox.Show("Необходимо заполнить анкету", SollaVan.Resources.Strings.Zenritor,
+                    MessageBox.Show("Необходимо заполнить анкету", Resources.Strings.Zenritor,
                       MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
                   }
                   else
@@ -811,7 +809,7 @@ namespace SollaVan.UI
             e.Cancel = true;
           else
           {
-            SollaVan.Business.NeedRefresh.Products = true;
+            NeedRefresh.Products = true;
             // A failed save has shown its error and keeps the form open with the entered order.
             if (SaveOrder())
               this.DialogResult = DialogResult.OK;
@@ -950,7 +948,7 @@ namespace SollaVan.UI
         return;
 
       if (MessageBox.Show(Translator.GetString("QDeleteRow"),
-        SollaVan.Resources.Strings.Zenritor, MessageBoxButtons.OKCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2)
+        Resources.Strings.Zenritor, MessageBoxButtons.OKCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2)
         != DialogResult.OK)
         return;
 
@@ -959,7 +957,7 @@ namespace SollaVan.UI
       Services.SafeStock(currRow.IdProduct, currRow.Stock, null);
       currOrder.DeleteOrderDetails(currRow);
       Services.SetNewStock(currOrder.CurrentStock, null);
-      SollaVan.Business.NeedRefresh.Products = true;
+      NeedRefresh.Products = true;
 
       UpdateForm();
     }
@@ -992,7 +990,7 @@ namespace SollaVan.UI
         else
           currOrder.SetNewQuantity(retValue);
         Services.SetNewStock(currOrder.CurrentStock, null);
-        SollaVan.Business.NeedRefresh.Products = true;
+        NeedRefresh.Products = true;
 
         UpdateForm();
       }
@@ -1040,7 +1038,7 @@ namespace SollaVan.UI
         {
           panelPrim.Top += BoundsRect.Height;
           PrimMoved = false;
-          panelPrim.BackColor = _color;
+          panelPrim.BackColor = panelPrimColor;
         }
       }
     }
@@ -1151,7 +1149,7 @@ namespace SollaVan.UI
       if (this.readOnly)
         return;
 
-      int idOldPriceName = currOrder.IdPrice;
+      int idOldPrice = currOrder.IdPrice;
 
       if (currOrder.Customer.IdPrice == 0)
       {
@@ -1165,15 +1163,15 @@ namespace SollaVan.UI
         currOrder.IdPrice = currOrder.Customer.IdPrice;
       }
 
-      if (currOrder.IdPrice != idOldPriceName)
+      if (currOrder.IdPrice != idOldPrice)
       {// Изменилась цена
         RecomputeOrderDetails();
-        SollaVan.Business.NeedRefresh.Products = true;
+        NeedRefresh.Products = true;
       }
     }
 
     private bool PrimMoved = false;
-    private Color _color = new Color();
+    private Color panelPrimColor = new Color();
     private Rectangle BoundsRect = new Rectangle();
     private bool SaveClick = false;
     private Label[] labels = null;

@@ -28,7 +28,7 @@ namespace SollaVan.UI
         private System.Windows.Forms.Label labelOdometerCaption;
         private System.Windows.Forms.Label labelAddress;
         private System.Windows.Forms.Label label3;
-        private System.Windows.Forms.Label labelСustomer;
+        private System.Windows.Forms.Label labelCustomer;
         private System.Windows.Forms.TabPage tabPageOrder;
         private System.Windows.Forms.Button btnOrderDelete;
         private System.Windows.Forms.Button btnOrderEdit;
@@ -74,7 +74,7 @@ namespace SollaVan.UI
             this.labelOdometerCaption = new System.Windows.Forms.Label();
             this.labelAddress = new System.Windows.Forms.Label();
             this.label3 = new System.Windows.Forms.Label();
-            this.labelСustomer = new System.Windows.Forms.Label();
+            this.labelCustomer = new System.Windows.Forms.Label();
             this.cbWorkDone = new System.Windows.Forms.CheckBox();
             this.tabPageOrder = new System.Windows.Forms.TabPage();
             this.btnOrderDelete = new System.Windows.Forms.Button();
@@ -133,7 +133,7 @@ namespace SollaVan.UI
             this.tabPageCommon.Controls.Add(this.labelOdometerCaption);
             this.tabPageCommon.Controls.Add(this.labelAddress);
             this.tabPageCommon.Controls.Add(this.label3);
-            this.tabPageCommon.Controls.Add(this.labelСustomer);
+            this.tabPageCommon.Controls.Add(this.labelCustomer);
             this.tabPageCommon.Controls.Add(this.cbWorkDone);
             this.tabPageCommon.Location = new System.Drawing.Point(0, 0);
             this.tabPageCommon.Name = "tabPageCommon";
@@ -246,12 +246,12 @@ namespace SollaVan.UI
             this.label3.Size = new System.Drawing.Size(213, 20);
             this.label3.Text = "Адрес:";
             // 
-            // labelСustomer
+            // labelCustomer
             // 
-            this.labelСustomer.Location = new System.Drawing.Point(7, 4);
-            this.labelСustomer.Name = "labelСustomer";
-            this.labelСustomer.Size = new System.Drawing.Size(224, 20);
-            this.labelСustomer.Text = "Клиент";
+            this.labelCustomer.Location = new System.Drawing.Point(7, 4);
+            this.labelCustomer.Name = "labelCustomer";
+            this.labelCustomer.Size = new System.Drawing.Size(224, 20);
+            this.labelCustomer.Text = "Клиент";
             // 
             // cbWorkDone
             // 
@@ -484,12 +484,12 @@ namespace SollaVan.UI
         }
 
         //-----------------------------------------------------
-        public void FormRoutesLoad(Int32 IdRoutePointAttribute, DocActions _action)
+        public void FormRoutesLoad(Int32 idRoutePoint, DocActions action)
         {
-            if (_action == DocActions.Read)
+            if (action == DocActions.Read)
                 readOnly = true;
 
-            pointAction = new RoutePointAction(IdRoutePointAttribute);
+            pointAction = new RoutePointAction(idRoutePoint);
             // The customer is loaded from the sales point of the route point, so the point has to
             // load first.
             customer = new Customer(pointAction.SalesPoint.IdCustomer);
@@ -512,7 +512,7 @@ namespace SollaVan.UI
             comboRejection.SelectedValue = pointAction.ResultVisit;
 
             // Клиент\Адрес
-            labelСustomer.Text = customer.Name;
+            labelCustomer.Text = customer.Name;
 
             // Текст для кнопки долгов
             btnMakePlatByDoc.Text = Strings.Debitorka;
@@ -592,7 +592,7 @@ namespace SollaVan.UI
                 if (closed || readOnly)
                     btnMakeOrder.Enabled = false;
                 else
-                    btnMakeOrder.Enabled = (pointAction.CountOrders > 1) ? false : true;
+                    btnMakeOrder.Enabled = pointAction.CountOrders <= 1;
 
             // Кнопка платежа
             if (!pointAction.MakePayment)
@@ -601,7 +601,7 @@ namespace SollaVan.UI
                 if (closed || readOnly)
                     btnMakePayment.Enabled = false;
                 else
-                    btnMakePayment.Enabled = (pointAction.CountCash > 1) ? false : true;
+                    btnMakePayment.Enabled = pointAction.CountCash <= 1;
 
             if (closed)
             {
@@ -611,7 +611,7 @@ namespace SollaVan.UI
             {
                 // The documents button stays enabled in read-only mode. The documents form gets
                 // the readOnly flag itself.
-                btnMakePlatByDoc.Enabled = pointAction.MakePlatByDoc ? true : false;
+                btnMakePlatByDoc.Enabled = pointAction.MakePlatByDoc;
             }
             #endregion
 
@@ -652,9 +652,9 @@ namespace SollaVan.UI
             }
 
             //---
-            comboRejection.Enabled = (closed || readOnly) ? false : true;
+            comboRejection.Enabled = !(closed || readOnly);
             // The work-done box stays enabled on a closed stop, so the stop can be reopened.
-            cbWorkDone.Enabled = readOnly ? false : true;
+            cbWorkDone.Enabled = !readOnly;
             ResumeLayout();
 
             if (readOnly) updated = true;
@@ -700,10 +700,10 @@ namespace SollaVan.UI
         private void btnMakePlatByDoc_Click(object sender, EventArgs e)
         {
 
-            FormDocuments f1 = new FormDocuments();
-            f1.FormDocuments_Load(pointAction.SalesPoint.IdCustomer, customer.Name, null, readOnly);
-            f1.ShowDialog();
-            f1.Dispose();
+            FormDocuments formDocuments = new FormDocuments();
+            formDocuments.FormDocuments_Load(pointAction.SalesPoint.IdCustomer, customer.Name, null, readOnly);
+            formDocuments.ShowDialog();
+            formDocuments.Dispose();
             // The route list is marked for refresh even on Cancel, because documents may have
             // changed in the dialog.
             NeedRefresh.ReestrRoutes = true;
@@ -1083,18 +1083,17 @@ namespace SollaVan.UI
             InProgress = true;
             NotEnabledInOrderPage();
 
-            int position;
             // If there is no current row, the method returns while InProgress is still true and
             // the buttons are still disabled.
-            position = bsRoutePointOrder.Position;
+            int position = bsRoutePointOrder.Position;
             if (position == -1)
                 return;
-            SqlCeUpdatableRecord row = ((SqlCeUpdatableRecord)(((RowView)(bsRoutePointOrder.Current)).UpdatableRecord));
-            position = row.GetInt32(row.GetOrdinal("Id"));
+            SqlCeUpdatableRecord row = ((RowView)bsRoutePointOrder.Current).UpdatableRecord;
+            int orderId = row.GetInt32(row.GetOrdinal("Id"));
             // The default button is No, so an accidental Enter does not delete the order.
             if (MessageBox.Show("Удалить заказ?", Strings.Zenritor, MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
             {
-                Order order = new Order(position, DocActions.Undefine);
+                Order order = new Order(orderId, DocActions.Undefine);
                 order.Delete();
                 RestoreEnabledInOrderPage();
                 NeedRefresh.ReestrRoutes = true;
@@ -1137,7 +1136,7 @@ namespace SollaVan.UI
                     InProgress = false;
                     return;
                 }
-                SqlCeUpdatableRecord row = ((SqlCeUpdatableRecord)(((RowView)(bsRoutePointOrder.Current)).UpdatableRecord));
+                SqlCeUpdatableRecord row = ((RowView)bsRoutePointOrder.Current).UpdatableRecord;
                 orderId = row.GetInt32(row.GetOrdinal("Id"));
             }
 
@@ -1218,16 +1217,15 @@ namespace SollaVan.UI
             InProgress = true;
             NotEnabledInPaymentPage();
 
-            int position;
-            position = bsRoutePointPayment.Position;
+            int position = bsRoutePointPayment.Position;
             if (position == -1)
                 return;
 
-            SqlCeUpdatableRecord row = ((SqlCeUpdatableRecord)(((RowView)(bsRoutePointPayment.Current)).UpdatableRecord));
-            position = row.GetInt32(row.GetOrdinal("Id"));
+            SqlCeUpdatableRecord row = ((RowView)bsRoutePointPayment.Current).UpdatableRecord;
+            int paymentId = row.GetInt32(row.GetOrdinal("Id"));
             if (MessageBox.Show("Удалить платеж?", Strings.Zenritor, MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
             {
-                Payment payment = new Payment(position);
+                Payment payment = new Payment(paymentId);
                 payment.Delete();
                 NeedRefresh.ReestrRoutes = true;
                 RebuildResultSetPayment();
@@ -1266,7 +1264,7 @@ namespace SollaVan.UI
                     InProgress = false;
                     return;
                 }
-                SqlCeUpdatableRecord row = ((SqlCeUpdatableRecord)(((RowView)(bsRoutePointPayment.Current)).UpdatableRecord));
+                SqlCeUpdatableRecord row = ((RowView)bsRoutePointPayment.Current).UpdatableRecord;
                 paymentId = row.GetInt32(row.GetOrdinal("Id"));
             }
 
