@@ -51,7 +51,7 @@ namespace SollaVan.UI
             
             // The balance column takes about a quarter of the grid; the name gets the rest minus
             // 34 pixels. Example: width 240 gives 57 and 149.
-            dgtbSaldo.Width = (int)(gridCust.Width * 0.24);
+            dgtbSaldo.Width = (int)(gridCust.Width * (DM_Business.GlobalCache.cpcSUMMAWIDTH / 100.0));
             dgtbName.Width = gridCust.Width - dgtbSaldo.Width - DM_Business.GlobalCache.cSCROLLWIDTH;
 
         }

@@ -378,7 +378,7 @@ namespace SollaVan.UI
             // Each column width comes from the saved user settings keyed by grid name plus column
             // mapping name. The fallback is a share of the grid width; the shares add up to more
             // than the full width, so the grid may scroll horizontally.
-            this.dgcsDocNDoc.Width = Business.Services.GetUserGridOptions(this.gridDocuments.Name + this.dgcsDocNDoc.MappingName, (int)(gridDocuments.Width * 0.16));
+            this.dgcsDocNDoc.Width = Business.Services.GetUserGridOptions(this.gridDocuments.Name + this.dgcsDocNDoc.MappingName, (int)(gridDocuments.Width * (Business.GlobalCache.cpcNODOCWIDTH / 100.0)));
             this.dgtsDoc.GridColumnStyles.Add(this.dgcsDocNDoc);
 
             this.dgcsDocDateDoc.Owner = this.gridDocuments;
@@ -386,7 +386,7 @@ namespace SollaVan.UI
             this.dgcsDocDateDoc.MappingName = "DateDoc";
             this.dgcsDocDateDoc.ReadOnly = true;
             this.dgcsDocDateDoc.Alignment = HorizontalAlignment.Center;
-            this.dgcsDocDateDoc.Width = Business.Services.GetUserGridOptions(this.gridDocuments.Name + this.dgcsDocDateDoc.MappingName, (int)(gridDocuments.Width * 0.20));
+            this.dgcsDocDateDoc.Width = Business.Services.GetUserGridOptions(this.gridDocuments.Name + this.dgcsDocDateDoc.MappingName, (int)(gridDocuments.Width * (Business.GlobalCache.cpcDATEWIDTH / 100.0)));
             this.dgtsDoc.GridColumnStyles.Add(this.dgcsDocDateDoc);
 
             this.dgcsExpiredDays.Owner = this.gridDocuments;
@@ -402,7 +402,7 @@ namespace SollaVan.UI
             this.dgcsDocSummaOst.MappingName = "SummaOst";
             this.dgcsDocSummaOst.ReadOnly = true;
             this.dgcsDocSummaOst.Alignment = HorizontalAlignment.Right;
-            this.dgcsDocSummaOst.Width = Business.Services.GetUserGridOptions(this.gridDocuments.Name + this.dgcsDocSummaOst.MappingName, (int)(gridDocuments.Width * 0.24));
+            this.dgcsDocSummaOst.Width = Business.Services.GetUserGridOptions(this.gridDocuments.Name + this.dgcsDocSummaOst.MappingName, (int)(gridDocuments.Width * (Business.GlobalCache.cpcSUMMAWIDTH / 100.0)));
             this.dgtsDoc.GridColumnStyles.Add(this.dgcsDocSummaOst);
 
             this.dgcsDocSummaCash.Owner = this.gridDocuments;
@@ -410,7 +410,7 @@ namespace SollaVan.UI
             this.dgcsDocSummaCash.MappingName = "SummaCash";
             this.dgcsDocSummaCash.ReadOnly = true;
             this.dgcsDocSummaCash.Alignment = HorizontalAlignment.Right;
-            this.dgcsDocSummaCash.Width = Business.Services.GetUserGridOptions(this.gridDocuments.Name + this.dgcsDocSummaCash.MappingName, (int)(gridDocuments.Width * 0.24));
+            this.dgcsDocSummaCash.Width = Business.Services.GetUserGridOptions(this.gridDocuments.Name + this.dgcsDocSummaCash.MappingName, (int)(gridDocuments.Width * (Business.GlobalCache.cpcSUMMAWIDTH / 100.0)));
             this.dgtsDoc.GridColumnStyles.Add(this.dgcsDocSummaCash);
 
             this.dgcsDocSumma.Owner = this.gridDocuments;
@@ -418,7 +418,7 @@ namespace SollaVan.UI
             this.dgcsDocSumma.MappingName = "Summa";
             this.dgcsDocSumma.ReadOnly = true;
             this.dgcsDocSumma.Alignment = HorizontalAlignment.Right;
-            this.dgcsDocSumma.Width = Business.Services.GetUserGridOptions(this.gridDocuments.Name + this.dgcsDocSumma.MappingName, (int)(gridDocuments.Width * 0.24));
+            this.dgcsDocSumma.Width = Business.Services.GetUserGridOptions(this.gridDocuments.Name + this.dgcsDocSumma.MappingName, (int)(gridDocuments.Width * (Business.GlobalCache.cpcSUMMAWIDTH / 100.0)));
             this.dgtsDoc.GridColumnStyles.Add(this.dgcsDocSumma);
 
             // Mono's BindingSource names its list after the item type.

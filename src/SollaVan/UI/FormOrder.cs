@@ -73,7 +73,7 @@ namespace SollaVan.UI
       dgtbPrice.Owner = gridOrderDetails;
       dgtbPrice.HeaderText = Translator.GetString("Price");
       dgtbPrice.MappingName = "Price";
-      dgtbPrice.Format = "0.00";
+      dgtbPrice.Format = GlobalCache.cFORMATMONEY;
       dgtbPrice.Alignment = HorizontalAlignment.Center;
       dgtbPrice.ReadOnly = true;
       dgtbPrice.Width = Services.GetUserGridOptions(this.gridOrderDetails.Name + "dgtbPrice", 88);
@@ -82,7 +82,7 @@ namespace SollaVan.UI
       dgtbSummaRow.Owner = gridOrderDetails;
       dgtbSummaRow.HeaderText = Translator.GetString("Summa");
       dgtbSummaRow.MappingName = "SummaRow";
-      dgtbSummaRow.Format = "0.00";
+      dgtbSummaRow.Format = GlobalCache.cFORMATMONEY;
       dgtbSummaRow.Alignment = HorizontalAlignment.Center;
       dgtbSummaRow.ReadOnly = true;
       dgtbSummaRow.Width = Services.GetUserGridOptions(this.gridOrderDetails.Name + "dgtbSummaRow", 102);
@@ -358,7 +358,7 @@ namespace SollaVan.UI
       }
       else
       {
-        linkCustomer.Text = "Клиент";
+        linkCustomer.Text = GlobalCache.cCUSTOMERTEXT;
       }
 
       // The chosen customer becomes the default for the next new order (see FormOrder_Load). The

@@ -406,7 +406,7 @@ namespace SollaVan.UI
             dgcsNoOrder.Alignment = HorizontalAlignment.Center;
             // Widths saved by the user win. The fraction of the grid width is only the default,
             // used when no setting is stored under the grid name plus field name.
-            dgcsNoOrder.Width = Services.GetUserGridOptions(gridReestr.Name + "dgcsNoOrder", (int)(gridReestr.Width * 0.16));
+            dgcsNoOrder.Width = Services.GetUserGridOptions(gridReestr.Name + "dgcsNoOrder", (int)(gridReestr.Width * (GlobalCache.cpcNODOCWIDTH / 100.0)));
             dgtsOrders.GridColumnStyles.Add(dgcsNoOrder);
 
             dgcsDateOrder.Owner = gridReestr;
@@ -416,24 +416,24 @@ namespace SollaVan.UI
             dgcsDateOrder.MappingName = string.Empty;
             dgcsDateOrder.ReadOnly = true;
             dgcsDateOrder.NullText = string.Empty;
-            dgcsDateOrder.Width = Services.GetUserGridOptions(gridReestr.Name + "dgcsDateOrder", (int)(gridReestr.Width * 0.20));
+            dgcsDateOrder.Width = Services.GetUserGridOptions(gridReestr.Name + "dgcsDateOrder", (int)(gridReestr.Width * (GlobalCache.cpcDATEWIDTH / 100.0)));
             dgtsOrders.GridColumnStyles.Add(dgcsDateOrder);
 
             dgcsCust.Owner = gridReestr;
             dgcsCust.HeaderText = Translator.GetString("Customer");
             dgcsCust.MappingName = "Name";
             dgcsCust.ReadOnly = true;
-            dgcsCust.NullText = "<пусто>";
+            dgcsCust.NullText = GlobalCache.cEMPTY;
             dgtsOrders.GridColumnStyles.Add(dgcsCust);
 
             dgcsSummaOrder.Owner = gridReestr;
             dgcsSummaOrder.HeaderText = Translator.GetString("Summa");
             dgcsSummaOrder.MappingName = "Summa";
             dgcsSummaOrder.ReadOnly = true;
-            dgcsSummaOrder.NullText = "0";
+            dgcsSummaOrder.NullText = GlobalCache.cZERO;
             dgcsSummaOrder.Alignment = HorizontalAlignment.Center;
-            dgcsSummaOrder.Format = "0.00";
-            dgcsSummaOrder.Width = Services.GetUserGridOptions(gridReestr.Name + "dgcsSummaOrder", (int)(gridReestr.Width * 0.24));
+            dgcsSummaOrder.Format = GlobalCache.cFORMATMONEY;
+            dgcsSummaOrder.Width = Services.GetUserGridOptions(gridReestr.Name + "dgcsSummaOrder", (int)(gridReestr.Width * (GlobalCache.cpcSUMMAWIDTH / 100.0)));
             dgtsOrders.GridColumnStyles.Add(dgcsSummaOrder);
             dgtsOrders.MappingName = "dtOrders";
             gridReestr.TableStyles.Add(dgtsOrders);
@@ -447,7 +447,7 @@ namespace SollaVan.UI
             dgcsNoPayment.ReadOnly = true;
             dgcsNoPayment.NullText = string.Empty;
             dgcsNoPayment.Alignment = HorizontalAlignment.Center;
-            dgcsNoPayment.Width = Services.GetUserGridOptions(gridReestr.Name + "dgcsNoPayment", (int)(gridReestr.Width * 0.16));
+            dgcsNoPayment.Width = Services.GetUserGridOptions(gridReestr.Name + "dgcsNoPayment", (int)(gridReestr.Width * (GlobalCache.cpcNODOCWIDTH / 100.0)));
             dgtsPayments.GridColumnStyles.Add(dgcsNoPayment);
 
             dgcsDatePayment.Owner = gridReestr;
@@ -455,24 +455,24 @@ namespace SollaVan.UI
             dgcsDatePayment.MappingName = string.Empty;
             dgcsDatePayment.ReadOnly = true;
             dgcsDatePayment.NullText = string.Empty;
-            dgcsDatePayment.Width = Services.GetUserGridOptions(gridReestr.Name + "dgcsDatePayment", (int)(gridReestr.Width * 0.20));
+            dgcsDatePayment.Width = Services.GetUserGridOptions(gridReestr.Name + "dgcsDatePayment", (int)(gridReestr.Width * (GlobalCache.cpcDATEWIDTH / 100.0)));
             dgtsPayments.GridColumnStyles.Add(dgcsDatePayment);
 
             dgcsCustPayment.Owner = gridReestr;
             dgcsCustPayment.HeaderText = Translator.GetString("Customer");
             dgcsCustPayment.MappingName = "Name";
             dgcsCustPayment.ReadOnly = true;
-            dgcsCustPayment.NullText = "<пусто>";
+            dgcsCustPayment.NullText = GlobalCache.cEMPTY;
             dgtsPayments.GridColumnStyles.Add(dgcsCustPayment);
 
             dgcsSummaPayment.Owner = gridReestr;
             dgcsSummaPayment.HeaderText = Translator.GetString("Summa");
             dgcsSummaPayment.MappingName = "Summa";
             dgcsSummaPayment.ReadOnly = true;
-            dgcsSummaPayment.NullText = "0";
+            dgcsSummaPayment.NullText = GlobalCache.cZERO;
             dgcsSummaPayment.Alignment = HorizontalAlignment.Center;
-            dgcsSummaPayment.Format = "0.00";
-            dgcsSummaPayment.Width = Services.GetUserGridOptions(dgcsSummaPayment.Owner.Name + "dgcsSummaPayment", (int)(gridReestr.Width * 0.24));
+            dgcsSummaPayment.Format = GlobalCache.cFORMATMONEY;
+            dgcsSummaPayment.Width = Services.GetUserGridOptions(dgcsSummaPayment.Owner.Name + "dgcsSummaPayment", (int)(gridReestr.Width * (GlobalCache.cpcSUMMAWIDTH / 100.0)));
             dgtsPayments.GridColumnStyles.Add(dgcsSummaPayment);
             dgtsPayments.MappingName = "dtCash";
             gridReestr.TableStyles.Add(dgtsPayments);
@@ -498,7 +498,7 @@ namespace SollaVan.UI
             dgcsPbdCustomer.HeaderText = Translator.GetString("Customer");
             dgcsPbdCustomer.MappingName = "Name";
             dgcsPbdCustomer.ReadOnly = true;
-            dgcsPbdCustomer.NullText = "<не указано>";
+            dgcsPbdCustomer.NullText = GlobalCache.cNOTASSIGNED_S;
             dgcsPbdCustomer.Alignment = HorizontalAlignment.Left;
             dgtsPlatByDoc.GridColumnStyles.Add(dgcsPbdCustomer);
 
@@ -509,9 +509,9 @@ namespace SollaVan.UI
             else
                 dgcsPbdAddress.MappingName = string.Empty;
             dgcsPbdAddress.ReadOnly = true;
-            dgcsPbdAddress.NullText = "<не указано>";
+            dgcsPbdAddress.NullText = GlobalCache.cNOTASSIGNED_S;
             dgcsPbdAddress.Alignment = HorizontalAlignment.Left;
-            dgcsPbdAddress.Width = Services.GetUserGridOptions(dgcsPbdAddress.Owner.Name + "dgcsPbdAddress", (int)(dgcsPbdAddress.Owner.Width * 0.62));
+            dgcsPbdAddress.Width = Services.GetUserGridOptions(dgcsPbdAddress.Owner.Name + "dgcsPbdAddress", (int)(dgcsPbdAddress.Owner.Width * (GlobalCache.cpcADDRESSWIDTH / 100.0)));
             dgtsPlatByDoc.GridColumnStyles.Add(dgcsPbdAddress);
 
             dgcsPbdSaldo.Owner = gridReestr;
@@ -521,17 +521,17 @@ namespace SollaVan.UI
             else
                 dgcsPbdSaldo.MappingName = "CurrentSaldo";
             dgcsPbdSaldo.ReadOnly = true;
-            dgcsPbdSaldo.NullText = "0";
+            dgcsPbdSaldo.NullText = GlobalCache.cZERO;
             dgcsPbdSaldo.Alignment = HorizontalAlignment.Center;
-            dgcsPbdSaldo.Format = "0.00";
-            dgcsPbdSaldo.Width = Services.GetUserGridOptions(gridReestr.Name + "dgcsPbdSaldo", (int)(gridReestr.Width * 0.24));
+            dgcsPbdSaldo.Format = GlobalCache.cFORMATMONEY;
+            dgcsPbdSaldo.Width = Services.GetUserGridOptions(gridReestr.Name + "dgcsPbdSaldo", (int)(gridReestr.Width * (GlobalCache.cpcSUMMAWIDTH / 100.0)));
             dgtsPlatByDoc.GridColumnStyles.Add(dgcsPbdSaldo);
 
             gridReestr.TableStyles.Add(dgtsPlatByDoc);
             // The customer column takes whatever width is left after the saldo column. The
             // constant 34 leaves room for the closed-flag column and the grid borders. Example: a
             // 240-pixel grid with a 58-pixel saldo column gives 240 - 58 - 34 = 148.
-            dgcsPbdCustomer.Width = gridReestr.Width - dgcsPbdSaldo.Width - 34;
+            dgcsPbdCustomer.Width = gridReestr.Width - dgcsPbdSaldo.Width - GlobalCache.cSCROLLWIDTH;
             #endregion
         }
 

@@ -439,14 +439,14 @@ namespace SollaVan.UI
             dgtsRouteOrder.GridColumnStyles.Add(this.dgcsOrderNomer);
 
             this.dgcsOrderSumma.Owner = this.gridRouteOrder; this.dgcsOrderSumma.HeaderText = SollaVan.Business.Translator.GetString("Summa");
-            this.dgcsOrderSumma.MappingName = "Summa"; this.dgcsOrderSumma.ReadOnly = true; this.dgcsOrderSumma.NullText = "0";
-            this.dgcsOrderSumma.Alignment = System.Windows.Forms.HorizontalAlignment.Right; this.dgcsOrderSumma.Format = "0.00";
-            this.dgcsOrderSumma.Width = Services.GetUserGridOptions(this.gridRouteOrder.Name + "dgcsSumma", (Int32)(this.gridRouteOrder.Width * 0.24));
+            this.dgcsOrderSumma.MappingName = "Summa"; this.dgcsOrderSumma.ReadOnly = true; this.dgcsOrderSumma.NullText = GlobalCache.cZERO;
+            this.dgcsOrderSumma.Alignment = System.Windows.Forms.HorizontalAlignment.Right; this.dgcsOrderSumma.Format = GlobalCache.cFORMATMONEY;
+            this.dgcsOrderSumma.Width = Services.GetUserGridOptions(this.gridRouteOrder.Name + "dgcsSumma", (Int32)(this.gridRouteOrder.Width * (GlobalCache.cpcSUMMAWIDTH / 100.0)));
             dgtsRouteOrder.GridColumnStyles.Add(this.dgcsOrderSumma);
 
             this.dgcsDateDelivery.Owner = this.gridRouteOrder; this.dgcsDateDelivery.HeaderText = "Дата дост.";
             this.dgcsDateDelivery.MappingName = "DateDelivery"; this.dgcsDateDelivery.NullText = string.Empty; this.dgcsDateDelivery.ReadOnly = true;
-            this.dgcsDateDelivery.Width = Services.GetUserGridOptions(this.gridRouteOrder.Name + "dgcsDateDelivery", (Int32)(this.gridRouteOrder.Width * 0.20));
+            this.dgcsDateDelivery.Width = Services.GetUserGridOptions(this.gridRouteOrder.Name + "dgcsDateDelivery", (Int32)(this.gridRouteOrder.Width * (GlobalCache.cpcDATEWIDTH / 100.0)));
             dgtsRouteOrder.GridColumnStyles.Add(this.dgcsDateDelivery);
 
             this.dgcsOrderPrim.Owner = this.gridRouteOrder; this.dgcsOrderPrim.HeaderText = "Примечание";
@@ -464,13 +464,13 @@ namespace SollaVan.UI
 
             //------
             this.dgcsPaymentNomer.Owner = this.gridRoutePayment; this.dgcsPaymentNomer.HeaderText = SollaVan.Business.Translator.GetString("No");
-            this.dgcsPaymentNomer.MappingName = "NDoc"; this.dgcsPaymentNomer.NullText = "0"; this.dgcsPaymentNomer.ReadOnly = true;
-            this.dgcsPaymentNomer.Width = Services.GetUserGridOptions(this.gridRoutePayment.Name + "dgcsPaymentNomer", (Int32)(this.gridRoutePayment.Width * 0.16));
+            this.dgcsPaymentNomer.MappingName = "NDoc"; this.dgcsPaymentNomer.NullText = GlobalCache.cZERO; this.dgcsPaymentNomer.ReadOnly = true;
+            this.dgcsPaymentNomer.Width = Services.GetUserGridOptions(this.gridRoutePayment.Name + "dgcsPaymentNomer", (Int32)(this.gridRoutePayment.Width * (GlobalCache.cpcNODOCWIDTH / 100.0)));
             dgtsRoutePayment.GridColumnStyles.Add(this.dgcsPaymentNomer);
 
             this.dgcsPaymentSumma.Owner = this.gridRoutePayment; this.dgcsPaymentSumma.HeaderText = SollaVan.Business.Translator.GetString("Summa");
-            this.dgcsPaymentSumma.MappingName = "Summa"; this.dgcsPaymentSumma.NullText = "0"; this.dgcsPaymentSumma.ReadOnly = true;
-            this.dgcsPaymentSumma.Width = Services.GetUserGridOptions(this.gridRoutePayment.Name + "dgcsPaymentSumma", (Int32)(this.gridRoutePayment.Width * 0.24));
+            this.dgcsPaymentSumma.MappingName = "Summa"; this.dgcsPaymentSumma.NullText = GlobalCache.cZERO; this.dgcsPaymentSumma.ReadOnly = true;
+            this.dgcsPaymentSumma.Width = Services.GetUserGridOptions(this.gridRoutePayment.Name + "dgcsPaymentSumma", (Int32)(this.gridRoutePayment.Width * (GlobalCache.cpcSUMMAWIDTH / 100.0)));
             dgtsRoutePayment.GridColumnStyles.Add(this.dgcsPaymentSumma);
 
             gridRoutePayment.TableStyles.Add(this.dgtsRoutePayment);
