@@ -206,7 +206,7 @@ namespace SollaVan.Data
                     {
                         // Empty lines and lines starting with REM, after trimming and ignoring
                         // case, are dropped; every other line is passed on unchanged.
-                        if ((line != "") && !line.Trim().ToUpper().StartsWith("REM"))
+                        if ((line != "") && !line.Trim().ToUpper().StartsWith(GlobalCache.ImportComment))
                         {
                             lines.Add(line);
                         }
@@ -241,11 +241,11 @@ namespace SollaVan.Data
                         // Lines starting with MSG, after leading blanks, become messages with the
                         // three-letter prefix cut off, for example "MSG Hello" gives " Hello".
                         // They never reach the line list.
-                        if (line.TrimStart().ToUpper().StartsWith("MSG"))
+                        if (line.TrimStart().ToUpper().StartsWith(GlobalCache.ImportMessage))
                         {
-                            messages.Add(line.TrimStart().Substring("MSG".Length));
+                            messages.Add(line.TrimStart().Substring(GlobalCache.ImportMessage.Length));
                         }
-                        else if ((line != "") && !line.Trim().ToUpper().StartsWith("REM"))
+                        else if ((line != "") && !line.Trim().ToUpper().StartsWith(GlobalCache.ImportComment))
                         {
                             lines.Add(line);
                         }
