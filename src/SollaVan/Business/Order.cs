@@ -711,7 +711,7 @@ namespace SollaVan.Business
                 ccom.Parameters.AddWithValue("@SummaCurrency", 0); // 0 // @SummaCurrency
                 ccom.Parameters.AddWithValue("@Summa", Summa); // @Summa
                 ccom.Parameters.AddWithValue("@Prim", Prim); // @Prim
-                ccom.Parameters.AddWithValue("@Status", 0); // 0 // @Status
+                ccom.Parameters.AddWithValue("@Status", (int)ExportStatus.NotExported); // @Status
                 ccom.Parameters.AddWithValue("@IdDeliveryAddress", IdDeliveryAddress); // @IdDeliveryAddress
                 ccom.Parameters.AddWithValue("@IdPrice", IdPrice);
                 Database.InsertUpdateDelete(ccom);

@@ -195,7 +195,7 @@ namespace SollaVan.Business {
                 cmd.Parameters.AddWithValue("@IdCurrency", 0);
                 cmd.Parameters.AddWithValue("@SummaCurrency", 0);
                 cmd.Parameters.AddWithValue("@Summa", Summa);
-                cmd.Parameters.AddWithValue("@Status", 0);
+                cmd.Parameters.AddWithValue("@Status", (int)ExportStatus.NotExported);
                 cmd.Parameters.AddWithValue("@IdSubject", IdSubject);
                 cmd.Parameters.AddWithValue("@PaySlip", _paySlipNumber);
 
